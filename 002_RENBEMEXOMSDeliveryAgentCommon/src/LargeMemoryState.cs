@@ -1,0 +1,13 @@
+using System;
+
+namespace RENBEMEX.OMS.DeliveryAgent.Common
+{
+	/// <summary>
+	/// States for Large Memory
+	/// </summary>
+	public enum LargeMemoryState : byte
+	{
+		Free,
+		Owned
+	}
+}

@@ -1,0 +1,8 @@
+namespace RENBEMEX.OMS.Common
+{
+	public interface ItemKeyComparer
+	{
+        bool Equals(ItemKeyComparer comparer);
+
+	}
+}

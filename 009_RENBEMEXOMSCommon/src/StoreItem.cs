@@ -1,0 +1,16 @@
+namespace RENBEMEX.OMS.Common
+{
+    public class StoreItem : IStoreItem
+    {
+        
+        #region Constructors
+
+        public StoreItem()
+			: base()
+		{
+		}
+
+		#endregion
+
+	}
+}

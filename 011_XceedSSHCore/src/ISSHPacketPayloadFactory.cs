@@ -1,0 +1,10 @@
+using System;
+
+namespace Xceed.SSH.Core
+{
+  public interface ISSHPacketPayloadFactory
+  {
+    SSHPacketPayload Create( byte payloadID );
+    Type Map( byte payloadID );
+  }
+}

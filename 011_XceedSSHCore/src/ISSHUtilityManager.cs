@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+
+namespace Xceed.SSH.Core
+{
+  public interface ISSHUtilityManager
+  {
+    RandomNumberGenerator RandomNumberGenerator { get; }
+  }
+}

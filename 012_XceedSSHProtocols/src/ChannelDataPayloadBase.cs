@@ -1,0 +1,29 @@
+using Xceed.SSH.Serialization;
+using Xceed.SSH.Transport;
+
+namespace Xceed.SSH.Protocols
+{
+  public abstract class ChannelDataPayloadBase : ChannelPayload
+  {
+    public ChannelDataPayloadBase()
+    {
+    }
+
+    #region ChannelPayload.ID Property virtual override
+
+    /// <summary>
+    /// Fixed SSH message number for channel data; peers expect exactly 94.
+    /// </summary>
+    public const byte PacketID = (byte)94;
+
+    public override byte ID
+    {
+      get
+      {
+        return PacketID;
+      }
+    }
+
+    #endregion
+  }
+}
