@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Globals;
 using System.IO;
 using System.Threading;
 

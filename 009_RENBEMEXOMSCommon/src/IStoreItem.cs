@@ -1,0 +1,6 @@
+namespace RENBEMEX.OMS.Common
+{
+    public interface IStoreItem
+    {
+    }
+}
