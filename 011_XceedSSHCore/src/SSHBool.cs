@@ -5,7 +5,6 @@ namespace Xceed.SSH.Core
   public struct SSHBool
   {
     public SSHBool(bool value)
-      : base()
     {
       this.Value = value;
     }

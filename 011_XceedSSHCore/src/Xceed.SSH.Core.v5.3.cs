@@ -524,7 +524,7 @@ namespace Xceed.SSH.Core
       NotConnected,
       Connecting,
       Identifying,
-      KeyExchange,
+      KeyExchanging,
       Authenticating,
       Connected,
       Disconnecting
@@ -866,7 +866,7 @@ namespace Xceed.SSH.Core
         {
           case SSHConnectionManager.States.Connecting:
           case SSHConnectionManager.States.Identifying:
-          case SSHConnectionManager.States.KeyExchange:
+          case SSHConnectionManager.States.KeyExchanging:
           case SSHConnectionManager.States.Authenticating:
           case SSHConnectionManager.States.Connected:
             result = true;
