@@ -1,0 +1,70 @@
+using System.IO;
+
+using Xceed.SSH.Core;
+
+namespace Xceed.SSH.SFtp
+{
+	/// <summary>
+	/// This is an SFtp protocol packet type containing a request for an SFtp server to read data from a file.
+	/// </summary>
+	public class ReadFilePayload : SFtpPayload
+	{
+		#region Constants
+
+		public const byte PacketType = 5; // SSH_FXP_READ
+
+		#endregion
+
+		#region Fields
+
+		public byte[] Handle;
+		public long Offset;
+		public int ReadLength;
+
+		#endregion
+
+		#region Override of SFtpMessage
+
+		public override byte ID
+		{
+			get
+			{
+				return PacketType;
+			}
+		}
+
+		protected override int DoGetCurrentSize()
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoGetCurrentSize();
+			payloadSize += ( uint )SSHString.GetSize( this.Handle );
+			payloadSize += sizeof( ulong );
+			payloadSize += sizeof( uint );
+
+			return ( int )payloadSize;
+		}
+
+		protected override void DoRead( System.IO.Stream stream, ref int count )
+		{
+			base.DoRead( stream, ref count );
+
+			SSHString.Read( stream, out this.Handle, ref count );
+			this.Offset = SSHUInt64.Read( stream, ref count );
+			this.ReadLength = SSHUInt32.Read( stream, ref count );
+		}
+
+		protected override int DoWrite( System.IO.Stream stream )
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoWrite( stream );
+			payloadSize += ( uint )SSHString.Write( this.Handle, stream );
+			payloadSize += ( uint )SSHUInt64.Write( this.Offset, stream );
+			payloadSize += ( uint )SSHUInt32.Write( this.ReadLength, stream );
+
+			return ( int )payloadSize;
+		}
+		#endregion
+	}
+}
