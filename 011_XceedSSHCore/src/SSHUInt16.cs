@@ -47,7 +47,7 @@ namespace Xceed.SSH.Core
       buffer[ offset++ ] = toWrite;
       toWrite = ( byte )( tempValue & 0xff );
       buffer[ offset ] = toWrite;
-      return ( SSHUInt16.Size * 2 );
+      return ( SSHUInt16.Size );
     }
 
     public static int Write( short value, System.IO.Stream stream )
@@ -63,7 +63,7 @@ namespace Xceed.SSH.Core
       stream.WriteByte( toWrite );
       toWrite = ( byte )( value & 0xff );
       stream.WriteByte( toWrite );
-      return ( SSHUInt16.Size * 2 );
+      return ( SSHUInt16.Size );
     }
 
     public void Increment()

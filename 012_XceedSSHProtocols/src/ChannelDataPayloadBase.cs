@@ -1,5 +1,4 @@
-using Xceed.SSH.Serialization;
-using Xceed.SSH.Transport;
+using Xceed.SSH.Core;
 
 namespace Xceed.SSH.Protocols
 {

@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 
-namespace Xceed.SSH.Protocols
+namespace Xceed.SSH
 {
   /// <summary nosupportedlanguages="not">
   /// Represents a data integrity algorithm used by a SSH session.

@@ -7,7 +7,7 @@ namespace Xceed.SSH.Protocols
   /// The "none" cipher. The instance is both the algorithm and its own ICryptoTransform, and keys
   /// and IVs are ignored.
   /// </summary>
-  public class NoEncryptionAlgorithm : SymmetricAlgorithm, ISSHEncryptionAlgorithm
+  public class NoEncryptionAlgorithm : SymmetricAlgorithm, ISSHEncryptionAlgorithm, ICryptoTransform
   {
     void IDisposable.Dispose()
     {

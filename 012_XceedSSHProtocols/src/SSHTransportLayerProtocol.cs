@@ -616,6 +616,37 @@ namespace Xceed.SSH.Protocols
          return targetKey;
       }
 
+      // RFC 4253 7.2: each key is HASH( K || H || X || session_id ), X being "A" to "F";
+      // FitKey lengthens or cuts it to what the algorithm needs.
+      public void DeriveKeys( byte[] sharedSecret, byte[] exchangeHash, byte[] sessionIdentifier, ISSHPublicKeyAlgorithm publicKeyAlgorithm,
+                              out byte[] initialIVClientToServer, out byte[] initialIVServerToClient,
+                              out byte[] encryptionKeyClientToServer, out byte[] encryptionKeyServerToClient,
+                              out byte[] integrityKeyClientToServer, out byte[] integrityKeyServerToClient )
+      {
+         initialIVClientToServer = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'A' );
+         initialIVServerToClient = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'B' );
+         encryptionKeyClientToServer = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'C' );
+         encryptionKeyServerToClient = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'D' );
+         integrityKeyClientToServer = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'E' );
+         integrityKeyServerToClient = DeriveKey( publicKeyAlgorithm, sharedSecret, exchangeHash, sessionIdentifier, ( byte )'F' );
+      }
+
+      protected static byte[] DeriveKey( ISSHPublicKeyAlgorithm publicKeyAlgorithm, byte[] sharedSecret, byte[] exchangeHash, byte[] sessionIdentifier, byte letter )
+      {
+         using( HashAlgorithm hashAlgorithm = publicKeyAlgorithm.CreateHashAlgorithm() )
+         {
+            using( CryptoStream cryptoStream = new CryptoStream( Stream.Null, hashAlgorithm, CryptoStreamMode.Write ) )
+            {
+               SSHMPInt.Write( sharedSecret, cryptoStream );
+               cryptoStream.Write( exchangeHash, 0, exchangeHash.Length );
+               cryptoStream.WriteByte( letter );
+               cryptoStream.Write( sessionIdentifier, 0, sessionIdentifier.Length );
+            }
+
+            return hashAlgorithm.Hash;
+         }
+      }
+
       public void RequestService( string serviceName )
       {
          var serviceRequest = new ServiceRequestPayload();

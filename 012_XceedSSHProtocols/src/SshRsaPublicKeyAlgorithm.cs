@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 
-using Xceed.Utils.Data;
 using Xceed.Utils.Numerics;
 
 namespace Xceed.SSH.Protocols
