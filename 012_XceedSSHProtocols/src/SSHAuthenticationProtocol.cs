@@ -264,7 +264,7 @@ namespace Xceed.SSH.Protocols
       SshSignaturePayload signaturePayload = publicKeyAlgorithm.CreateSignaturePayload();
       signaturePayload.Signature = signature;
 
-      return signaturePayload.WritePayload();
+      return signaturePayload.GetPayload();
     }
   }
 }
