@@ -430,7 +430,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                         total = 0;
                         while (tempOffset < start + destLen)
                         {
-                            iPacketSize = destLen;
+                            iPacketSize = destLen - GetHeaderLength();
                             tempOffset += GetHeaderLength();
                             item = MemoryPool.GetMemory(iPacketSize);
                             item.CopyMemory(DcompBuffer, tempOffset, iPacketSize);
@@ -446,7 +446,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                         while (tempOffset < start + destLen)
                         {
                             iPacketSize = Methods.isLengthFixed(DcompBuffer, tempOffset);
-                            if (iPacketSize < 0 || iPacketSize > (start + destLen) - (tempOffset + _PacketHeaderSize))
+                            if (iPacketSize < 0 || iPacketSize > (start + destLen) - (tempOffset + _MinimumPacketSize))
                             {
                                 ClientRequestParseError clientPacket = new ClientRequestParseError();
                                 clientPacket.StreamPosition = StreamPosition;
@@ -458,7 +458,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                                 packetList.Add(clientPacket);
                                 return 0;
                             }
-                            tempOffset += _PacketHeaderSize;
+                            tempOffset += _MinimumPacketSize;
                             item = MemoryPool.GetMemory(iPacketSize);
                             item.CopyMemory(DcompBuffer, tempOffset, iPacketSize);
                             packetList.Add(item);
