@@ -54,7 +54,7 @@ namespace RENBEMEX.Utilities
             if ((compressionType != Constants.COMPRESSOR_LZO && compressionType != Constants.COMPRESSOR_XCEED && compressionType != Constants.COMPRESSOR_1F_LZO))
                 compressionType = Constants.COMPRESSOR_NONE;
 
-            if (compressor == null && compressionType != Constants.COMPRESSOR_NONE)
+            if (compressor == null)
                 compressor = new Compressor(compressionType);
         }
 
