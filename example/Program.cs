@@ -10,6 +10,8 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            Formatter();
+            Utilities();
             return 0;
         }
     }
