@@ -590,13 +590,17 @@ namespace RENBEMEX.OMS.CustomDataSource
 
             int listCount = storeList.Count();
 
+            int filteredCount = 0;
             for (int index=0; index < listCount; index++)
             {
                 if (dataFilter.Filter(storeList[index], values))
+                {
                     result = result + (double)property.GetValue(storeList[index]);
+                    filteredCount++;
+                }
             }
 
-            return (result/storeList.Count());
+            return (result/filteredCount);
         }
 
         public override double Max(string column)
@@ -649,7 +653,7 @@ namespace RENBEMEX.OMS.CustomDataSource
 
         public override double Min(string column)
         {
-            double result = 0;
+            double result = double.MaxValue;
 
             IStoreList storeList = null;
             if (DataFilterInfo.DataFilter == null)
@@ -672,7 +676,7 @@ namespace RENBEMEX.OMS.CustomDataSource
         {
             IDataFilter dataFilter = CustomFilter.GetFilter(this.ItemType, filter);
 
-            double result = 0;
+            double result = double.MaxValue;
 
             IStoreList storeList = null;
             if (DataFilterInfo.DataFilter == null)
@@ -1066,6 +1070,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             else if (lstChangedType == ListChangedType.ItemAdded)
             {
                 int index;
+                keyValue = Get(column, key);
                 if (DataComparer == null)
                     index = ItemList.Add(keyValue);
                 else
