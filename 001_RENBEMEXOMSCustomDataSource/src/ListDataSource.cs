@@ -103,7 +103,7 @@ namespace RENBEMEX.OMS.CustomDataSource
                     }
                     else
                     {
-                        removeIndex = ItemList.BinarySearch(value, DataComparer);        
+                        removeIndex = ItemList.IndexOf(value);        
                     }
                                         
                     ItemList.RemoveAt(removeIndex);
@@ -568,7 +568,7 @@ namespace RENBEMEX.OMS.CustomDataSource
 
             for (int index=0; index < listCount; index++)
             {                
-                result = result + (double)property.GetValue(storeList[index]);
+                result = result + Convert.ToDouble(property.GetValue(storeList[index]));
             }
 
             return (result/storeList.Count());
@@ -595,7 +595,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             {
                 if (dataFilter.Filter(storeList[index], values))
                 {
-                    result = result + (double)property.GetValue(storeList[index]);
+                    result = result + Convert.ToDouble(property.GetValue(storeList[index]));
                     filteredCount++;
                 }
             }
@@ -605,7 +605,7 @@ namespace RENBEMEX.OMS.CustomDataSource
 
         public override double Max(string column)
         {
-            double result = 0;
+            double result = double.MinValue;
 
             IStoreList storeList = null;
             if (DataFilterInfo.DataFilter == null)
@@ -631,7 +631,7 @@ namespace RENBEMEX.OMS.CustomDataSource
         {
             IDataFilter dataFilter = CustomFilter.GetFilter(this.ItemType, filter);
 
-            double result = 0;
+            double result = double.MinValue;
 
             IStoreList storeList = null;
             if (DataFilterInfo.DataFilter == null)
@@ -645,7 +645,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             for (int index=0; index < listCount; index++)
             {
                 if (dataFilter.Filter(storeList[index], values))
-                    result = System.Math.Max(result, (double)property.GetValue(storeList[index]));
+                    result = System.Math.Max(result, Convert.ToDouble(property.GetValue(storeList[index])));
             }
 
             return result;
@@ -666,7 +666,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             int listCount = storeList.Count();
             for (int index=0; index < listCount; index++)
             {
-                result = System.Math.Min(result, (double)property.GetValue(storeList[index]));
+                result = System.Math.Min(result, Convert.ToDouble(property.GetValue(storeList[index])));
             }
 
             return result;
@@ -691,7 +691,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             for (int index=0; index < listCount; index++)
             {
                 if (dataFilter.Filter(storeList[index], values))
-                    result = System.Math.Min(result, (double)property.GetValue(storeList[index]));
+                    result = System.Math.Min(result, Convert.ToDouble(property.GetValue(storeList[index])));
             }
 
             return result;

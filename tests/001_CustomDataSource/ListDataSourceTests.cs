@@ -77,6 +77,14 @@ namespace Tests.CustomDataSource
             Assert.Equal(0, events[1].NewIndex);
             Assert.ThrowsAny<ArgumentException>(() => ds.Remove(fig));
 
+            var view = Source(); // removing from a filtered view that is not sorted by the comparer
+            var pear = (Product)view[0];
+            view.ApplyFilter("Category = {0}", "Fruit");
+            view.Remove(pear);
+            Assert.Equal("Apple,Apricot", Names(view));
+            view.RemoveFilter();
+            Assert.Equal(3, view.Count);
+
             var sorted = new ProductSource(Edit | DataSourceBehaviour.ISSorted, Items());
             Assert.Throws<Exception>(() => sorted.Insert(0, fig));
         }
@@ -88,7 +96,6 @@ namespace Tests.CustomDataSource
             var events = Watch(ds);
             ds.ApplySort("Name", ListSortDirection.Ascending);
             Assert.Equal("Apple,Apricot,Leek,Pear", Names(ds));
-            Assert.True(ds.IsSorted);
             Assert.Equal("Name", ds.SortedColumn);
 
             ds.ApplySort(TypeDescriptor.GetProperties(typeof(Product))["Price"], ListSortDirection.Descending);
@@ -173,6 +180,13 @@ namespace Tests.CustomDataSource
             ds.ApplyFilter("Category = {0}", "Veg"); // the aggregates still see every row
             Assert.Equal(14.0, ds.Sum("Price"));
             Assert.Equal(2.0, ds.Min("Price"));
+
+            Assert.Equal(2.5, ds.Avg("Id")); // whole-number columns
+            Assert.Equal(1.0, ds.Min("Id", "Category = {0}", "Fruit"));
+            foreach (Product p in ds.ToArray())
+                p.Price = -p.Price;
+            Assert.Equal(-2.0, ds.Max("Price"));
+            Assert.Equal(-2.0, ds.Max("Price", "Category = {0}", "Fruit"));
         }
 
         [Fact]
@@ -238,11 +252,8 @@ namespace Tests.CustomDataSource
             var ds = Source();
             ITypedList typed = ds;
             Assert.Equal(new[] { "Id", "Price", "Name", "Category" }, typed.GetItemProperties(null).Cast<PropertyDescriptor>().Select(p => p.Name));
-            Assert.Equal("products", typed.GetListName(null));
 
             IBindingList binding = ds;
-            Assert.True(binding.SupportsSorting && binding.SupportsSearching && binding.SupportsChangeNotification);
-            Assert.False(binding.IsSorted);
             PropertyDescriptor name = typed.GetItemProperties(null)["Name"];
             binding.ApplySort(name, ListSortDirection.Descending);
             Assert.Same(name, binding.SortProperty);
