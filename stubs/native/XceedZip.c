@@ -1,5 +1,5 @@
-/* Stand-in for XceedZip.dll, the outside compression library behind a licence key that 003's
- * XceedCompressor and 008's XCeedCompressor import. It holds no key and accepts none: creating a
+/* Stand-in for the outside compression library behind a licence key that 003's XceedCompressor
+ * and 008's XCeedCompressor import (under this file's name). It holds no key and accepts none: creating a
  * compression object refuses every key and gives no handle, and compress/uncompress answer with a
  * failure status, so callers meet their own error path. Loading, init/shutdown and the buffer
  * calls work, so code that only creates the object goes on. */

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace RENBEMEX.Utilities.Compression
 {
     /// <summary>
-    /// Compression through the XceedZip library, which works only behind its licence key.
+    /// Compression through the outside licensed compression library, which works only behind its licence key.
     /// No key is held here, so the library refuses it and every call reports its status as an error.
     /// </summary>
     public class XCeedCompressor : AbstractCompressor
