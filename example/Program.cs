@@ -10,6 +10,10 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            CustomDataSource();
+            Formatter();
+            Utilities();
+            SFtpMessages();
             return 0;
         }
     }
