@@ -14,6 +14,8 @@ namespace Example
             Formatter();
             Utilities();
             SFtpMessages();
+            if( args.Length >= 4 )
+                SshClient( args );
             return 0;
         }
     }

@@ -123,8 +123,9 @@ namespace Xceed.SSH.Client
       }
     }
 
-    // The channel's WindowSize grows with each window adjust the connection protocol receives;
-    // what this manager sent is counted against it.
+    // The channel's WindowSize is the window the server granted, grown by each window adjust the connection
+    // protocol receives on the read thread; what this manager sent is counted against it rather than written
+    // back to it, which could lose an adjust arriving meanwhile.
     protected long WaitForWindow( SSHConnectionProtocolChannel channel )
     {
       int timeout = this.ConnectionManagerInternal.ReceivePayloadTimeout;
@@ -217,20 +218,13 @@ namespace Xceed.SSH.Client
       this.OnPacketReceived( packet );
     }
 
-    // Tells the payloads that depend on it the version of the protocol in use.
+    // Gives the payloads that depend on it the SFTP engine, and so the negotiated version.
     protected void PrepareSFtpPayload( SSHPacketPayload payload )
     {
       IRequiresSFtp requiresSFtp = payload as IRequiresSFtp;
-      Xceed.SSH.SFtp.SFtp sftp = this.SFtpInternal;
 
-      if( ( requiresSFtp == null ) || ( sftp == null ) )
-        return;
-
-      int version = sftp.EffectiveServerVersion;
-      if( ( version < 0 ) && ( sftp.ClientVersion != null ) )
-        version = sftp.ClientVersion.Version;
-
-      requiresSFtp.Version = version;
+      if( ( requiresSFtp != null ) && ( this.SFtpInternal != null ) )
+        requiresSFtp.SFtp = this.SFtpInternal;
     }
 
     protected override void TracePacketReceived( SSHPacket packet, byte id )
