@@ -46,7 +46,7 @@ namespace RENBEMEX.OMS.Common
 							{
 								break;
 							}
-							object objProp= propInfo.PropertyType.GetMethod("Parse", new Type[]{typeof(string)}).
+							object objProp= propInfo.PropertyType == typeof(string) ? arrayVal[colIndex] : propInfo.PropertyType.GetMethod("Parse", new Type[]{typeof(string)}).
 											 Invoke(objType, new Object[]{arrayVal[colIndex]});
 							
 							if(!propInfo.CanWrite)

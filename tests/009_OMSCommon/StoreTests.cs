@@ -1,0 +1,150 @@
+using System;
+using System.Collections;
+using RENBEMEX.OMS.Common;
+using Xunit;
+
+namespace Tests.OmsCommon
+{
+    // A store item keyed by a string, usable by every store (array, sorted and keyed ones).
+    public class Item : IArrayItem, IComparable, IComparableItem
+    {
+        public string Key; public int Value;
+        public Item(string key, int value) { Key = key; Value = value; }
+        public int KeyEquals(object key) { return string.CompareOrdinal(Key, key is Item ? ((Item)key).Key : (string)key); }
+        public int CompareTo(object o) { return KeyEquals(o); }
+        public int Compare(object x, object y) { return ((Item)x).KeyEquals(y); }
+    }
+
+    public class Reverse : IComparer
+    {
+        public int Compare(object x, object y) { return ((IComparable)y).CompareTo(x); }
+    }
+
+    public class StoreTests
+    {
+        static IStoreDict MakeDict(string kind)
+        {
+            switch (kind)
+            {
+                case "dict": return StoreFactory.CreateDictStore("d", false, typeof(Item));
+                case "dictsync": return StoreFactory.CreateDictStore("d", true, typeof(Item));
+                case "hash": return StoreFactory.CreateHashStore("h", false, 4, typeof(Item));
+                case "hashsync": return StoreFactory.CreateHashStore("h", true, typeof(Item));
+                case "hashlock": return StoreFactory.CreateHashLockStore("h", typeof(Item));
+                case "hybrid": return StoreFactory.CreateHybridDictStore("y", false, typeof(Item));
+                case "hybridsync": return StoreFactory.CreateHybridDictStore("y", true, 4, typeof(Item));
+                case "array": return StoreFactory.CreateArrayDictStore("a", false, 4, typeof(Item));
+                default: return StoreFactory.CreateSortedDictionaryStore(typeof(Item));
+            }
+        }
+
+        [Theory]
+        [InlineData("dict")] [InlineData("dictsync")] [InlineData("hash")] [InlineData("hashsync")] [InlineData("hashlock")]
+        [InlineData("hybrid")] [InlineData("hybridsync")] [InlineData("array")] [InlineData("sorteddictionary")]
+        public void KeyedStoreAddsGetsAndRemoves(string kind)
+        {
+            IStoreDict s = MakeDict(kind);
+            Item a = new Item("a", 1), b = new Item("b", 2), b2 = new Item("b", 3);
+            s.Add("a", a);
+            s["b"] = b;
+            Assert.Same(a, s.Get("a"));
+            Assert.Same(b, s["b"]);
+            s["b"] = b2;                          // the indexer replaces the item under its key
+            Assert.Same(b2, s.Get("b"));
+            Assert.True(s.Contains("a"));
+            Assert.Equal(2, s.Count());
+            object[] items = s.GetItemList();
+            Assert.IsType<Item[]>(items);
+            Assert.Equal(new[] { 1, 3 }, Array.ConvertAll(items, i => ((Item)i).Value).OrderBy());
+            s.Remove("a");
+            Assert.False(s.Contains("a"));
+            Assert.Null(s["a"]);
+            Assert.Equal(1, s.Count());
+            s.Clear();
+            Assert.Equal(0, s.Count());
+        }
+
+        [Fact]
+        public void ArrayStoreTakesOnlyArrayItems()
+        {
+            IStoreDict s = StoreFactory.CreateArrayDictStore("a", false, 4);
+            Assert.Throws<InvalidCastException>(() => s.Add("x", "not an item"));
+            Assert.Throws<NullReferenceException>(() => s["x"] = null);
+            Assert.Null(StoreFactory.CreateArrayDictStore("a", true, 4));   // there is no synchronized array store
+        }
+
+        [Theory]
+        [InlineData("list")] [InlineData("listsync")] [InlineData("listlock")]
+        public void ListStoreSortsSearchesAndCopies(string kind)
+        {
+            IStoreList s = kind == "list" ? StoreFactory.CreateListStore("l", false, typeof(string))
+                : kind == "listsync" ? StoreFactory.CreateListStore("l", true, typeof(string))
+                : StoreFactory.CreateListLockStore("l", typeof(string));
+            IComparer cmp = Comparer.Default;
+            foreach (string i in new[] { "5", "1", "4", "1", "3" })
+                s.Add(i, cmp);                    // sorted add
+            Assert.Equal(new object[] { "1", "1", "3", "4", "5" }, s.GetItemList());
+            Assert.Equal(2, s.BinarySearch("3"));
+            Assert.True(s.BinarySearch("2") < 0);
+            Assert.Equal(3, s.Search("4", cmp));
+            Assert.Equal(-1, s.Search("1", cmp, 2));
+            Assert.Equal(new object[] { "4", "5" }, s.GetItemList(3));
+            s.Add("9");                             // plain add appends
+            s.Sort(new Reverse());
+            Assert.Equal(new object[] { "9", "5", "4", "3", "1", "1" }, s.GetItemList());
+            Assert.Equal(0, s.Remove("9"));
+            Assert.Equal(-1, s.Remove("42"));
+
+            IStoreList copy = StoreFactory.CreateListStore("c", false, typeof(string));
+            copy.CopyFrom(s, 3);
+            Assert.Equal(new object[] { "1", "1" }, copy.GetItemList());
+            string[] arr = new string[6];
+            s.CopyTo(arr, 1);
+            Assert.Equal(new[] { null, "5", "4", "3", "1", "1" }, arr);
+            Assert.Throws<ArgumentNullException>(() => s.Add(null, cmp));
+            Assert.Throws<ArgumentNullException>(() => s.Add("1", null));
+        }
+
+        [Theory]
+        [InlineData(false)] [InlineData(true)]
+        public void BinarySortedListKeepsOrder(bool synchronized)
+        {
+            ISortedList s = StoreFactory.CreateBinarySortedList("b", synchronized, typeof(string));
+            foreach (string i in new[] { "7", "2", "9", "2", "5" })
+                s.Add(i);
+            Assert.Equal(new object[] { "2", "2", "5", "7", "9" }, s.GetItemList());
+            Assert.Equal(3, s.BinarySearch("7"));
+            Assert.Equal(4, s.SequentialSearch("9", Comparer.Default));
+            Assert.Equal(2, s.Remove("5"));
+            Assert.Equal(-1, s.Remove("6"));
+            s.Sort(new Reverse());
+            Assert.Equal(new object[] { "9", "7", "2", "2" }, s.GetItemList());
+            s.RemoveRange(0, 2);
+            Assert.Equal(2, s.Count());
+        }
+
+        [Fact]
+        public void SortedKeyListFindsAllItemsOfAKey()
+        {
+            ISortedKeyList s = StoreFactory.CreateBinarySortedKeyList("k", false, 4);
+            Item b1 = new Item("b", 1), a = new Item("a", 2), c = new Item("c", 3), b2 = new Item("b", 4);
+            s.Add("b", b1); s.Add("a", a); s.Add("c", c); s.Add("b", b2);
+            Assert.Equal(new[] { "a", "b", "b", "c" }, Array.ConvertAll(s.GetItemList(), i => ((Item)i).Key));
+            Assert.Same(a, s.ItemAt(0));
+            Assert.Equal(2, s.GetAll("b").Length);
+            Assert.Empty(s.GetAll("x"));
+            Assert.Same(c, s["c"]);
+            Assert.False(s.Contains("x"));
+            s.Remove("a");
+            Assert.Null(s.Get("a"));
+            Assert.Throws<ArgumentNullException>(() => s.Add("d", null));
+            Assert.Throws<ArgumentOutOfRangeException>(() => s.ItemAt(3));
+            Assert.Null(StoreFactory.CreateBinarySortedKeyList("k", true, 4));
+        }
+    }
+
+    static class Seq
+    {
+        public static int[] OrderBy(this int[] a) { Array.Sort(a); return a; }
+    }
+}
