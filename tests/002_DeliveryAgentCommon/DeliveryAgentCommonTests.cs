@@ -57,9 +57,9 @@ namespace Tests.DeliveryAgentCommon
         public void NotifierWritesItsLogsAndRaisesItsEvent()
         {
             List<string> notes = new List<string>();
-            NotificationEventHandler n = (s, e) => notes.Add(e.Message);
-            Notifier.Notification += n;
             string mark = Guid.NewGuid().ToString("N");
+            NotificationEventHandler n = (s, e) => { if (e.Message.Contains(mark)) lock (notes) notes.Add(e.Message); };
+            Notifier.Notification += n;
             OMSElementID id = OMSElementID.GetID();
             string elementLog = Environment.CurrentDirectory + "\\logs\\" + mark + "_Logs_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
             try
@@ -87,13 +87,16 @@ namespace Tests.DeliveryAgentCommon
         [Fact]
         public void ExceptionMgrPublishesToItsHandler()
         {
+            // There is no way to unregister: the handler only listens while the test runs.
             List<Exception> errors = new List<Exception>();
-            ExceptionMgr.ErrorOccuredHandler h = errors.Add;
-            ExceptionMgr.RegisterErrorHandler(h);
+            bool listening = true;
+            ExceptionMgr.RegisterErrorHandler(e => { if (listening) lock (errors) errors.Add(e); });
             Exception ex = new Exception("outer", new InvalidOperationException("inner"));
             ExceptionMgr.Publish("source", ex);
             ExceptionMgr.Publish(GetType(), ex);
             ExceptionMgr.Publish("text only");
+            listening = false;
+            errors.RemoveAll(e => e != ex && e.Message != "text only");
             Assert.Equal(3, errors.Count);
             Assert.Same(ex, errors[1]);
             Assert.Equal("text only", errors[2].Message);

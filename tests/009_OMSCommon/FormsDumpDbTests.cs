@@ -20,13 +20,13 @@ namespace Tests.OmsCommon
         public void PublishAndDumpErrorShowsTheDumpDialog()
         {
             List<Exception> errors = new List<Exception>();
-            ExceptionMgr.ErrorOccuredHandler h = errors.Add;
+            Exception ex = new Exception("outer", new Exception("inner cause"));
+            ExceptionMgr.ErrorOccuredHandler h = e => { if (e == ex) lock (errors) errors.Add(e); };
             ExceptionMgr.RegisterErrorHandler(h);
             string shown = null;
             try
             {
                 var closer = FormCloser.Start<frmDumpError>(f => shown = FormCloser.Find<TextBox>(f).Text, DialogResult.Cancel);
-                Exception ex = new Exception("outer", new Exception("inner cause"));
                 ExceptionMgr.PublishAndDumpError("order failed", ex);
                 Assert.True(closer.Join(20000));
             }

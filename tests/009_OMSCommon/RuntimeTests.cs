@@ -121,15 +121,15 @@ namespace Tests.OmsCommon
         {
             List<string> notes = new List<string>();
             List<Exception> errors = new List<Exception>();
-            NotificationEventHandler n = (s, e) => notes.Add(e.Message);
-            ExceptionMgr.ErrorOccuredHandler h = errors.Add;
+            Exception ex = new Exception("boom", new Exception("inner"));
+            NotificationEventHandler n = (s, e) => { if (e.Message.Contains("hello") || e.Message.Contains("boom")) lock (notes) notes.Add(e.Message); };
+            ExceptionMgr.ErrorOccuredHandler h = e => { if (e == ex || e.Message == "unheard") lock (errors) errors.Add(e); };
             Notifier.Notification += n;
             ExceptionMgr.RegisterErrorHandler(h);
             try
             {
                 Notifier.Notify("hello");
                 Assert.EndsWith(" hello" + Environment.NewLine, notes[0]);
-                Exception ex = new Exception("boom", new Exception("inner"));
                 ExceptionMgr.Publish("src", ex);
                 ExceptionMgr.Publish(GetType(), ex);
                 ExceptionMgr.Publish(ex);
