@@ -122,6 +122,23 @@ namespace Tests.DeliveryAgentCommon
         }
 
         [Fact]
+        public void AutoQueueHoldsProducersPastItsThreshold()
+        {
+            AutoQueue q = new AutoQueue("da-threshold", true);
+            q.Threashold = 2;
+            ManualResetEvent gate = new ManualResetEvent(false);
+            List<object> got = new List<object>();
+            q.Enqueued += (s, d) => { gate.WaitOne(); lock (got) got.Add(d); };
+            q.Start();
+            Thread producer = new Thread(() => { for (int i = 0; i < 6; i++) q.Enqueue(i); });
+            producer.Start();
+            Assert.False(producer.Join(300));      // the backlog passed the threshold while the handler is stuck
+            gate.Set();
+            Assert.True(producer.Join(10000));
+            WaitFor(() => { lock (got) return got.Count == 6; });
+        }
+
+        [Fact]
         public void AppTraceWritesUpToItsLevel()
         {
             string dir = TempDir();

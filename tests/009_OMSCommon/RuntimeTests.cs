@@ -38,10 +38,14 @@ namespace Tests.OmsCommon
                 return new StreamReader(fs).ReadToEnd();
         }
 
-        [Fact]
-        public void AutoQueueDeliversInOrderOnItsThread()
+        [Theory]
+        [InlineData(false)] [InlineData(true)]
+        public void AutoQueueDeliversInOrderOnItsThread(bool withCounters)
         {
+            AutoQueueFactory.EnablePerformance = withCounters;
             AutoQueue q = AutoQueueFactory.GetNewAutoQueue("test");
+            AutoQueueFactory.EnablePerformance = false;
+            Assert.Equal(withCounters, q is AutoQueuewithPerformanceC);
             List<object> got = new List<object>();
             int thread = 0;
             q.Enqueued += (s, d) => { thread = Thread.CurrentThread.ManagedThreadId; lock (got) got.Add(d); };
