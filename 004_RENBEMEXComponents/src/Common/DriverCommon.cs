@@ -354,7 +354,8 @@ namespace RENBEMEX.Components.Common
     }
 
 
-    public enum FileType : short { BYTES = 0x01, TH_BYTES, TH_MSGS, TH_VARIANCE, ERRORS, BINARY };
+    public enum FileType : short { BYTES = 0x01, TH_BYTES, TH_MSGS, TH_VARIANCE, ERRORS, BINARY,
+        HEX = BYTES, ThrottleLog = TH_MSGS, VarianceLog = TH_VARIANCE, Application = ERRORS, Binary = BINARY };
     [Flags]
     public enum LogFileType : short
     {
