@@ -880,6 +880,7 @@ namespace RENBEMEX.Components.Common
 
             m_SocDriverToLogManagerQueueDrainer = new Thread(new ThreadStart(SocDriverToLogManagerQueueThread));
             m_SocDriverToLogManagerQueueDrainer.Name = "LogManager" + m_SocDriverToLogManagerQueueDrainer.ManagedThreadId.ToString();
+            m_SocDriverToLogManagerQueueDrainer.IsBackground = true;
             m_SocDriverToLogManagerQueueDrainer.Start();
         }
 
