@@ -10,6 +10,9 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            CustomDataSource();
+            Formatter();
+            Utilities();
             ComponentsSocketDriver();
             return 0;
         }

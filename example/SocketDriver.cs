@@ -29,12 +29,12 @@ namespace Example
             server.onReceive += m =>
             {
                 MessageWrapper request = (MessageWrapper)m;
-                Console.WriteLine("server got: " + Encoding.ASCII.GetString(request.message));
+                Console.WriteLine("SocketDriver: server got " + Encoding.ASCII.GetString(request.message));
                 server.Send(new MessageWrapper { hashCode = request.hashCode, message = Encoding.ASCII.GetBytes("pong") });
             };
             client.onReceive += m =>
             {
-                Console.WriteLine("client got: " + Encoding.ASCII.GetString(((MessageWrapper)m).message));
+                Console.WriteLine("SocketDriver: client got " + Encoding.ASCII.GetString(((MessageWrapper)m).message));
                 answered.Set();
             };
             server.Start();

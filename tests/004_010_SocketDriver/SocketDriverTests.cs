@@ -282,11 +282,11 @@ namespace Tests.Components
         }
 
         [Fact]
-        public void XceedCompressionIsRefusedAndReported()
+        public void LicensedCompressionIsRefusedAndReported()
         {
-            Action<ConnectionInfo> xceed = i => i.CompressionType = Constants.COMPRESSOR_XCEED;
-            Peer server = Server(xceed);
-            Peer client = Client(xceed);
+            Action<ConnectionInfo> licensed = i => i.CompressionType = Constants.COMPRESSOR_XCEED;
+            Peer server = Server(licensed);
+            Peer client = Client(licensed);
             int handle = server.NextConnection();
 
             client.Driver.Send(new MessageWrapper { message = B("refused") });
