@@ -12,6 +12,7 @@ using System.Threading;
 using RENBEMEX.Components.Common;
 using RENBEMEX.Components.Defines;
 using RENBEMEX.Components.Drivers;
+using RENBEMEX.Utilities;
 using Xunit;
 
 namespace Tests.Components
@@ -159,6 +160,46 @@ namespace Tests.Components
             {
                 Assert.Equal("up " + i, S(server.Next()));
                 Assert.Equal("down " + i, S(client.Next()));
+            }
+        }
+
+        [Fact]
+        public void FrameSplitOverTwoReadsIsReassembled()
+        {
+            Peer server = Server();
+            byte[] frame = new Defragmentor(Constants.COMPRESSOR_LZO, Constants.CONST_DRIVERTYPE_CLIENT).FragmentClientMessage(B("split in two"));
+            using (Socket raw = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                raw.Connect(IPAddress.Loopback, port);
+                raw.Send(frame, 0, 7, SocketFlags.None);
+                Thread.Sleep(200);
+                raw.Send(frame, 7, frame.Length - 7, SocketFlags.None);
+                Assert.Equal("split in two", S(server.Next()));
+            }
+        }
+
+        [Fact]
+        public void UnframedBytesAreReportedAndDisconnect()
+        {
+            TcpListener raw = new TcpListener(IPAddress.Loopback, port);
+            raw.Start();
+            try
+            {
+                Peer client = Client();
+                using (Socket peer = raw.AcceptSocket())
+                {
+                    peer.Send(B("not a frame"));
+                    ErrorObject error;
+                    Assert.True(client.Errors.TryTake(out error, Wait));
+                    Assert.Contains("Invalid Message Length", error.excp.Message);
+                    Assert.Equal(FlagDefine.LoggedOffEvent, client.Next().notifierCode);
+                    peer.ReceiveTimeout = Wait;
+                    Assert.Equal(0, peer.Receive(new byte[16]));
+                }
+            }
+            finally
+            {
+                raw.Stop();
             }
         }
 
