@@ -13,6 +13,7 @@ namespace Example
             CustomDataSource();
             Formatter();
             Utilities();
+            SFtpMessages();
             ComponentsSocketDriver();
             return 0;
         }
