@@ -360,9 +360,10 @@ namespace Tests.Components
             {
                 string file = Directory.GetFiles(DriverLogs.Dir, wanted[i]).Single();
                 Func<string> read = () => { using (var r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return r.ReadToEnd(); };
-                for (int t = 0; t < 50 && !(read().Length > 0 && read().Contains(wanted[i + 1])); t++) Thread.Sleep(100);
-                Assert.Contains(wanted[i + 1], read());
-                Assert.NotEqual(0, read().Length);
+                string text = read();
+                for (int t = 0; t < 50 && (text.Length == 0 || !text.Contains(wanted[i + 1])); t++) { Thread.Sleep(100); text = read(); }
+                Assert.Contains(wanted[i + 1], text);
+                Assert.NotEqual(0, text.Length);
             }
         }
     }
