@@ -11,6 +11,11 @@ namespace Example
         {
             OmsCommon();
             DeliveryAgentCommon();
+            CustomDataSource();
+            Formatter();
+            Utilities();
+            SFtpMessages();
+            ComponentsSocketDriver();
             return 0;
         }
     }
