@@ -41,7 +41,7 @@ int MiniDumpWriteDump(void *hProcess, int processId, void *hFile, int dumpType,
     posix_spawn_file_actions_addopen(&actions, 1, "/dev/null", O_WRONLY, 0);
     posix_spawn_file_actions_addopen(&actions, 2, "/dev/null", O_WRONLY, 0);
     if (posix_spawnp(&child, "gcore", &actions, NULL, argv, environ) == 0) {
-        /* The runtime may reap the child itself (ECHILD): the core file then tells whether it worked. */
+        /* Should the runtime reap the child itself (ECHILD), gcore has ended too: the core file tells how it went. */
         while (waitpid(child, NULL, 0) < 0 && errno == EINTR)
             ;
         core = open(path, O_RDONLY);
@@ -53,8 +53,8 @@ int MiniDumpWriteDump(void *hProcess, int processId, void *hFile, int dumpType,
                     continue;
                 }
                 for (ssize_t off = 0, w; ok && off < n; off += w > 0 ? w : 0)
-                    if ((w = write(fd, buf + off, n - off)) < 0)
-                        ok = errno == EINTR;
+                    if ((w = write(fd, buf + off, n - off)) <= 0)
+                        ok = w < 0 && errno == EINTR;
             }
             close(core);
         }
