@@ -10,12 +10,14 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            DeliveryAgentCommon();
             CustomDataSource();
             Formatter();
             Utilities();
             SFtpMessages();
             if( args.Length >= 4 )
                 SshClient( args );
+            ComponentsSocketDriver();
             return 0;
         }
     }
