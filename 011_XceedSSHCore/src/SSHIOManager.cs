@@ -182,6 +182,7 @@ namespace Xceed.SSH.Core
         if( !m_abortingReadThread )
         {
           m_readThreadException = ex;
+          OnEndOfStream();
         }
         else
         {
@@ -191,6 +192,7 @@ namespace Xceed.SSH.Core
       catch( Exception ex )
       {
         m_readThreadException = ex;
+        OnEndOfStream();
 
         string outputString = string.Format( "-->{0}: {1}\n{2}", ex.GetType().Name, ex.Message, ex.StackTrace );
         this.TraceWriterInternal.WriteLine( outputString );
