@@ -10,6 +10,7 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            SshProtocols();
             return 0;
         }
     }
