@@ -10,6 +10,12 @@ namespace Example
         public static int Main(string[] args)
         {
             OmsCommon();
+            DeliveryAgentCommon();
+            CustomDataSource();
+            Formatter();
+            Utilities();
+            SFtpMessages();
+            ComponentsSocketDriver();
             SshProtocols();
             return 0;
         }
