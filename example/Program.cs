@@ -18,6 +18,7 @@ namespace Example
             if( args.Length >= 4 )
                 SshClient( args );
             ComponentsSocketDriver();
+            SshProtocols();
             return 0;
         }
     }
