@@ -2,7 +2,5 @@ namespace Xceed.SSH.Core
 {
   public interface ISSHPacket
   {
-    int SequenceNumber { get; set; }
-    SSHPacketPayload OpaquePayload { get; }
   }
 }
