@@ -945,7 +945,8 @@ namespace Xceed.SSH.Core
       {
         this.AuthenticatedInternal = true;
       }
-      this.StateInternal = SSHConnectionManager.States.Connected;
+      if (this.StateInternal == SSHConnectionManager.States.Authenticating)
+        this.StateInternal = SSHConnectionManager.States.Connected;
     }
   }
 }

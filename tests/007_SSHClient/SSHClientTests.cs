@@ -288,6 +288,7 @@ namespace Tests.SSHClient
           Assert.True( disconnected.WaitOne( 10000 ), "no Disconnected event" );
           Assert.True( args.RemoteDisconnection );
           Assert.Equal( SSHDisconnectReason.ProtocolError, args.DisconnectReason );
+          Assert.False( client.Connected );
         }
         finally
         {
