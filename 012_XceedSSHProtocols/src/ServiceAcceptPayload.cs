@@ -1,36 +1,15 @@
-using System.IO;
-using System.Text;
-using Xceed.SSH.Core;
-
 namespace Xceed.SSH.Protocols
 {
   /// <summary>
-  /// SSH_MSG_SERVICE_ACCEPT: the service name (RFC 4253 10).
+  /// SSH_MSG_SERVICE_ACCEPT: the service name (RFC 4253 10), laid out as the request.
   /// </summary>
-  public class ServiceAcceptPayload : SSHPacketPayload
+  public class ServiceAcceptPayload : ServiceRequestPayload
   {
-    public const byte PacketID = ( byte )SSHPacketPayloadID.ServiceAccept;
-
-    public string ServiceName;
+    public new const byte PacketID = ( byte )SSHPacketPayloadID.ServiceAccept;
 
     public override byte ID
     {
       get { return PacketID; }
-    }
-
-    protected override int DoGetCurrentSize()
-    {
-      return SSHString.GetSize( this.ServiceName, Encoding.ASCII );
-    }
-
-    protected override void DoRead( Stream stream, ref int count )
-    {
-      this.ServiceName = SSHString.Read( stream, Encoding.ASCII, ref count );
-    }
-
-    protected override int DoWrite( Stream stream )
-    {
-      return SSHString.Write( this.ServiceName, Encoding.ASCII, stream );
     }
   }
 }
