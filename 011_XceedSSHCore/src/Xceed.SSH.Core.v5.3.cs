@@ -946,7 +946,9 @@ namespace Xceed.SSH.Core
         this.AuthenticatedInternal = true;
       }
       if (this.StateInternal == SSHConnectionManager.States.Authenticating)
+      {
         this.StateInternal = SSHConnectionManager.States.Connected;
+      }
     }
   }
 }
