@@ -9,9 +9,6 @@ namespace Xceed.SSH.Protocols
   {
     ISSHKeyExchangeAlgorithmFactory KeyExchangeAlgorithmFactory { get; }
     ISSHPublicKeyAlgorithmFactory PublicKeyAlgorithmFactory { get; }
-    ISSHEncryptionAlgorithmFactory EncryptionAlgorithmFactory { get; }
-    ISSHDataIntegrityAlgorithmFactory DataIntegrityAlgorithmFactory { get; }
-    ISSHCompressionAlgorithmFactory CompressionAlgorithmFactory { get; }
 
     SSHIdentificationString ClientSSHIdentificationString { get; }
     SSHIdentificationStringByteReader ServerSSHIdentificationString { get; }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Xceed.SSH.Protocols
 {
   public enum SSHConnectionProtocolChannelState
@@ -22,16 +20,11 @@ namespace Xceed.SSH.Protocols
 
     public SSHConnectionProtocolChannel( SSHConnectionProtocol connectionProtocol, int senderChannel, int recipientChannel, int windowSize, int maximumPacketSize )
     {
-      this.ConnectionProtocol = connectionProtocol;
       this.SenderChannel = senderChannel;
       this.RecipientChannel = recipientChannel;
       m_windowSize = ( uint )windowSize;
       this.MaximumPacketSize = maximumPacketSize;
     }
-
-    public event EventHandler ChannelClosed;
-
-    public SSHConnectionProtocol ConnectionProtocol { get; private set; }
 
     public int SenderChannel { get; private set; }
 
@@ -57,11 +50,6 @@ namespace Xceed.SSH.Protocols
     public virtual void OnChannelClosed()
     {
       this.State = SSHConnectionProtocolChannelState.Closed;
-
-      var handler = this.ChannelClosed;
-
-      if( handler != null )
-        handler( this, EventArgs.Empty );
     }
   }
 }

@@ -12,12 +12,7 @@ namespace Xceed.SSH.Protocols
     public SSHOpenChannelFailedException( string channelType, ChannelOpenFailurePayload failurePayload )
       : base( DefaultMessage, channelType, failurePayload.ReasonCode, failurePayload.Description )
     {
-      this.ChannelType = channelType;
-      this.FailurePayload = failurePayload;
     }
-
-    public string ChannelType { get; private set; }
-    public ChannelOpenFailurePayload FailurePayload { get; private set; }
   }
 
   /// <summary>
@@ -28,9 +23,6 @@ namespace Xceed.SSH.Protocols
     public SSHChannelRequestFailedException( ChannelFailurePayload failurePayload, string message )
       : base( message )
     {
-      this.FailurePayload = failurePayload;
     }
-
-    public ChannelFailurePayload FailurePayload { get; private set; }
   }
 }

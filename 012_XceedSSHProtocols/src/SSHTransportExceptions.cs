@@ -30,12 +30,7 @@ namespace Xceed.SSH.Protocols
     public UnsupportedSSHProtocolException( string protocolVersion, string supportedProtocolVersion )
       : base( DefaultMessage, protocolVersion, supportedProtocolVersion )
     {
-      this.ProtocolVersion = protocolVersion;
-      this.SupportedProtocolVersion = supportedProtocolVersion;
     }
-
-    public string ProtocolVersion { get; private set; }
-    public string SupportedProtocolVersion { get; private set; }
   }
 
   /// <summary>
@@ -58,12 +53,7 @@ namespace Xceed.SSH.Protocols
     public SSHKeyExchangeException( string topic, IEnumerable<string> clientAlgorithms, IEnumerable<string> serverAlgorithms )
       : base( DefaultMessage, topic, SSHException.ToString( clientAlgorithms ), SSHException.ToString( serverAlgorithms ) )
     {
-      this.ClientAlgorithms = new List<string>( clientAlgorithms );
-      this.ServerAlgorithms = new List<string>( serverAlgorithms );
     }
-
-    public List<string> ClientAlgorithms { get; private set; }
-    public List<string> ServerAlgorithms { get; private set; }
   }
 
   /// <summary>
@@ -76,12 +66,7 @@ namespace Xceed.SSH.Protocols
     public SSHInvalidSignatureException( ISSHPublicKeyAlgorithm publicKeyAlgorithm, byte[] hostKey )
       : base( DefaultMessage, SSHHostKeyUtils.GetHostKeyType( publicKeyAlgorithm ) )
     {
-      this.PublicKeyAlgorithm = publicKeyAlgorithm;
-      this.HostKey = hostKey;
     }
-
-    public ISSHPublicKeyAlgorithm PublicKeyAlgorithm { get; private set; }
-    public byte[] HostKey { get; private set; }
   }
 
   /// <summary>

@@ -85,9 +85,9 @@ namespace Xceed.SSH.Protocols
   }
 
   /// <summary>
-  /// A private key's secret fields, as mpints in the order of the properties.
+  /// A private key's secret fields, as big-endian bytes, filled in by the caller.
   /// </summary>
-  public abstract class SshPrivateKeyPayload : SshKeyPayloadBase
+  public abstract class SshPrivateKeyPayload
   {
   }
 
@@ -145,7 +145,7 @@ namespace Xceed.SSH.Protocols
   }
 
   /// <summary>
-  /// "ssh-rsa" private part: mpint d, mpint p, mpint q, mpint (q^-1 mod p).
+  /// "ssh-rsa" private part: d, p, q and q^-1 mod p.
   /// </summary>
   public class SshRsaPrivateKeyPayload : SshPrivateKeyPayload
   {
@@ -153,29 +153,6 @@ namespace Xceed.SSH.Protocols
     public byte[] P;
     public byte[] Q;
     public byte[] InverseQModP;
-
-    public override string FormatName
-    {
-      get { return SSHPublicKeyMethods.SshRsaPublicKeyAlgorithm; }
-    }
-
-    protected override int GetFieldsSize()
-    {
-      return GetMPIntsSize( this.PrivateExponent, this.P, this.Q, this.InverseQModP );
-    }
-
-    protected override void ReadFields( Stream stream, ref int count )
-    {
-      this.PrivateExponent = ReadMPInt( stream, ref count );
-      this.P = ReadMPInt( stream, ref count );
-      this.Q = ReadMPInt( stream, ref count );
-      this.InverseQModP = ReadMPInt( stream, ref count );
-    }
-
-    protected override int WriteFields( Stream stream )
-    {
-      return WriteMPInts( stream, this.PrivateExponent, this.P, this.Q, this.InverseQModP );
-    }
   }
 
   public class SshRsaSignaturePayload : SshSignaturePayload
@@ -221,31 +198,11 @@ namespace Xceed.SSH.Protocols
   }
 
   /// <summary>
-  /// "ssh-dss" private part: mpint x.
+  /// "ssh-dss" private part: x.
   /// </summary>
   public class SshDssPrivateKeyPayload : SshPrivateKeyPayload
   {
     public byte[] DssPrivateKey;
-
-    public override string FormatName
-    {
-      get { return SSHPublicKeyMethods.SshDssPublicKeyAlgorithm; }
-    }
-
-    protected override int GetFieldsSize()
-    {
-      return GetMPIntsSize( this.DssPrivateKey );
-    }
-
-    protected override void ReadFields( Stream stream, ref int count )
-    {
-      this.DssPrivateKey = ReadMPInt( stream, ref count );
-    }
-
-    protected override int WriteFields( Stream stream )
-    {
-      return WriteMPInts( stream, this.DssPrivateKey );
-    }
   }
 
   /// <summary>

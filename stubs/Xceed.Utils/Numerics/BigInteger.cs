@@ -79,10 +79,5 @@ namespace Xceed.Utils.Numerics
     {
       return new BigInteger( left.m_value - right.m_value );
     }
-
-    public override string ToString()
-    {
-      return m_value.ToString();
-    }
   }
 }
