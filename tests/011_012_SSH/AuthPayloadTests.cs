@@ -9,24 +9,15 @@ namespace Tests.SSH
 {
   public class AuthPayloadTests
   {
-    private static byte[] Write( SSHPacketPayload payload )
-    {
-      var stream = new MemoryStream();
-      int count = 0;
-      payload.Write( stream, ref count );
-      Assert.Equal( payload.GetCurrentSize(), ( int )stream.Length );
-      return stream.ToArray();
-    }
-
     private static T RoundTrip<T>( T payload ) where T : SSHPacketPayload, new()
     {
-      byte[] bytes = Write( payload );
+      byte[] bytes = SSHPayloadTests.Bytes( payload );
       Assert.Equal( payload.ID, bytes[ 0 ] );
       var read = new T();
       var stream = new MemoryStream( bytes );
       read.Read( stream );
       Assert.Equal( bytes.Length, stream.Position );
-      Assert.Equal( bytes, Write( read ) );
+      Assert.Equal( bytes, SSHPayloadTests.Bytes( read ) );
       return read;
     }
 
@@ -63,7 +54,7 @@ namespace Tests.SSH
       Assert.Equal( new[] { "publickey", "password" }, failure.AuthenticationsThatCanContinue );
       Assert.Empty( RoundTrip( new UserAuthenticationFailurePayload() ).AuthenticationsThatCanContinue );
 
-      Assert.Single( Write( RoundTrip( new UserAuthenticationSuccessPayload() ) ) );
+      Assert.Single( SSHPayloadTests.Bytes( RoundTrip( new UserAuthenticationSuccessPayload() ) ) );
 
       var banner = RoundTrip( new UserAuthenticationBannerPayload { Message = "Wélcome\r\n", LanguageTag = "en" } );
       Assert.Equal( "Wélcome\r\n", banner.Message );
@@ -96,7 +87,7 @@ namespace Tests.SSH
       Assert.Null( request.Signature );
 
       request.Signature = new byte[] { 3 };
-      byte[] sent = Write( request );
+      byte[] sent = SSHPayloadTests.Bytes( request );
       byte[] expected = new byte[] { 0, 0, 0, 3, 7, 7, 7 }.Concat( sent.Take( sent.Length - 5 ) ).ToArray();
       Assert.Equal( expected, signedData );
       Assert.Equal( 1, sent[ sent.Length - 5 - ( 4 + 2 ) - ( 4 + 7 ) - 1 ] );

@@ -17,7 +17,7 @@ namespace Tests.SSH
       return stream.ToArray();
     }
 
-    private static byte[] Bytes( SSHPacketPayload payload )
+    internal static byte[] Bytes( SSHPacketPayload payload )
     {
       var stream = new MemoryStream();
       int count = 0;
