@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 using Xceed.SSH.Core;
 
@@ -39,34 +38,29 @@ namespace Xceed.SSH.Protocols
 
     protected override int DoGetCurrentSize()
     {
-      return SSHString.GetSize( this.GetNameListString(), Encoding.ASCII ) + SSHBool.Size;
+      return SSHNameList.GetSize( this.AuthenticationsThatCanContinueInternal ) + SSHBool.Size;
     }
 
     protected override void DoRead( Stream stream, ref int count )
     {
-      string names = SSHString.Read( stream, Encoding.ASCII, ref count );
-
       this.AuthenticationsThatCanContinueInternal.Clear();
 
-      if( names.Length > 0 )
-        this.AuthenticationsThatCanContinueInternal.AddRange( names.Split( ',' ) );
+      foreach( string name in SSHNameList.Read( stream, ref count ) )
+      {
+        if( name.Length > 0 )
+          this.AuthenticationsThatCanContinueInternal.Add( name );
+      }
 
       this.PartialSuccessInternal = SSHBool.Read( stream, ref count );
     }
 
     protected override int DoWrite( Stream stream )
     {
-      int count = 0;
+      int count = SSHNameList.Write( stream, this.AuthenticationsThatCanContinueInternal );
 
-      SSHString.Write( this.GetNameListString(), Encoding.ASCII, stream, ref count );
       count += SSHBool.Write( this.PartialSuccessInternal, stream );
 
       return count;
-    }
-
-    private string GetNameListString()
-    {
-      return string.Join( ",", this.AuthenticationsThatCanContinueInternal );
     }
   }
 }
