@@ -62,12 +62,6 @@ namespace Xceed.SSH.Protocols
       get { return this.EchoesInternal; }
     }
 
-    public void SetPrompts( string[] prompts, bool[] echoes )
-    {
-      this.PromptsInternal = prompts;
-      this.EchoesInternal = echoes;
-    }
-
     protected override int DoGetCurrentSize()
     {
       int size = SSHString.GetSize( this.NameInternal, Encoding.UTF8 )

@@ -64,9 +64,21 @@ namespace Tests.SSH
       Assert.Equal( "ssh-rsa", ok.PublicKeyAlgorithmName );
       Assert.Equal( new byte[] { 9, 8 }, ok.PublicKey );
 
-      var info = new UserAuthenticationInfoRequestPayload { Name = "n", Instruction = "i", LanguageTag = "" };
-      info.SetPrompts( new[] { "Password: ", "Code: " }, new[] { false, true } );
-      info = RoundTrip( info );
+      // RFC 4256 3.2 as a server sends it: name, instruction, language tag, then each prompt with its echo flag.
+      var wire = new MemoryStream();
+      wire.WriteByte( UserAuthenticationInfoRequestPayload.PacketID );
+      SSHString.Write( "n", Encoding.UTF8, wire );
+      SSHString.Write( "i", Encoding.UTF8, wire );
+      SSHString.Write( "", Encoding.ASCII, wire );
+      SSHUInt32.Write( 2, wire );
+      SSHString.Write( "Password: ", Encoding.UTF8, wire );
+      SSHBool.Write( false, wire );
+      SSHString.Write( "Code: ", Encoding.UTF8, wire );
+      SSHBool.Write( true, wire );
+      var info = new UserAuthenticationInfoRequestPayload();
+      info.Read( new MemoryStream( wire.ToArray() ) );
+      Assert.Equal( wire.ToArray(), SSHPayloadTests.Bytes( info ) );
+      Assert.Equal( new[] { "n", "i" }, new[] { info.Name, info.Instruction } );
       Assert.Equal( 2, info.NumPrompts );
       Assert.Equal( new[] { "Password: ", "Code: " }, info.Prompts );
       Assert.Equal( new[] { false, true }, info.Echoes );
