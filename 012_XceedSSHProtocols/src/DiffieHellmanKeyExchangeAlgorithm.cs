@@ -135,11 +135,6 @@ namespace Xceed.SSH.Protocols
       : base( PrimeHex )
     {
     }
-
-    public override string ToString()
-    {
-      return SSHKeyExchangeMethods.DiffieHellmanGroup1SHA1;
-    }
   }
 
   /// <summary>
@@ -158,11 +153,6 @@ namespace Xceed.SSH.Protocols
     public DiffieHellmanGroup14Sha1KeyExchangeAlgorithm()
       : base( PrimeHex )
     {
-    }
-
-    public override string ToString()
-    {
-      return SSHKeyExchangeMethods.DiffieHellmanGroup14SHA1;
     }
   }
 }
