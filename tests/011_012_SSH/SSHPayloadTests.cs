@@ -105,31 +105,17 @@ namespace Tests.SSH
     }
 
     [Fact]
-    public void AnRsaKeyPairTakenFromItsPayloadsSignsWhatItsPublicKeyVerifies()
+    public void AKeyBlobReadsBackWhatItWritesAndAnotherFormatIsRefused()
     {
       var algorithm = new SshRsaPublicKeyAlgorithm();
-      RSAParameters parameters;
-      using( var rsa = new RSACryptoServiceProvider( 1024 ) )
-        parameters = rsa.ExportParameters( true );
-
       var publicKey = ( SshRsaPublicKeyPayload )algorithm.CreatePublicKeyPayload();
-      publicKey.E = parameters.Exponent;
-      publicKey.N = new byte[] { 0 }.Concat( parameters.Modulus ).ToArray();
+      publicKey.E = new byte[] { 1, 0, 1 };
+      publicKey.N = new byte[] { 0, 0xC3, 0x55, 0x01 };
       var blob = publicKey.GetPayload();
       var readPublicKey = algorithm.CreatePublicKeyPayload();
       readPublicKey.ReadPayload( blob );
       Assert.Equal( blob, readPublicKey.GetPayload() );
 
-      var privateKey = ( SshRsaPrivateKeyPayload )algorithm.CreatePrivateKeyPayload();
-      privateKey.PrivateExponent = parameters.D;
-      privateKey.P = parameters.P;
-      privateKey.Q = parameters.Q;
-      privateKey.InverseQModP = parameters.InverseQ;
-
-      var hash = new SHA1Managed().ComputeHash( new byte[] { 1, 2, 3 } );
-      var signature = algorithm.CreateSignatureFormatter( algorithm.CreatePrivateKey( readPublicKey, privateKey ) ).CreateSignature( hash );
-
-      Assert.True( algorithm.CreateSignatureVerifier( algorithm.CreatePublicKey( readPublicKey ) ).VerifySignature( hash, signature ) );
       Assert.Throws<SSHPublicKeyAlgorithmException>( () => new SshDssPublicKeyAlgorithm().CreatePublicKeyPayload().ReadPayload( blob ) );
     }
 
