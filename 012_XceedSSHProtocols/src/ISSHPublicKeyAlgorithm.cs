@@ -17,7 +17,6 @@ namespace Xceed.SSH.Protocols
     AsymmetricSignatureDeformatter CreateSignatureVerifier( AsymmetricAlgorithm key );
 
     SshPublicKeyPayload CreatePublicKeyPayload();
-    SshPrivateKeyPayload CreatePrivateKeyPayload();
     SshSignaturePayload CreateSignaturePayload();
   }
 }

@@ -16,7 +16,7 @@ namespace Xceed.SSH.Protocols
     byte[] PublicKey { get; }
 
     /// <summary>
-    /// The private part of the key, of the payload type the algorithm's CreatePrivateKeyPayload() gives.
+    /// The private part of the key, as the algorithm's own payload (SshRsaPrivateKeyPayload, SshDssPrivateKeyPayload).
     /// </summary>
     SshPrivateKeyPayload PrivateKey { get; }
   }
