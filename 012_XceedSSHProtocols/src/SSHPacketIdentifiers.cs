@@ -12,7 +12,6 @@ namespace Xceed.SSH.Protocols
     ChannelOpenFailure = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_OPEN_FAILURE,
     ChannelWindowAdjust = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_WINDOW_ADJUST,
     ChannelData = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_DATA,
-    ChannelExtendedData = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_EXTENDED_DATA,
     ChannelEof = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_EOF,
     ChannelClose = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_CLOSE,
     ChannelRequest = ( byte )SSHConstants.PacketID.SSH_MSG_CHANNEL_REQUEST,
