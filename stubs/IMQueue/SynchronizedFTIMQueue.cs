@@ -1,34 +1,23 @@
 // Stand-in for SynchronizedFTIMQueue<T> of the outside in-memory queue assembly
-// (RENBEMEX.ODINLite.MobileGateway.IMQueue), which can't be had: a typed, thread-safe queue.
-using System.Collections.Generic;
-
+// (RENBEMEX.ODINLite.MobileGateway.IMQueue), which can't be had: a typed FTIMQueue.
 namespace RENBEMEX.ODINLite.MobileGateway.IMQueue
 {
     public class SynchronizedFTIMQueue<T>
     {
-        private readonly Queue<T> m_items = new Queue<T>();
+        private readonly FTIMQueue m_items = new FTIMQueue();
 
         /// <summary>
         /// Raised on the enqueuing thread after an item is in the queue.
         /// </summary>
-        public event EnqueueEvent enqueueEvent;
-
-        public int Count
+        public event EnqueueEvent enqueueEvent
         {
-            get { lock (m_items) return m_items.Count; }
+            add { m_items.enqueueEvent += value; }
+            remove { m_items.enqueueEvent -= value; }
         }
 
         public void Enqueue(T item)
         {
-            lock (m_items)
-            {
-                m_items.Enqueue(item);
-            }
-            EnqueueEvent handler = enqueueEvent;
-            if (handler != null)
-            {
-                handler();
-            }
+            m_items.Enqueue(item);
         }
 
         /// <summary>
@@ -36,10 +25,8 @@ namespace RENBEMEX.ODINLite.MobileGateway.IMQueue
         /// </summary>
         public T Dequeue()
         {
-            lock (m_items)
-            {
-                return m_items.Count == 0 ? default(T) : m_items.Dequeue();
-            }
+            object item = m_items.Dequeue();
+            return item == null ? default(T) : (T)item;
         }
     }
 }
