@@ -91,11 +91,13 @@ namespace RENBEMEX.Components.Drivers
                 }
                 _defragmentor = new Defragmentor(_info.CompressionEnabled ? _info.CompressionType : COMPRESSOR_NONE, _info.DriverType);
                 m_Running = true;
-                StartThread(new ThreadStart(MainQueueThread), "SocketDriverMainQ");
+                // onReceive with each message and notice the handlers put in the main queue
+                StartThread(() => Drain(m_MainQEvent, _toMainDriverQ, RaiseReceive), "SocketDriverMainQ");
                 if (_isServerDriver)
                 {
-                    StartThread(new ThreadStart(DefragmenterThread), "SocketDriverDefrag");
-                    StartThread(new ThreadStart(SenderThread), "SocketDriverSender");
+                    // reassembly of the received bytes, and sending, of each notified server handler
+                    StartThread(() => Drain(m_DefragEvent, m_DfragmenterQueue, n => n.Handler.DoDefrag()), "SocketDriverDefrag");
+                    StartThread(() => Drain(m_SenderThreadEvent, m_SenderQueue, n => n.Handler.SendAsync()), "SocketDriverSender");
                     _listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     _listener.Bind(new IPEndPoint(IPAddress.Parse(_info.IPAddress), _info.Port));
                     _listener.Listen(Constants.CONST_SERVER_BACKLOG);
@@ -318,23 +320,19 @@ namespace RENBEMEX.Components.Drivers
         }
 
         /// <summary>
-        /// Raises onReceive with each message and notice the handlers put in the main queue.
+        /// Until Stop: at each signal, hands every item the queue holds to work, reporting what it throws.
         /// </summary>
-        private void MainQueueThread()
+        private void Drain<T>(WaitHandle signal, SynchronizedFTIMQueue<T> queue, Action<T> work) where T : class
         {
             while (m_Running)
             {
-                m_MainQEvent.WaitOne();
-                MessageWrapper message;
-                while (m_Running && (message = _toMainDriverQ.Dequeue()) != null)
+                signal.WaitOne();
+                T item;
+                while (m_Running && (item = queue.Dequeue()) != null)
                 {
                     try
                     {
-                        Receive receive = onReceive;
-                        if (receive != null)
-                        {
-                            receive(message);
-                        }
+                        work(item);
                     }
                     catch (Exception exception)
                     {
@@ -344,49 +342,12 @@ namespace RENBEMEX.Components.Drivers
             }
         }
 
-        /// <summary>
-        /// Reassembles the received bytes of each notified server handler.
-        /// </summary>
-        private void DefragmenterThread()
+        private void RaiseReceive(MessageWrapper message)
         {
-            while (m_Running)
+            Receive receive = onReceive;
+            if (receive != null)
             {
-                m_DefragEvent.WaitOne();
-                Notification notification;
-                while (m_Running && (notification = m_DfragmenterQueue.Dequeue()) != null)
-                {
-                    try
-                    {
-                        notification.Handler.DoDefrag();
-                    }
-                    catch (Exception exception)
-                    {
-                        ReportError(new ErrorObject(exception));
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Starts sending the queued messages of each notified server handler.
-        /// </summary>
-        private void SenderThread()
-        {
-            while (m_Running)
-            {
-                m_SenderThreadEvent.WaitOne();
-                Notification notification;
-                while (m_Running && (notification = m_SenderQueue.Dequeue()) != null)
-                {
-                    try
-                    {
-                        notification.Handler.SendAsync();
-                    }
-                    catch (Exception exception)
-                    {
-                        ReportError(new ErrorObject(exception));
-                    }
-                }
+                receive(message);
             }
         }
     }
