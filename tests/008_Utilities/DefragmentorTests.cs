@@ -46,29 +46,21 @@ namespace Tests.Utilities
         }
 
         [Theory]
-        [InlineData((short)0)]
-        [InlineData((short)1)]
-        [InlineData((short)3)]
-        public void ClientFramesComeBackAcrossSplitReads(short type)
+        [InlineData((short)0, false)]
+        [InlineData((short)1, false)]
+        [InlineData((short)3, false)]
+        [InlineData((short)0, true)]
+        [InlineData((short)1, true)]
+        [InlineData((short)3, true)]
+        public void FramesComeBackAcrossSplitReads(short type, bool server)
         {
             var d = new Defragmentor(type, 0);
-            byte[] a = d.FragmentClientMessage(B(First));
-            byte[] stream = Join(a, d.FragmentClientMessage(B(Second)));
+            Func<byte[], byte[]> fragment = server ? (Func<byte[], byte[]>)d.FragmentServerMessage : d.FragmentClientMessage;
+            byte[] a = fragment(B(First));
+            byte[] stream = Join(a, fragment(B(Second)));
 
-            Assert.Equal(new[] { First, Second }, ReadSplit(d.DefragClientMessage, stream, a.Length + 2));
-        }
-
-        [Theory]
-        [InlineData((short)0)]
-        [InlineData((short)1)]
-        [InlineData((short)3)]
-        public void ServerFramesComeBackAcrossSplitReads(short type)
-        {
-            var d = new Defragmentor(type, 0);
-            byte[] a = d.FragmentServerMessage(B(First));
-            byte[] stream = Join(a, d.FragmentServerMessage(B(Second)));
-
-            Assert.Equal(new[] { First, Second }, ReadSplit(d.DefragServerMessage, stream, a.Length + 3));
+            Defrag defrag = server ? (Defrag)d.DefragServerMessage : d.DefragClientMessage;
+            Assert.Equal(new[] { First, Second }, ReadSplit(defrag, stream, a.Length + 2));
         }
 
         [Fact]
