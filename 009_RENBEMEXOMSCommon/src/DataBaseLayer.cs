@@ -2,11 +2,8 @@ namespace RENBEMEX.OMS.Common
 {
     public abstract class DataBaseLayer<TParameter, TDataReader, TConnection, TTransaction, TDataAdapter, TCommand>
     {
-        protected string ConnectionString;
-
         protected DataBaseLayer(string ConnectionString)
         {
-            this.ConnectionString = ConnectionString;
         }
 
         public abstract bool RollBackTransaction(string SavePointName);

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using RENBEMEX.OMS.DeliveryAgent.Common;
 using RENBEMEX.OMS.Distributor.Common;
 using Xunit;
+using static Tests.OmsCommon.RuntimeTests;
 using TraceLevel = RENBEMEX.OMS.DeliveryAgent.Common.TraceLevel;
 
 namespace Tests.DeliveryAgentCommon
@@ -32,27 +33,6 @@ namespace Tests.DeliveryAgentCommon
 
     public class DeliveryAgentCommonTests
     {
-        static void WaitFor(Func<bool> done, int ms = 10000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < ms)
-                Thread.Sleep(10);
-            Assert.True(done(), "timed out");
-        }
-
-        static string ReadShared(string path)
-        {
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                return new StreamReader(fs).ReadToEnd();
-        }
-
-        static string TempDir()
-        {
-            string d = Path.Combine(Path.GetTempPath(), "dacommon-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(d);
-            return d;
-        }
-
         [Fact]
         public void NotifierWritesItsLogsAndRaisesItsEvent()
         {
@@ -255,16 +235,9 @@ namespace Tests.DeliveryAgentCommon
         public void CustomLockExcludesOtherThreads()
         {
             CustomLock l = new CustomLock();
-            bool other = true;
             using (l.Lock())
-            {
-                Thread t = new Thread(() => other = Monitor.TryEnter(l));
-                t.Start(); t.Join();
-            }
-            Assert.False(other);
-            Thread u = new Thread(() => other = Monitor.TryEnter(l));
-            u.Start(); u.Join();
-            Assert.True(other);
+                Assert.False(OtherThreadEnters(l));
+            Assert.True(OtherThreadEnters(l));
         }
 
         [Fact]

@@ -38,6 +38,14 @@ namespace Tests.OmsCommon
                 return new StreamReader(fs).ReadToEnd();
         }
 
+        internal static bool OtherThreadEnters(object monitor)
+        {
+            bool entered = false;
+            Thread t = new Thread(() => { entered = Monitor.TryEnter(monitor); if (entered) Monitor.Exit(monitor); });
+            t.Start(); t.Join();
+            return entered;
+        }
+
         [Theory]
         [InlineData(false)] [InlineData(true)]
         public void AutoQueueDeliversInOrderOnItsThread(bool withCounters)
@@ -211,13 +219,8 @@ namespace Tests.OmsCommon
         public void LocksExcludeOtherThreads()
         {
             CustomLock l = new CustomLock();
-            bool other = true;
             using (l.Lock())
-            {
-                Thread t = new Thread(() => other = Monitor.TryEnter(l));
-                t.Start(); t.Join();
-            }
-            Assert.False(other);
+                Assert.False(OtherThreadEnters(l));
 
             CustomRWLock rw = new CustomRWLock();
             rw.AcquireReaderLock();
