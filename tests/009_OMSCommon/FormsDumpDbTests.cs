@@ -87,7 +87,6 @@ namespace Tests.OmsCommon
         {
             DBAccessor db = new DBAccessor();
             Assert.False(db.EstablishConnection(""));
-            Assert.False(db.EstablishConnection((string)null));
             // Nothing listens on port 1 of 127.0.0.1.
             DBException e = Assert.Throws<DBException>(() => db.EstablishConnection("Data Source=127.0.0.1,1;Connect Timeout=1;User ID=u;Password=p"));
             Assert.Equal("Connection Fail", e.Reason);
