@@ -5,7 +5,7 @@ namespace Xceed.Utils.Paths
   public static class Path
   {
     public const char DirectorySeparatorChar = '\\';
-    public const char AltDirectorySeparatorChar = '/';
+    private const char AltDirectorySeparatorChar = '/';
 
     // The part after the last separator ("" when the path ends with one).
     public static string GetFileNameSimple( string path )

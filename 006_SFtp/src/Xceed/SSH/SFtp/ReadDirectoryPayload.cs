@@ -1,24 +1,13 @@
-using System.IO;
-using System.Text;
-
-using Xceed.SSH.Core;
-
 namespace Xceed.SSH.SFtp
 {
 	/// <summary>
 	/// This is an SFtp protocol packet type containing a request for an SFtp server to read the next entries of an open directory.
 	/// </summary>
-	public class ReadDirectoryPayload : SFtpPayload
+	public class ReadDirectoryPayload : SFtpHandlePayload
 	{
 		#region Constants
 
 		public const byte PacketType = 12; // SSH_FXP_READDIR
-
-		#endregion
-
-		#region Fields
-
-		public byte[] Handle;
 
 		#endregion
 
@@ -30,33 +19,6 @@ namespace Xceed.SSH.SFtp
 			{
 				return PacketType;
 			}
-		}
-
-		protected override int DoGetCurrentSize()
-		{
-			uint payloadSize = 0;
-
-			payloadSize += ( uint )base.DoGetCurrentSize();
-			payloadSize += ( uint )SSHString.GetSize( this.Handle );
-
-			return ( int )payloadSize;
-		}
-
-		protected override void DoRead( System.IO.Stream stream, ref int count )
-		{
-			base.DoRead( stream, ref count );
-
-			SSHString.Read( stream, out this.Handle, ref count );
-		}
-
-		protected override int DoWrite( System.IO.Stream stream )
-		{
-			uint payloadSize = 0;
-
-			payloadSize += ( uint )base.DoWrite( stream );
-			payloadSize += ( uint )SSHString.Write( this.Handle, stream );
-
-			return ( int )payloadSize;
 		}
 		#endregion
 	}

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 
 using Xceed.SSH.Core;
 
@@ -88,5 +89,89 @@ namespace Xceed.SSH.SFtp
 		protected virtual void OnVersionChanged()
 		{
 		}
+	}
+
+	/// <summary>
+	/// The base of the SFtp protocol packets whose data is a handle only.
+	/// </summary>
+	public abstract class SFtpHandlePayload : SFtpPayload
+	{
+		#region Fields
+
+		public byte[] Handle;
+
+		#endregion
+
+		#region Override of SFtpMessage
+
+		protected override int DoGetCurrentSize()
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoGetCurrentSize();
+			payloadSize += ( uint )SSHString.GetSize( this.Handle );
+
+			return ( int )payloadSize;
+		}
+
+		protected override void DoRead( System.IO.Stream stream, ref int count )
+		{
+			base.DoRead( stream, ref count );
+
+			SSHString.Read( stream, out this.Handle, ref count );
+		}
+
+		protected override int DoWrite( System.IO.Stream stream )
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoWrite( stream );
+			payloadSize += ( uint )SSHString.Write( this.Handle, stream );
+
+			return ( int )payloadSize;
+		}
+		#endregion
+	}
+
+	/// <summary>
+	/// The base of the SFtp protocol packets whose data is a path only.
+	/// </summary>
+	public abstract class SFtpPathPayload : SFtpPayload
+	{
+		#region Fields
+
+		public string Path;
+
+		#endregion
+
+		#region Override of SFtpMessage
+
+		protected override int DoGetCurrentSize()
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoGetCurrentSize();
+			payloadSize += ( uint )SSHString.GetSize( this.Path, Encoding.UTF8 );
+
+			return ( int )payloadSize;
+		}
+
+		protected override void DoRead( System.IO.Stream stream, ref int count )
+		{
+			base.DoRead( stream, ref count );
+
+			this.Path = SSHString.Read( stream, Encoding.UTF8, ref count );
+		}
+
+		protected override int DoWrite( System.IO.Stream stream )
+		{
+			uint payloadSize = 0;
+
+			payloadSize += ( uint )base.DoWrite( stream );
+			payloadSize += ( uint )SSHString.Write( this.Path, Encoding.UTF8, stream );
+
+			return ( int )payloadSize;
+		}
+		#endregion
 	}
 }
