@@ -76,7 +76,6 @@ namespace Xceed.FileSystem
     public void OnProcessingNewItem( FileSystemItem item, FileSystemItem destination, bool isFolder )
     {
       m_currentItem = item;
-      m_currentDestination = destination;
 
       if( this.IsOwnLevel && !isFolder )
         m_itemsProcessed++;
@@ -98,11 +97,6 @@ namespace Xceed.FileSystem
       get { return m_items; }
     }
 
-    internal FileSystemItem CurrentDestination
-    {
-      get { return m_currentDestination; }
-    }
-
     private bool IsOwnLevel
     {
       get { return m_events.SubOperationLevel == m_level; }
@@ -113,7 +107,6 @@ namespace Xceed.FileSystem
     private object m_userData;
     private int m_level;
     private FileSystemItem m_currentItem;
-    private FileSystemItem m_currentDestination;
     private List<KeyValuePair<FileSystemItem, FileSystemItem>> m_items = new List<KeyValuePair<FileSystemItem, FileSystemItem>>();
     private int m_itemsToProcess;
     private int m_itemsProcessed;

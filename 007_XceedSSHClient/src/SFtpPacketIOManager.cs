@@ -27,14 +27,6 @@ namespace Xceed.SSH.Client
       m_receiveBuffer = new MemoryStream();
     }
 
-    public SSHConnectionProtocolChannel Channel
-    {
-      get
-      {
-        return this.ChannelInternal;
-      }
-    }
-
     public void DoConnect( SSHConnectionProtocolChannel channel, SSHPacketIOManager channelPacketIOManager, Xceed.SSH.SFtp.SFtp sftp )
     {
       this.ChannelInternal = channel;
