@@ -56,26 +56,3 @@ namespace Xceed.SSH.Client
         }
     }
 }
-
-namespace Xceed.SSH.Client
-{
-    // The licence of this library: created only for a key the licence check accepts.
-    public class SSHClientLicense : XceedLicense
-    {
-        private const string ProductName = "SSHClient";
-        private const int Major = 5;
-        private const int Minor = 3;
-
-        private SSHClientLicense( string licenseKey )
-            : base( licenseKey, ProductName, Major, Minor )
-        {
-        }
-
-        public static SSHClientLicense CreateLicense( string licenseKey, Type type )
-        {
-            VerifyKey( licenseKey, ProductName, Major, Minor, type );
-
-            return new SSHClientLicense( licenseKey );
-        }
-    }
-}
