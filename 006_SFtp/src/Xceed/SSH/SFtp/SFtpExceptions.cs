@@ -48,11 +48,6 @@ namespace Xceed.SSH.SFtp
 			: base( "The SFtp server uses version {1} of the SFtp protocol; the client asked for version {0} and supports versions 3 and 6.",
 				clientVersion, serverVersion )
 		{
-			this.ClientVersion = clientVersion;
-			this.ServerVersion = serverVersion;
 		}
-
-		public readonly int ClientVersion;
-		public readonly int ServerVersion;
 	}
 }
