@@ -175,7 +175,7 @@ namespace RENBEMEX.OMS.Common
 				insertionPoint = ~foundIndex;
 				if ( insertionPoint < StoreItemList.Count )
 				{
-					if ( ( ( IComparable ) StoreItemList[ insertionPoint ] ).CompareTo( storeItem ) < 0 )
+					if ( Comparer.Compare( StoreItemList[ insertionPoint ], storeItem ) < 0 )
 						index = insertionPoint + 1;
 					else
 						index = insertionPoint;

@@ -147,7 +147,7 @@ namespace RENBEMEX.OMS.Common
 					insertionPoint = ~foundIndex;
 					if ( insertionPoint < StoreItemList.Count )
 					{
-						if ( ( ( IComparable ) StoreItemList[ insertionPoint ] ).CompareTo( storeItem ) < 0 )
+						if ( comparer.Compare( StoreItemList[ insertionPoint ], storeItem ) < 0 )
 							index = insertionPoint + 1;
 						else
 							index = insertionPoint;

@@ -23,7 +23,7 @@ namespace RENBEMEX.OMS.Common
 				continue;
 			}
 
-			if ( m_StoreItemList[ i ].Equals( storeItem ) )
+			if ( ( ( ItemKeyComparer ) m_StoreItemList[ i ] ).Equals( storeItem ) )
 			{
 				m_StoreItemList[ i ] = storeItem;
 				return;
@@ -42,7 +42,7 @@ namespace RENBEMEX.OMS.Common
 	{
 		for ( int i = 0; i < m_StoreItemList.Length; i++ )
 		{
-			if ( m_StoreItemList[ i ] != null && m_StoreItemList[ i ].Equals( key ) )
+			if ( m_StoreItemList[ i ] != null && ( ( ItemKeyComparer ) m_StoreItemList[ i ] ).Equals( key ) )
 			{
 				return m_StoreItemList[ i ];
 			}
@@ -55,7 +55,7 @@ namespace RENBEMEX.OMS.Common
 	{
 		for ( int i = 0; i < m_StoreItemList.Length; i++ )
 		{
-			if ( m_StoreItemList[ i ] != null && m_StoreItemList[ i ].Equals( key ) )
+			if ( m_StoreItemList[ i ] != null && ( ( ItemKeyComparer ) m_StoreItemList[ i ] ).Equals( key ) )
 			{
 				m_StoreItemList[ i ] = null;
 				return;

@@ -162,6 +162,10 @@ namespace RENBEMEX.OMS.Common
 				startPos = pos;
 				endPos = startPos;
 
+				// find the first item with the same key.
+				while ( startPos > 0 && ( ( IComparableItem ) StoreItemList[ startPos - 1 ] ).KeyEquals( key ) == 0 )
+					startPos--;
+
 				// find the last item with the same key.
 				for ( int i = pos + 1; i < StoreItemList.Count; i++ )
 				{
@@ -213,7 +217,7 @@ namespace RENBEMEX.OMS.Common
 		{
 			for ( int i = 0; i < this.m_StoreItemList.Count; i++ )
 			{
-				if ( ( ( IArrayItem ) m_StoreItemList[ i ] ).KeyEquals( key ) == 0 )
+				if ( ( ( IComparableItem ) m_StoreItemList[ i ] ).KeyEquals( key ) == 0 )
 				{
 					m_StoreItemList.RemoveAt( i );
 					return;

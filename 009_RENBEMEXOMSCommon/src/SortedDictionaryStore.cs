@@ -78,7 +78,7 @@ namespace RENBEMEX.OMS.Common
 
         public void Remove(object key)
         {
-            m_SortedDictionaryStore.Remove(key.ToString());
+            m_SortedDictionaryStore.Remove(key);
         }
 
 		public void Clear()

@@ -5,14 +5,28 @@ using Xunit;
 
 namespace Tests.OmsCommon
 {
-    // A store item keyed by a string, usable by every store (array, sorted and keyed ones).
-    public class Item : IArrayItem, IComparable, IComparableItem
+    // A store item keyed by a string, as the sorted key list takes it (not an IArrayItem).
+    public class KeyedItem : IComparable, IComparableItem
     {
         public string Key; public int Value;
-        public Item(string key, int value) { Key = key; Value = value; }
-        public int KeyEquals(object key) { return string.CompareOrdinal(Key, key is Item ? ((Item)key).Key : (string)key); }
+        public KeyedItem(string key, int value) { Key = key; Value = value; }
+        public int KeyEquals(object key) { return string.CompareOrdinal(Key, key is KeyedItem ? ((KeyedItem)key).Key : (string)key); }
         public int CompareTo(object o) { return KeyEquals(o); }
-        public int Compare(object x, object y) { return ((Item)x).KeyEquals(y); }
+        public int Compare(object x, object y) { return ((KeyedItem)x).KeyEquals(y); }
+    }
+
+    // The same item usable by every store (array, sorted and keyed ones).
+    public class Item : KeyedItem, IArrayItem
+    {
+        public Item(string key, int value) : base(key, value) { }
+    }
+
+    // A fixed store's item: equal to another of the same Id.
+    public class Slot : ItemKeyComparer
+    {
+        public int Id;
+        public Slot(int id) { Id = id; }
+        public bool Equals(ItemKeyComparer other) { return ((Slot)other).Id == Id; }
     }
 
     public class Reverse : IComparer
@@ -62,6 +76,24 @@ namespace Tests.OmsCommon
             Assert.Equal(1, s.Count());
             s.Clear();
             Assert.Equal(0, s.Count());
+        }
+
+        [Fact]
+        public void StoresMatchKeysAsTheirItemsDo()
+        {
+            var f = new FixedDictStore("f", typeof(Slot), 2);
+            Slot b = new Slot(1);
+            f.add(new Slot(1));
+            f.add(b);                     // an equal key replaces the item, so a second slot stays free
+            f.add(new Slot(2));
+            Assert.Same(b, f.Get(new Slot(1)));
+            f.Remove(new Slot(1));
+            Assert.Null(f.Get(new Slot(1)));
+
+            IStoreDict sorted = StoreFactory.CreateSortedDictionaryStore(typeof(Item));
+            sorted.Add(1, new Item("a", 1));
+            sorted.Remove(1);             // a key that is not a string
+            Assert.Equal(0, sorted.Count());
         }
 
         [Fact]
@@ -124,21 +156,30 @@ namespace Tests.OmsCommon
         }
 
         [Fact]
+        public void BinarySortedListKeepsItsComparersOrder()
+        {
+            ISortedList s = StoreFactory.CreateBinarySortedList("b", false, 8, typeof(string), new Reverse());
+            foreach (string i in new[] { "5", "3", "4", "1", "2" })
+                s.Add(i);
+            Assert.Equal(new object[] { "5", "4", "3", "2", "1" }, s.GetItemList());
+        }
+
+        [Fact]
         public void SortedKeyListFindsAllItemsOfAKey()
         {
             ISortedKeyList s = StoreFactory.CreateBinarySortedKeyList("k", false, 4);
-            Item b1 = new Item("b", 1), a = new Item("a", 2), c = new Item("c", 3), b2 = new Item("b", 4);
-            s.Add("b", b1); s.Add("a", a); s.Add("c", c); s.Add("b", b2);
-            Assert.Equal(new[] { "a", "b", "b", "c" }, Array.ConvertAll(s.GetItemList(), i => ((Item)i).Key));
+            KeyedItem b1 = new KeyedItem("b", 1), a = new KeyedItem("a", 2), c = new KeyedItem("c", 3), b2 = new KeyedItem("b", 4);
+            s.Add("b", b1); s.Add("a", a); s.Add("c", c); s.Add("b", b2); s.Add("b", new KeyedItem("b", 5));
+            Assert.Equal(new[] { "a", "b", "b", "b", "c" }, Array.ConvertAll(s.GetItemList(), i => ((KeyedItem)i).Key));
             Assert.Same(a, s.ItemAt(0));
-            Assert.Equal(2, s.GetAll("b").Length);
+            Assert.Equal(3, s.GetAll("b").Length);
             Assert.Empty(s.GetAll("x"));
             Assert.Same(c, s["c"]);
             Assert.False(s.Contains("x"));
             s.Remove("a");
             Assert.Null(s.Get("a"));
             Assert.Throws<ArgumentNullException>(() => s.Add("d", null));
-            Assert.Throws<ArgumentOutOfRangeException>(() => s.ItemAt(3));
+            Assert.Throws<ArgumentOutOfRangeException>(() => s.ItemAt(4));
             Assert.Null(StoreFactory.CreateBinarySortedKeyList("k", true, 4));
         }
     }
