@@ -111,6 +111,10 @@ namespace RENBEMEX.OMS.CustomDataSource
 
                 int remIndex = ItemListCopy.IndexOf(value);
                 ItemListCopy.RemoveAt(remIndex);                
+
+                // Hidden by the filter: removed, but nothing in view changed.
+                if (removeIndex < 0)
+                    return;
             }
 
             if (removeIndex >= 0)
@@ -124,6 +128,9 @@ namespace RENBEMEX.OMS.CustomDataSource
 
         public override void RemoveAt(int index)
         {
+            if (DataFilterInfo.DataFilter != null)
+                ItemListCopy.RemoveAt(ItemListCopy.IndexOf(ItemList[index]));
+
             ItemList.RemoveAt(index);
             ONListChange(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
         }
@@ -964,7 +971,11 @@ namespace RENBEMEX.OMS.CustomDataSource
                 if (ItemList.Contains(obj) == false)
                 {
                     // Add it
-                    int index = ItemList.Add(obj);
+                    int index;
+                    if (DataComparer == null)
+                        index = ItemList.Add(obj);
+                    else
+                        index = ItemList.Add(obj, DataComparer);
                     if (index >= 0)
                     {
                         ONListChange(new ListChangedEventArgs(ListChangedType.ItemAdded, index));

@@ -79,11 +79,16 @@ namespace Tests.CustomDataSource
 
             var view = Source(); // removing from a filtered view that is not sorted by the comparer
             var pear = (Product)view[0];
+            var leek = (Product)view[2];
             view.ApplyFilter("Category = {0}", "Fruit");
+            var viewEvents = Watch(view);
             view.Remove(pear);
             Assert.Equal("Apple,Apricot", Names(view));
+            view.Remove(leek);   // hidden by the filter: removed, no event
+            view.RemoveAt(1);
+            Assert.Equal(2, viewEvents.Count);
             view.RemoveFilter();
-            Assert.Equal(3, view.Count);
+            Assert.Equal("Apple", Names(view));
 
             var sorted = new ProductSource(Edit | DataSourceBehaviour.ISSorted, Items());
             Assert.Throws<Exception>(() => sorted.Insert(0, fig));
@@ -229,6 +234,12 @@ namespace Tests.CustomDataSource
             leek.Price = 0.5;
             ds.ItemUpdated(leek);
             Assert.Equal("Apricot,Pear", string.Join(",", ds.ToArray(true).Cast<Product>().OrderBy(p => p.Name).Select(p => p.Name)));
+
+            ds.ApplySort("Name", ListSortDirection.Ascending);
+            var apple = (Product)ds.Get("Id", 1);
+            apple.Price = 7.0;
+            ds.ItemUpdated(apple);   // shown again in its sorted place
+            Assert.Equal("Apple,Apricot,Pear", Names(ds));
         }
 
         class Clash
