@@ -47,8 +47,8 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void Publish(Exception error)
 		{
-			// Unlike the other overloads, this one does not call the registered handler.
 			Notifier.NotifyError(GetPublishString(error));
+			raiseDelegate(error);
 		}
 
 		public static string GetPublishString(Exception error)
@@ -249,6 +249,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			this.buttonOK.Text = "OK";
 
 			//buttonCancel
+			this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.buttonCancel.Location = new System.Drawing.Point(290, 41);
 			this.buttonCancel.Name = "buttonCancel";
 			this.buttonCancel.Size = new System.Drawing.Size(62, 24);

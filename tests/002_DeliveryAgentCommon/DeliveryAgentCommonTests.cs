@@ -74,12 +74,13 @@ namespace Tests.DeliveryAgentCommon
             Exception ex = new Exception("outer", new InvalidOperationException("inner"));
             ExceptionMgr.Publish("source", ex);
             ExceptionMgr.Publish(GetType(), ex);
+            ExceptionMgr.Publish(ex);
             ExceptionMgr.Publish("text only");
             listening = false;
             errors.RemoveAll(e => e != ex && e.Message != "text only");
-            Assert.Equal(3, errors.Count);
-            Assert.Same(ex, errors[1]);
-            Assert.Equal("text only", errors[2].Message);
+            Assert.Equal(4, errors.Count);
+            Assert.Same(ex, errors[2]);
+            Assert.Equal("text only", errors[3].Message);
             string text = ExceptionMgr.GetPublishString(ex);
             Assert.Contains("inner", text);
             Assert.EndsWith("No inner Exceptions", text);
@@ -298,13 +299,19 @@ namespace Tests.DeliveryAgentCommon
         }
 
         [Fact]
-        public void InputBoxReturnsTheEditedText()
+        public void InputBoxReturnsTheEditedTextOrCancels()
         {
             string input = "old";
             Thread closer = FormCloser.Start<InputBox>(f => FormCloser.Find<TextBox>(f).Text = "new", DialogResult.OK);
             Assert.Equal(DialogResult.OK, InputBox.ShowInputBox("Value?", "Title", ref input));
             Assert.True(closer.Join(20000));
             Assert.Equal("new", input);
+
+            DialogResult clicked = DialogResult.None;
+            closer = FormCloser.Start<InputBox>(f => { ((Button)f.Controls["buttonCancel"]).PerformClick(); clicked = f.DialogResult; }, DialogResult.Cancel);
+            Assert.Equal(DialogResult.Cancel, InputBox.ShowInputBox("Value?", "Title", ref input));
+            Assert.True(closer.Join(20000));
+            Assert.Equal(DialogResult.Cancel, clicked);
         }
     }
 }
