@@ -467,6 +467,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                         }
                         return total;
                     case PackingType.SINGLEPACKING:
+                    case PackingType.ONLYHEADER:
                         item = MemoryPool.GetMemory(destLen);
                         item.CopyMemory(DcompBuffer, start, destLen);
                         packetList.Add(item);

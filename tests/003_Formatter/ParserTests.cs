@@ -76,6 +76,15 @@ namespace Tests.Formatter
         }
 
         [Fact]
+        public void OnlyHeaderReadsOneMessagePerFrame()
+        {
+            byte[] stream = B("00010HELLO-ONLY00009SECOND-ON");
+            List<object> got = Read(NewParser(CompressionType.None, PackingType.ONLYHEADER), stream, 0, stream.Length);
+
+            Assert.Equal(new[] { "HELLO-ONLY", "SECOND-ON" }, got.ConvertAll(Text).ToArray());
+        }
+
+        [Fact]
         public void RecoveryParserReadsFramesWithBinaryLengthHeaders()
         {
             byte[] wire = Wire(NewParser(CompressionType.LZO, PackingType.MULTIPACKING), Messages);
