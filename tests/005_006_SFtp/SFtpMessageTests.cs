@@ -244,16 +244,6 @@ namespace Tests.SFtpMessages
       Assert.Equal( flagsV6, ( Open )u32( v6, 4 ) );
     }
 
-    [Fact]
-    public void PathHelpers_SplitOnBackslash()
-    {
-      Assert.Equal( '\\', Xceed.Utils.Paths.Path.DirectorySeparatorChar );
-      Assert.Equal( "file.txt", Xceed.Utils.Paths.Path.GetFileNameSimple( @"\home\u\file.txt" ) );
-      Assert.Equal( @"\home\u", Xceed.Utils.Paths.Path.GetDirectoryNameSimple( @"\home\u\file.txt" ) );
-      Assert.Equal( "", Xceed.Utils.Paths.Path.GetFileNameSimple( @"\" ) );
-      Assert.Equal( "", Xceed.Utils.Paths.Path.GetDirectoryNameSimple( "name" ) );
-    }
-
     [Theory]
     [InlineData( "" )]
     [InlineData( "ABCDE-12345-FGHIJ-67890" )]

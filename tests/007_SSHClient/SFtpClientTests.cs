@@ -61,6 +61,8 @@ namespace Tests.SSHClient
           Assert.Equal( data, copy.ToArray() );
 
           Assert.True( sftp.FileExists( folder + "\\data.bin" ) );
+          Assert.False( sftp.FileExists( folder + "\\sub" ) );          // an item of the other type
+          Assert.False( sftp.FolderExists( folder + "\\data.bin" ) );
           Assert.False( sftp.FileExists( folder + "\\missing.bin" ) );
           Assert.False( sftp.FolderExists( folder + "\\missing" ) );
 

@@ -234,7 +234,7 @@ namespace Xceed.SSH.SFtp
 				try
 				{
 					attributes = this.GetItemAttributes( path, SFtpConstants.ValidAttributeFlags.None );
-					exists = ( attributes != null );
+					exists = ( attributes != null && attributes.Type == desiredType );
 				}
 				catch( SFtpStatusResponseException )
 				{
