@@ -58,7 +58,7 @@ namespace RENBEMEX.OMS.Common
 
 		// the arraylist compare functions, since they all take IComparer
 		// we just create an instance here, and will use it wherever required
-		private SortedListComparer comparer = new SortedListComparer( );
+		private IComparer comparer = new SortedListComparer( );
 		private CustomRWLock rwlStore = new CustomRWLock( );
 
 		#region ISortedStore Members
@@ -277,6 +277,7 @@ namespace RENBEMEX.OMS.Common
 
 			try
 			{
+				this.comparer = comparer;
 				m_StoreItemList.Sort( comparer );
 			}
 			finally

@@ -162,6 +162,12 @@ namespace Tests.OmsCommon
             foreach (string i in new[] { "5", "3", "4", "1", "2" })
                 s.Add(i);
             Assert.Equal(new object[] { "5", "4", "3", "2", "1" }, s.GetItemList());
+            ISortedList t = StoreFactory.CreateBinarySortedList("t", true, typeof(string));
+            foreach (string i in new[] { "5", "1", "3" })
+                t.Add(i);
+            t.Sort(new Reverse());
+            t.Add("4"); t.Add("2");
+            Assert.Equal(new object[] { "5", "4", "3", "2", "1" }, t.GetItemList());
         }
 
         [Fact]
