@@ -245,7 +245,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             int	changeIndex = -1;
             if (DataFilterInfo.DataFilter == null)
             {
-                if (DataComparer == null || (this.Behaviour & DataSourceBehaviour.ISSorted) == DataSourceBehaviour.ISSorted)
+                if (DataComparer == null)
                     changeIndex = ItemList.Add(value);
                 else
                     changeIndex = ItemList.Add(value, DataComparer);
@@ -322,7 +322,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             int recordCount = ItemList.Count();
             for (int searchIndex=0; searchIndex<recordCount; searchIndex++)
             {
-                if (property.GetValue(ItemList[searchIndex]).Equals(key))
+                if (object.Equals(property.GetValue(ItemList[searchIndex]), key))
                     return searchIndex;
             }
 
@@ -343,7 +343,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             int totalCount = ItemList.Count();
             for (int posIndex=pos; posIndex<totalCount; posIndex++)
             {
-                if (property.GetValue(ItemList[posIndex]).ToString().StartsWith(partialKey))
+                if (Convert.ToString(property.GetValue(ItemList[posIndex])).StartsWith(partialKey))
                     return posIndex;
             }
 
@@ -1008,7 +1008,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             int listCount = outputList.Count();
             for (int index=0; index<listCount; index++)
             {
-                if (searchProperty.GetValue(outputList[index]).Equals(key))
+                if (object.Equals(searchProperty.GetValue(outputList[index]), key))
                     return outputList[index];
             }
 
@@ -1057,7 +1057,7 @@ namespace RENBEMEX.OMS.CustomDataSource
                 for (int searchCounter=0; searchCounter<listCount; searchCounter++)
                 {
                     keyValue = searchProperty.GetValue(searchList[searchCounter]);
-                    if (keyValue.Equals(key))
+                    if (object.Equals(keyValue, key))
                     {
                         itemIndex = searchCounter;
                         break;

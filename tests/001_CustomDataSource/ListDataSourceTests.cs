@@ -92,6 +92,7 @@ namespace Tests.CustomDataSource
 
             var sorted = new ProductSource(Edit | DataSourceBehaviour.ISSorted, Items());
             Assert.Throws<Exception>(() => sorted.Insert(0, fig));
+            Assert.Equal(0, sorted.Add(new Product(0, "Kiwi", 1.0, "Fruit"))); // added in the sorted order
         }
 
         [Fact]
@@ -151,6 +152,15 @@ namespace Tests.CustomDataSource
             Assert.Equal("Pear", ((Product)ds.Get("Id", 3)).Name); // Get sees the rows the filter hides
             Assert.Null(ds.Get("Id", 99));
             Assert.Null(ds.Get("NoSuchColumn", 3));
+
+            var blank = Source();
+            ((Product)blank[0]).Name = null; // a row whose name is not set yet, as AddNew leaves it
+            var events = Watch(blank);
+            Assert.Equal(2, blank.Find("Name", "Leek"));
+            Assert.Equal(3, blank.Find("Name", 0, "Apr"));
+            Assert.Same(blank[2], blank.Search("Name", "Leek"));
+            blank.HandleItemUpdate("Name", "Leek", true, true);
+            Assert.Equal(2, events.Single().NewIndex);
         }
 
         [Fact]
