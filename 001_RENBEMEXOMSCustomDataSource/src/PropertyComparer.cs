@@ -103,6 +103,9 @@ namespace RENBEMEX.OMS.CustomDataSource
 
         public int SetComparerProperty(System.Type type, string comparerProperty)
         {
+            if (type.GetProperty(comparerProperty) == null)
+                return PropertyComparer.INVALID_PROPERTYID;
+
             object[] attributes = type.GetProperty(comparerProperty).GetCustomAttributes(typeof(PropertyUsage), true);
 
             if (attributes.Length == 0)
