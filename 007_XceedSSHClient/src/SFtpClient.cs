@@ -102,6 +102,8 @@ namespace Xceed.SSH.Client
 		{
 			string result = ToSftpPath( fileSystemPath );
 			result = result.TrimEnd( '/' );
+			if( result.Length == 0 && !string.IsNullOrEmpty( fileSystemPath ) )
+				result = "/";
 
 			return result;
 		}
@@ -141,7 +143,7 @@ namespace Xceed.SSH.Client
 
 			if( sftpVersion <= 0 || sftpVersion > 6 )
 				sftpVersion = 6;
-			else
+			else if( sftpVersion < 6 )
 				sftpVersion = 3;
 
 			this.SftpInternal.Connect( sftpVersion, this.SFTPPacketIOManagerInternal, sendSequenceNumberGenerator );
@@ -510,6 +512,7 @@ namespace Xceed.SSH.Client
 		public override void Close()
 		{
 			this.SFtpClientInternal.CloseHandle( this.HandleInternal );
+			this.HandleInternal = null;
 			base.Close();
 		}
 

@@ -24,6 +24,7 @@ namespace Xceed.SSH.Client
     public override void Close()
     {
       this.SFtpClientInternal.CloseHandle( this.HandleInternal );
+      this.HandleInternal = null;
       base.Close();
     }
 

@@ -286,15 +286,17 @@ namespace Xceed.SSH.Client
     public static System.IO.FileAttributes ToFileSystemFileAttributes( Attrs attributes )
     {
       FileAttributes sysAttributes = (FileAttributes) 0;
+      SFtpConstants.FileAttributeBits sftpAttributes = (SFtpConstants.FileAttributeBits) 0;
 
+      // Without the attribute bits (as in version 3) only the type and the Normal default apply.
       if( ( attributes.ValidAttributeFlags &
-        SFtpConstants.ValidAttributeFlags.SSH_FILEXFER_ATTR_FILEATTRIBUTES ) == 0 )
-        return sysAttributes;
+        SFtpConstants.ValidAttributeFlags.SSH_FILEXFER_ATTR_FILEATTRIBUTES ) != 0 )
+      {
+        SFtpConstants.FileAttributeBits validAttributes = attributes.ValidFileAttributes.Value;
 
-      SFtpConstants.FileAttributeBits validAttributes = attributes.ValidFileAttributes.Value;
-
-      SFtpConstants.FileAttributeBits sftpAttributes = attributes.FileAttributes.Value;
-      sftpAttributes &= validAttributes;
+        sftpAttributes = attributes.FileAttributes.Value;
+        sftpAttributes &= validAttributes;
+      }
 
       if( ( sftpAttributes & SFtpConstants.FileAttributeBits.SSH_FILEXFER_ATTR_READONLY ) != 0 )
         sysAttributes |= FileAttributes.ReadOnly;

@@ -108,6 +108,57 @@ namespace Tests.SSHClient
     }
 
     [Fact]
+    public void VersionRootAndStreamsClosedThenDisposed()
+    {
+      SSHClientTests.Within( 60, () =>
+      {
+        var client = SSHClientTests.Connect( m_sshd.Port );
+        string file = null;
+        try
+        {
+          client.Authenticate( SshdFixture.User, SshdFixture.Password );
+          var sftp = new SFtpClient();
+          sftp.Connect( client );
+
+          // The default asks for version 6; sftp-server answers 3, which the client takes.
+          Assert.Equal( 6, sftp.SFtpClientProtocolVersion );
+          Assert.Equal( 3, sftp.SFtpServerProtocolVersion );
+
+          // The root folder lists "/", not the home folder; version 3 entries carry no attribute bits.
+          var root = sftp.ReadDirectory( "\\" ).SelectMany( n => n.FilenameAttributesPairs ).ToDictionary( p => p.Filename );
+          Assert.Contains( "etc", root.Keys );
+          Assert.Equal( FileAttributes.Directory, SFtpSession.ToFileSystemFileAttributes( root[ "etc" ].Attributes ) );
+
+          // Closing and then disposing a stream closes its handle once: sftp-server gives the freed
+          // handle to the next open, which must stay open.
+          Attrs attributes;
+          file = sftp.GetRealPath( ".", out attributes ) + "\\closed-" + Guid.NewGuid().ToString( "N" );
+          var writer = new SFtpWriteStream( sftp, sftp.OpenWrite( file, true, FileShare.None ) );
+          writer.Write( new byte[] { 1, 2, 3 }, 0, 3 );
+          writer.Close();
+          byte[] handle = sftp.OpenRead( file, FileShare.Read );
+          writer.Dispose();
+          Assert.Equal( 3, sftp.ReadFile( handle, 0, new byte[ 8 ], 0, 8 ) );
+          sftp.CloseHandle( handle );
+
+          var reader = new SFtpReadStream( sftp, sftp.OpenRead( file, FileShare.Read ) );
+          reader.Close();
+          handle = sftp.OpenRead( file, FileShare.Read );
+          reader.Dispose();
+          Assert.Equal( 3, sftp.ReadFile( handle, 0, new byte[ 8 ], 0, 8 ) );
+          sftp.CloseHandle( handle );
+          Assert.Equal( FileAttributes.Normal, SFtpSession.ToFileSystemFileAttributes( sftp.GetFileAttributes( file, SFtpSession.DefaultSFtpAttributes ) ) );
+        }
+        finally
+        {
+          SSHClientTests.Close( client );
+          if( file != null )
+            File.Delete( SFtpClient.ToSftpPath( file ) );
+        }
+      } );
+    }
+
+    [Fact]
     public void LicenceGateRefuses()
     {
       SSHClientTests.Within( 20, () =>
