@@ -81,7 +81,7 @@ namespace Xceed.SSH.Client
       m_session = session;
       m_parentFolder = "\\" + parentFolder.TrimStart( '\\' ).TrimEnd( '\\' );
       m_name = name;
-      m_fullName = m_parentFolder + "\\" + m_name;
+      m_fullName = m_parentFolder.TrimEnd( '\\' ) + "\\" + m_name;
 
       // init the info value based on the parameter.
       DoRefresh( info );

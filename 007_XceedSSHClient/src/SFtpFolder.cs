@@ -82,7 +82,7 @@ namespace Xceed.SSH.Client
 			m_session = session;
 			m_name = name;
 			m_parentFolder = @"\" + parentFolder.TrimStart( new char[] { '\\' } ).TrimEnd( new char[] { '\\' } );
-			m_fullName = m_parentFolder + @"\" + m_name + @"\";
+			m_fullName = m_parentFolder.TrimEnd( new char[] { '\\' } ) + @"\" + m_name + @"\";
 
 			DoRefresh( info );
 		}
@@ -286,7 +286,7 @@ namespace Xceed.SSH.Client
 					m_session.SFtpClient.RenameItem( m_fullName, renamedFullName );
 
 					m_name = value;
-					m_fullName = renamedFullName;
+					m_fullName = renamedFullName + @"\";
 				}
 				catch( SSHException e )
 				{
