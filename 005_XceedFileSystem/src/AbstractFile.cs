@@ -339,6 +339,9 @@ namespace Xceed.FileSystem
               // Write the currently read bytes:
               writer.Write( readBuffer, 0, bytesRead );
             }
+
+            if( readCount > 0 )
+              session.OnBytesProcessed( readCount );
           }
           catch( IOException ioex )
           {

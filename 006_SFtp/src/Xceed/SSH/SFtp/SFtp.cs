@@ -419,8 +419,15 @@ namespace Xceed.SSH.SFtp
 		public NameResponsePayload[] ReadDirectory( string path )
 		{
 			byte[] handle = this.OpenDirectory( path );
-			NameResponsePayload[] items = this.ReadDirectory( handle );
-			this.CloseHandle( handle );
+			NameResponsePayload[] items;
+			try
+			{
+				items = this.ReadDirectory( handle );
+			}
+			finally
+			{
+				this.CloseHandle( handle );
+			}
 
 			return items;
 		}

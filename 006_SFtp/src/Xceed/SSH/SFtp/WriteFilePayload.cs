@@ -54,6 +54,7 @@ namespace Xceed.SSH.SFtp
 			SSHString.Read( stream, out this.Handle, ref count );
 			this.Offset = SSHUInt64.Read( stream, ref count );
 			SSHString.Read( stream, out this.Data, ref count );
+			this.DataCount = this.Data.Length;
 		}
 
 		protected override int DoWrite( System.IO.Stream stream )
