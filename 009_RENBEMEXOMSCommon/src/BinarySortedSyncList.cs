@@ -273,7 +273,7 @@ namespace RENBEMEX.OMS.Common
 			if ( comparer == null )
 				throw new ArgumentNullException( "comparer" );
 
-			rwlStore.AcquireReaderLock( );
+			rwlStore.AcquireWriterLock( );
 
 			try
 			{
@@ -282,7 +282,7 @@ namespace RENBEMEX.OMS.Common
 			}
 			finally
 			{
-				rwlStore.ReleaseReaderLock( );
+				rwlStore.ReleaseWriterLock( );
 			}
 		}
 

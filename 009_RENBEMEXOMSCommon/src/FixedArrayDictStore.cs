@@ -188,7 +188,7 @@ namespace RENBEMEX.OMS.Common
 	{
 		for ( int i = 0; i < m_StoreItemList.Length; i++ )
 		{
-			if ( ( ( IArrayItem ) m_StoreItemList[ i ] ).KeyEquals( key ) == 0 )
+			if ( m_StoreItemList[ i ] != null && ( ( IArrayItem ) m_StoreItemList[ i ] ).KeyEquals( key ) == 0 )
 			{
 				if ( m_StoreItemList.Length == 1 )
 				{

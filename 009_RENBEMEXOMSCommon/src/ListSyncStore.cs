@@ -572,14 +572,14 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="comparer">An IComparer object for doing sorting.</param>
 		public void Sort(IComparer comparer)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireWriterLock(-1);
 			try
 			{
 				StoreItemList.Sort(comparer);
 			}
 			finally
 			{
-				rwlStore.ReleaseReaderLock();
+				rwlStore.ReleaseWriterLock();
 			}
 		}
 		

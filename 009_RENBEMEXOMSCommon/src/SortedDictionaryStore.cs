@@ -62,7 +62,7 @@ namespace RENBEMEX.OMS.Common
 			{
 				if (index >= 0 && index < Count())
 				{
-					return m_SortedDictionaryStore[index.ToString()];
+					return new List<object>(m_SortedDictionaryStore.Values)[index];
 				}
 				else
 				{

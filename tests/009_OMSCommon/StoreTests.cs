@@ -97,6 +97,48 @@ namespace Tests.OmsCommon
         }
 
         [Fact]
+        public void FixedAndSortedStoresFindItemsByKeyAndPosition()
+        {
+            IStoreDict f = StoreFactory.CreateFixedArrayDictStore("f", false, 3, typeof(Item));
+            Item a = new Item("a", 1), b = new Item("b", 2);
+            f.Add("a", a); f.Add("b", b);         // each goes to the last free slot, so slot 0 stays empty
+            f.Remove("a");
+            Assert.Null(f.Get("a"));
+            Assert.Same(b, f.Get("b"));
+
+            IStoreDict s = StoreFactory.CreateSortedDictionaryStore(typeof(Item));
+            s.Add("b", b); s.Add("a", a);
+            var byPosition = s.GetType().GetProperty("Item", new[] { typeof(int) });
+            Assert.Same(a, byPosition.GetValue(s, new object[] { 0 }));
+            Assert.Same(b, byPosition.GetValue(s, new object[] { 1 }));
+        }
+
+        // On its first comparison, reads the list from another thread and notes whether that read got through.
+        class ReadDuringSort : IComparer
+        {
+            public Func<int> Read; public bool ReadGotThrough; bool started;
+            public int Compare(object x, object y)
+            {
+                if (!started) { started = true; var t = new System.Threading.Thread(() => Read()); t.Start(); ReadGotThrough = t.Join(500); }
+                return Comparer.Default.Compare(x, y);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)] [InlineData(true)]
+        public void SyncListSortKeepsReadersOut(bool sortedList)
+        {
+            IStoreList l = StoreFactory.CreateListStore("l", true, typeof(string));
+            ISortedList b = StoreFactory.CreateBinarySortedList("b", true, typeof(string));
+            foreach (string i in new[] { "3", "1", "2" }) { l.Add(i); b.Add(i); }
+            ReadDuringSort cmp = new ReadDuringSort();
+            cmp.Read = () => sortedList ? b.Count() : l.Count();
+            if (sortedList) b.Sort(cmp); else l.Sort(cmp);
+            Assert.False(cmp.ReadGotThrough);
+            Assert.Equal(new object[] { "1", "2", "3" }, sortedList ? b.GetItemList() : l.GetItemList());
+        }
+
+        [Fact]
         public void ArrayStoreTakesOnlyArrayItems()
         {
             IStoreDict s = StoreFactory.CreateArrayDictStore("a", false, 4);
