@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 
 namespace RENBEMEX.OMS.Common
 {
@@ -36,6 +37,8 @@ namespace RENBEMEX.OMS.Common
         String m_BaseFileName = String.Empty;
         String m_BaseFileExtension = String.Empty;
         bool m_CheckFileSizeLimit = false;
+        // Queued by Dispose behind the pending lines; the queue's thread closes the log when it comes to it.
+        ManualResetEvent m_Closed = new ManualResetEvent(false);
         public LazyWriter(String name, String ext,bool checkfilesizelimit)
         {
             string _fileName = name + "." + ext;
@@ -67,6 +70,13 @@ namespace RENBEMEX.OMS.Common
 
         private void Notify(Object sender, Object toWrite)
         {
+            if (toWrite == m_Closed)
+            {
+                TraceLogger.FlushLog();
+                TraceLogger.Dispose();
+                m_Closed.Set();
+                return;
+            }
             LogHolder log = (LogHolder)toWrite;
             if (m_CheckFileSizeLimit)
             {
@@ -97,8 +107,8 @@ namespace RENBEMEX.OMS.Common
         }
         public void Dispose()
         {
-            TraceLogger.FlushLog();
-            TraceLogger.Dispose();
+            LazyQueue.Enqueue(m_Closed);
+            m_Closed.WaitOne();
         }
     }
 }

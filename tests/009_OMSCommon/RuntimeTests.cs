@@ -122,7 +122,10 @@ namespace Tests.OmsCommon
                 w.Write("one");
                 w.Write(new LogHolder("two"));
                 WaitFor(() => ReadShared(name + ".log").Replace("\r", "") == "----------\none\ntwo\n");
-                w.Dispose();
+                string all = "----------\none\ntwo\n";
+                for (int i = 0; i < 2000; i++) { w.Write("line " + i); all += "line " + i + "\n"; }
+                w.Dispose();                            // the lines still queued are written first
+                Assert.Equal(all, ReadShared(name + ".log").Replace("\r", ""));
                 Assert.Throws<Exception>(() => new LazyWriter(Path.Combine(name + ".log", "x"), "log", false));   // its folder is a file
             }
             finally { Directory.Delete(dir, true); }
