@@ -193,7 +193,7 @@ namespace RENBEMEX.OMS.Common
             SqlDataReader reader;
             SqlCommand commandObject = new SqlCommand();
             commandObject.Connection = ConnectionObject;
-            commandObject.CommandType = CommandType.StoredProcedure;
+            commandObject.CommandType = CommandType.Text;
             commandObject.CommandText = sQuery;
             commandObject.CommandTimeout = CommandTimeOut;
             try
@@ -307,7 +307,7 @@ namespace RENBEMEX.OMS.Common
             try
             {
 				using(Lck.Lock())
-					m_DataAdapter.Update(myDataSet);
+					m_DataAdapter.Update(myDataSet, myDataSet.Tables.Contains(TableName) ? TableName : SqlDataAdapter.DefaultSourceTableName);
             }
             catch (Exception e)
             {
@@ -345,7 +345,8 @@ namespace RENBEMEX.OMS.Common
                 SqlBulkCopy objBulkCopy = new SqlBulkCopy(ConnectionObject);
                 objBulkCopy.DestinationTableName = dt.TableName;
                 objBulkCopy.BatchSize = dt.Rows.Count;
-                objBulkCopy.WriteToServer(dt);
+				using(Lck.Lock())
+					objBulkCopy.WriteToServer(dt);
                 objBulkCopy.Close();
 
                 dt.Rows.Clear();

@@ -435,7 +435,7 @@ namespace RENBEMEX.OMS.Common
 			   return;
 
 			// Add Base type node
-			if(t.BaseType != typeof( Object ))
+			if(t.BaseType != null && t.BaseType != typeof( Object ))
 			{
 				TreeNode childnode = parent.Nodes.Add("[BaseType]" + t.BaseType.Name);
 				childnode.ForeColor = System.Drawing.Color.Brown;
@@ -1049,6 +1049,8 @@ namespace RENBEMEX.OMS.Common
         private void comboBoxSavedPaths_SelectionChangeCommitted(object sender, System.EventArgs e)
 		{					
 			NameValuePair pair = (NameValuePair)comboBoxSavedPaths.SelectedItem;
+			if (pair == null)
+				return;
 			string Path =  pair.Value.ToString();
 			this.FindNodeFull(Path);		
 		}

@@ -47,7 +47,8 @@ namespace RENBEMEX.OMS.Common
             try
             {
                 dumpFile = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                MiniDumpWriteDump(Process.GetCurrentProcess().Handle,
+                using (dumpFile)
+                    bRetValue = MiniDumpWriteDump(Process.GetCurrentProcess().Handle,
                 Process.GetCurrentProcess().Id,
                 dumpFile.Handle,
                 ProcessDumpGenerator.MINIDUMP_TYPE.MiniDumpWithDataSegs |
@@ -59,7 +60,6 @@ namespace RENBEMEX.OMS.Common
                 ProcessDumpGenerator.MINIDUMP_TYPE.MiniDumpWithFullMemoryInfo |
                 ProcessDumpGenerator.MINIDUMP_TYPE.MiniDumpWithThreadInfo,
                  IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-                bRetValue = true;
             }
             catch (Exception e)
             {

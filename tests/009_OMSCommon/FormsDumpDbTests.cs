@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -52,6 +53,9 @@ namespace Tests.OmsCommon
                 using (ObjectRuntimeTracker tracker = new ObjectRuntimeTracker())
                 {
                     Assert.NotNull(tracker.Icon);
+                    TreeNode plain = new TreeNode();
+                    tracker.PopulateObject(new object(), plain);        // a plain object, as a lock field holds
+                    Assert.Empty(plain.Nodes);
                     tracker.Inspect(new Inspected());
                 }
                 Assert.True(closer.Join(20000));
@@ -72,12 +76,13 @@ namespace Tests.OmsCommon
             {
                 Assert.True(ProcessDumpGenerator.GenerateDumpFile(file));
                 byte[] head = new byte[4];
-                using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))   // closed by now
                 {
                     Assert.True(fs.Length > 1000000);
                     fs.Read(head, 0, 4);
                 }
                 Assert.Equal(new byte[] { 0x7f, (byte)'E', (byte)'L', (byte)'F' }, head);
+                Assert.False(ProcessDumpGenerator.GenerateDumpFile("/dev/full"));    // a write that fails for want of space
             }
             finally { File.Delete(file); }
         }
@@ -91,6 +96,15 @@ namespace Tests.OmsCommon
             DBException e = Assert.Throws<DBException>(() => db.EstablishConnection("Data Source=127.0.0.1,1;Connect Timeout=1;User ID=u;Password=p"));
             Assert.Equal("Connection Fail", e.Reason);
             Assert.Equal(db.GetLastError, e.Message);
+        }
+
+        [Fact]
+        public void DBAccessorUpdatesADataSetByItsTablesName()
+        {
+            // With no changed rows the adapter needs no connection.
+            DataSet named = new DataSet();
+            named.Tables.Add("Orders");
+            Assert.True(new DBAccessor().Update(named, "Orders"));
         }
     }
 }
