@@ -222,7 +222,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
             else if (MessagePackingType == PackingType.NOHEADER)
             {
                 Methods.PadLeft(srcLen, NoHeaderBuffer, 0);
-                Buffer.BlockCopy(src, 0, NoHeaderBuffer, _MinimumPacketSize, src.Length);
+                Buffer.BlockCopy(src, srcOffset, NoHeaderBuffer, _MinimumPacketSize, srcLen);
                 Compressor.Compress(NoHeaderBuffer, 0, srcLen + _MinimumPacketSize, dest, destOffset, out destLen);
             }
             else if (MessagePackingType == PackingType.ONLYHEADER)

@@ -104,9 +104,9 @@ namespace Tests.Formatter
         [InlineData(CompressionType.LZO)]
         public void NoHeaderParserUnpacksOneNoHeaderBlock(CompressionType c)
         {
-            byte[] message = B(Messages[0]), dest = new byte[8192];
+            byte[] message = B("<<" + Messages[0] + ">>"), dest = new byte[8192];
             int len;
-            NewParser(c, PackingType.NOHEADER).Fragment(message, 0, message.Length, dest, 0, out len);
+            NewParser(c, PackingType.NOHEADER).Fragment(message, 2, message.Length - 4, dest, 0, out len);
             var receiver = new NoHeaderParser(Pool, AbstractCompressor.GetCompressorInstance(c, 8192, 8192), 8192, 8192, PackingType.NOHEADER);
 
             Assert.Equal(Messages[0], Text(Assert.Single(Read(receiver, dest, 0, len))));
