@@ -52,6 +52,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
         readonly int ptrDCmpSrcFixedBufferLen;
 
         private IntPtr handle;
+        private bool disposed;
 
         public override void Compress(byte[] src, int srcOffset, int srcLen, byte[] dest, int destOffset, out int destLen)
         {
@@ -97,6 +98,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                     ex1.Data["dest"] = dest;
                     ex1.Data["destOffset"] = destOffset;
                     ex1.Data["destLen"] = destLen;
+                    XzFree(cmpsrc);
                     throw ex1;
                 }
                 Marshal.Copy(cmpsrc, dest, destOffset, destLen);
@@ -151,6 +153,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                     ex1.Data["dest"] = dest;
                     ex1.Data["destOffset"] = destOffset;
                     ex1.Data["destLen"] = destLen;
+                    XzFree(decmp);
                     throw ex1;
                 }
                 Marshal.Copy(decmp, dest, destOffset, destLen);
@@ -169,6 +172,9 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
 
         public override void Dispose()
         {
+            if (disposed)
+                return;
+            disposed = true;
             XzFree(ptrcmpSrcFixedBuffer);
             XzFree(ptrDCmpSrcFixedBuffer);
             GC.SuppressFinalize(this);

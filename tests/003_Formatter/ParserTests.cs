@@ -188,5 +188,13 @@ namespace Tests.Formatter
             Assert.Equal("Error While Performing Uncompression with Statuscode(1)", error.Exception.Message);
             xceed.Dispose();
         }
+
+        [Fact]
+        public void XceedCompressorDisposedTwiceFreesItsBuffersOnce()
+        {
+            AbstractCompressor xceed = AbstractCompressor.GetCompressorInstance(CompressionType.XCEED, 1024, 1024);
+            xceed.Dispose();
+            xceed.Dispose(); // a second free of the native buffers aborts the process
+        }
     }
 }
