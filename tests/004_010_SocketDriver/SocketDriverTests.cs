@@ -365,6 +365,10 @@ namespace Tests.Components
                 Assert.Contains(wanted[i + 1], text);
                 Assert.NotEqual(0, text.Length);
             }
+
+            // Dispose ends the writer thread; the next Start sets logging up again.
+            LogManager.Dispose();
+            Assert.True(writer.Join(Wait), "writer thread still running");
         }
     }
 }

@@ -902,7 +902,7 @@ namespace RENBEMEX.Components.Common
         private static void SocDriverToLogManagerQueueThread()
         {
             LogField logFieldObject = null;
-            while (true)
+            while (m_SocDriverToLogManagerQueueDrainer == Thread.CurrentThread)
             {
                 try
                 {
@@ -935,6 +935,7 @@ namespace RENBEMEX.Components.Common
             while (SocDriverToLogManagerQueue.Count > 0) { }
             
             m_SocDriverToLogManagerQueueDrainer = null;
+            m_mreSocDriverToLogManagerQueueDrainer.Set();
             m_mreSocDriverToLogManagerQueueDrainer = null;
             Instance = null;
             if (DriverMethods.SWErrors != null)
