@@ -229,9 +229,13 @@ namespace RENBEMEX.Components.Handlers
 
         private void OnOutQEnqueue()
         {
-            if (m_isSendingBytes)
+            lock (m_Lock)
             {
-                return;
+                if (m_isSendingBytes)
+                {
+                    return;
+                }
+                m_isSendingBytes = true;
             }
             this.BeginSend(this._socket);
         }
@@ -1002,6 +1006,7 @@ namespace RENBEMEX.Components.Handlers
                     {
                         DestroySocket(_socket);
                     }
+                    return;
                 }
             }
 
@@ -1018,14 +1023,15 @@ namespace RENBEMEX.Components.Handlers
             }
             else
             {
-                if (_outQ.Count > 0)
+                lock (m_Lock)
                 {
-                    BeginSend(_socket);
+                    if (_outQ.Count == 0)
+                    {
+                        m_isSendingBytes = false;
+                        return;
+                    }
                 }
-                else
-                {
-                    m_isSendingBytes = false;
-                }
+                BeginSend(_socket);
             }
         }
 
@@ -1144,7 +1150,7 @@ namespace RENBEMEX.Components.Handlers
                     if (sOrigMsg.Length > 0)
                     {
                         LogManager.Write(new LogField(new Exception(sOrigMsg), FileType.Application, this._hashCode, this._info.IPAddress + " : " + this._info.Port.ToString()));
-                        onError(new ErrorObject(new Exception(sOrigMsg)));
+                        if (onError != null) onError(new ErrorObject(new Exception(sOrigMsg)));
                         DestroySocket(this._socket, true);
                         return;
                     }
