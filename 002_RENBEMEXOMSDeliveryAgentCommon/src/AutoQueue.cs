@@ -162,6 +162,9 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
             m_InQDrainer.Name = Name + "(" + AppDomain.GetCurrentThreadId().ToString() + "->" + m_InQDrainer.ManagedThreadId + ")";
             
             // Thread.Start throws if it is called a second time, so Start may be called only once.
+            // The drainer never ends, so it runs in the background and does not keep the process
+            // alive (an AppTrace's queue stays after Dispose).
+            m_InQDrainer.IsBackground = true;
             m_InQDrainer.Start();
         }
 
@@ -180,6 +183,11 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
                     currentCount = Count;
 
                     m_InQueue.Enqueue(o);
+
+                    // Cleared again each time the backlog is past the threshold, so producers wait
+                    // for the drainer on every crossing, not only on the first.
+                    if (m_Threashold > 0 && currentCount > m_Threashold)
+                        m_ThreasholdCrossedEvent.Reset();
                 }
                 
                 if (m_Threashold > 0 && currentCount > m_Threashold)

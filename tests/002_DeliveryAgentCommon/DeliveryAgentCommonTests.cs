@@ -117,6 +117,12 @@ namespace Tests.DeliveryAgentCommon
             gate.Set();
             Assert.True(producer.Join(10000));
             WaitFor(() => { lock (got) return got.Count == 6; });
+            gate.Reset();                          // drained once: a second backlog holds producers again
+            producer = new Thread(() => { for (int i = 0; i < 6; i++) q.Enqueue(i); });
+            producer.Start();
+            Assert.False(producer.Join(300));
+            gate.Set();
+            Assert.True(producer.Join(10000));
         }
 
         [Fact]
