@@ -7,8 +7,8 @@ using System.IO;
 namespace RENBEMEX.OMS.DeliveryAgent.Common
 {
     /// <summary>
-    /// With TraceLevel.NONE no file or queue is created. WriteLine filters by level, but Write and
-    /// WriteOMSBcastLine enqueue unconditionally, so they need another level.
+    /// With TraceLevel.NONE no file or queue is created and every write is dropped. WriteLine
+    /// filters by level; Write and WriteOMSBcastLine write at any other level.
     /// </summary>
     public class AppTrace : IDisposable
     {
@@ -43,6 +43,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
         }
         public void Write(string message)
         {
+            if (LogQueue == null) return;
            lock (syncWrite)
             {
                 LogQueue.Enqueue(Methods.GetFormattedStringForLogging(message));
@@ -53,7 +54,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
         public void WriteLine(Common.TraceLevel traceLevel, string message)
         {
             // Messages above the configured level are dropped before formatting.
-            if (traceLevel > this.TraceLevel) return;
+            if (traceLevel > this.TraceLevel || LogQueue == null) return;
             lock (syncWrite)
             {
                 LogQueue.Enqueue(Methods.GetFormattedStringForLogging(message));
@@ -61,7 +62,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
         }
         public void WriteLine(Common.TraceLevel traceLevel, string message,DateTime dt)
         {
-            if (traceLevel > this.TraceLevel) return;
+            if (traceLevel > this.TraceLevel || LogQueue == null) return;
             lock (syncWrite)
             {
                 LogQueue.Enqueue(Methods.GetFormattedStringForLogging(message,dt));
@@ -70,6 +71,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
         public void WriteOMSBcastLine(string message)
         {
+            if (LogQueue == null) return;
             lock (syncWrite)
             {
                 // Month:day:year with a 12-hour clock, four fractional-second digits and AM/PM,

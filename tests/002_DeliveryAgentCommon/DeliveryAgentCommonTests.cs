@@ -140,7 +140,10 @@ namespace Tests.DeliveryAgentCommon
                 string text = ReadShared(file);
                 Assert.StartsWith("03-02-2021 04:05:06.0000|kept" + Environment.NewLine, text);
                 Assert.DoesNotContain("too detailed", text);
-                Assert.Null(Record.Exception(() => new AppTrace("no-folder.log", TraceLevel.NONE)));   // NONE opens nothing
+                AppTrace none = new AppTrace("no-folder.log", TraceLevel.NONE);   // NONE opens nothing and drops writes
+                none.Write("x");
+                none.WriteLine(TraceLevel.NONE, "x");
+                none.WriteOMSBcastLine("x");
             }
             finally
             {
