@@ -445,7 +445,8 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		public int CopyTCPData(ITCPData data)
 		{
 			// Length is taken from the source first, then the source writes its bytes at this
-			// item's Start.
+			// item's Start. As in CopyMemory, a source longer than Capacity is refused.
+			if (data.Length > m_Capacity) throw new IndexOutOfRangeException("data length exceeds capacity while copytcpdata in largememoryitem");
 			m_Length = data.Length;
 			data.CopyData(this.Data, this.m_Start);
 			return Length;
@@ -556,11 +557,11 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
             {
                 if (MemoryItems.IsEmpty)
                 {
-                    // Another thread may drain the queue between IsEmpty and TryDequeue, so the
-                    // dequeue is retried until it succeeds.
+                    // Another thread may drain the queue between IsEmpty and TryDequeue, so each
+                    // failed dequeue adds memory before it is retried.
                     AddMemory();
                 }
-                while (!MemoryItems.TryDequeue(out item)) ;
+                while (!MemoryItems.TryDequeue(out item)) AddMemory();
             }
             else
                 item = AddUnExpectedMemory(expectedSize);

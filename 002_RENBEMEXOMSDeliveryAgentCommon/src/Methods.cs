@@ -263,11 +263,11 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		public static int StructToBytes(object structure, ILargeMemoryItem item, int offset)
 		{
 			int nSize = Marshal.SizeOf(structure);
+			item.SetLength(offset + nSize);
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
 			Marshal.StructureToPtr(structure, structPtr, true);
 			Marshal.Copy(structPtr, item.Data, item.Start + offset, nSize);
 			Marshal.FreeCoTaskMem(structPtr);
-			item.SetLength(offset + nSize);
 			return nSize;
 		}
 

@@ -173,6 +173,12 @@ namespace Tests.DeliveryAgentCommon
             Assert.Equal(-7L, copy.ToInt64(4));
             ILargeMemoryItem big = pool.GetMemory(5000);                       // larger than an item: its own array
             Assert.Equal(5000, big.Capacity);
+            big.CopyMemory(new byte[2000], 0, 2000);
+            Assert.Throws<IndexOutOfRangeException>(() => item.CopyTCPData(big));    // copy holds the next slice
+            Header h = new Header { Code = 3, Length = 70000, Tag = new byte[4] };
+            Assert.Throws<IndexOutOfRangeException>(() => Methods.StructToBytes(h, item, 1020));
+            Assert.Equal(0x01020304, copy.ToInt32(0));
+            Assert.Equal(-7L, copy.ToInt64(4));
             item.Dispose(); copy.FreeMemory(); big.FreeMemory();
             Assert.Equal(0, item.Length);
             Assert.Contains("Item Size 1024, Pool count 2, Used count 4, Freed count 4", LargeMemoryPool.ToString());
