@@ -221,7 +221,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			int nSize = Marshal.SizeOf(structure);
 			StructByte = new byte[nSize];
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
-			Marshal.StructureToPtr(structure, structPtr, true);
+			Marshal.StructureToPtr(structure, structPtr, false);
 			Marshal.Copy(structPtr, StructByte, 0, nSize);
 			Marshal.FreeCoTaskMem(structPtr);
 			return StructByte;
@@ -236,7 +236,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			int nSize = Marshal.SizeOf(structure);
 			byte[] StructByte = new byte[nSize];
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
-			Marshal.StructureToPtr(structure, structPtr, true);
+			Marshal.StructureToPtr(structure, structPtr, false);
 			Marshal.Copy(structPtr, StructByte, 0, nSize);
 			Marshal.FreeCoTaskMem(structPtr);
 			return StructByte;
@@ -250,7 +250,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		{
 			int nSize = Marshal.SizeOf(structure);
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
-			Marshal.StructureToPtr(structure, structPtr, true);
+			Marshal.StructureToPtr(structure, structPtr, false);
 			Marshal.Copy(structPtr, buffer, offset, nSize);
 			Marshal.FreeCoTaskMem(structPtr);
 			return nSize;
@@ -265,7 +265,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			int nSize = Marshal.SizeOf(structure);
 			item.SetLength(offset + nSize);
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
-			Marshal.StructureToPtr(structure, structPtr, true);
+			Marshal.StructureToPtr(structure, structPtr, false);
 			Marshal.Copy(structPtr, item.Data, item.Start + offset, nSize);
 			Marshal.FreeCoTaskMem(structPtr);
 			return nSize;
@@ -286,9 +286,9 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			StructByte = new byte[nSize];
 
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
-			Marshal.StructureToPtr(structure, structPtr, true);
+			Marshal.StructureToPtr(structure, structPtr, false);
 			Marshal.Copy(structPtr, StructByte, 0, nSize);
-			Buffer.BlockCopy(StructByte, 0, tmpBuffer, 0, Length);
+			Buffer.BlockCopy(StructByte, 0, tmpBuffer, 0, Math.Min(nSize, Length));
 			Marshal.FreeCoTaskMem(structPtr);
 			StructByte = tmpBuffer;
 		}
@@ -305,6 +305,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		{
 			int nSize = Marshal.SizeOf(structType);
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
+			Marshal.Copy(new byte[nSize], 0, structPtr, nSize);
 			Marshal.Copy(byteArray, 0, structPtr, Math.Min(byteArray.Length, nSize));
 			object structResult = Marshal.PtrToStructure(structPtr, structType);
 			Marshal.FreeCoTaskMem(structPtr);
@@ -321,6 +322,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		{
 			int nSize = Marshal.SizeOf(structType);
 			IntPtr structPtr = Marshal.AllocCoTaskMem(nSize);
+			Marshal.Copy(new byte[nSize], 0, structPtr, nSize);
 			Marshal.Copy(byteArray, 0, structPtr, Math.Min(byteArray.Length, nSize));
 			Marshal.PtrToStructure(structPtr, obj);
 			Marshal.FreeCoTaskMem(structPtr);

@@ -226,6 +226,12 @@ namespace Tests.DeliveryAgentCommon
             byte[] shifted = new byte[12];
             Assert.Equal(10, Methods.StructToBytes(h, shifted, 2));
             Assert.Equal(3, ((Header)Methods.BytesToStruct(shifted, typeof(Header), 2)).Code);
+            Methods.StructToBytes(h, out shifted, 12);                         // padded with zeros
+            Assert.Equal(new byte[] { 3, 0, 0x70, 0x11, 1, 0, 1, 2, 3, 4, 0, 0 }, shifted);
+            back = (Header)Methods.BytesToStruct(new byte[] { 5, 0 }, typeof(Header));   // the rest reads as zeros
+            Assert.Equal(5, back.Code);
+            Assert.Equal(0, back.Length);
+            Assert.Equal(new byte[4], back.Tag);
 
             DateTime t = new DateTime(2020, 5, 6, 7, 8, 9);
             int secs = Methods.GetTimeInSeconds(t);
