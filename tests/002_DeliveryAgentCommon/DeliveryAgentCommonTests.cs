@@ -303,6 +303,7 @@ namespace Tests.DeliveryAgentCommon
             {
                 ping.Start();
                 long header = new FileInfo(file).Length;
+                ping.Add(2, "255.255.255.255");     // the send fails: the other host is still pinged
                 ping.Add(1, "127.0.0.1");
                 WaitFor(() => new FileInfo(file).Length > header);
                 ping.Stop();

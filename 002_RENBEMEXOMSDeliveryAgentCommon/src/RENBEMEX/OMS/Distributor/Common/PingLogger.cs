@@ -96,8 +96,20 @@ namespace RENBEMEX.OMS.Distributor.Common
 					{
 						writeData = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss.fff:") + hostInfo.ToString();
 						data = Encoding.ASCII.GetBytes(writeData);
-						replayData = ping.Send(hostInfo.IPAddress, this.TimeOut , data);
-						writeLog(hostInfo, writeData, replayData);
+						// A host whose ping fails is reported and the other hosts are still pinged.
+						try
+						{
+							replayData = ping.Send(hostInfo.IPAddress, this.TimeOut , data);
+							writeLog(hostInfo, writeData, replayData);
+						}
+						catch(PingException exp)
+						{
+							ExceptionMgr.Publish(exp);
+						}
+						catch(System.Net.Sockets.SocketException exp)
+						{
+							ExceptionMgr.Publish(exp);
+						}
 					}
 					Thread.Sleep(Ping_Interval);
 				}
