@@ -89,7 +89,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
                 {
                     using (Lck.Lock())
                     {
-                        countAppPerformanceCounter.DataValue = Value;
+                        countAppPerformanceCounter.DataValue = Interlocked.Read(ref Value);
                     }
                 }
 

@@ -142,8 +142,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 	{
 		public static OMSElementID GetID()
 		{
-			Interlocked.Increment(ref ElementCounter);
-			return new OMSElementID(ElementCounter);
+			return new OMSElementID(Interlocked.Increment(ref ElementCounter));
 		}
 
 		#region Members
