@@ -55,6 +55,11 @@ namespace Xceed.SSH.Core
       }
     }
 
+    public override void Write( char value )
+    {
+      this.Write( value.ToString() );
+    }
+
     public override void WriteLine( string value )
     {
       if( this.OuterTextWriterInternal != null )

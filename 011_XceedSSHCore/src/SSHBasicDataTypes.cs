@@ -39,7 +39,11 @@ namespace Xceed.SSH.Core
     public static int Read( Stream stream, byte[] data, int dataOffset, int dataCount )
     {
       int count = dataCount;
-      int bytesRead = stream.Read( data, dataOffset, count );
+      int bytesRead = 0;
+      int read;
+
+      while( ( bytesRead < count ) && ( ( read = stream.Read( data, dataOffset + bytesRead, count - bytesRead ) ) > 0 ) )
+        bytesRead += read;
 
       if( bytesRead < count )
         throw new EndOfStreamException();
@@ -348,7 +352,7 @@ namespace Xceed.SSH.Core
           return dataLength;
         };
 
-        SSHString.ReadData( stream, length, data, 0, dataLength, handler );
+        SSHString.ReadData( stream, length, data, dataOffset, dataLength, handler );
       }
       else
         throw new InvalidLengthException( maxLength, ( int )length );
@@ -374,7 +378,7 @@ namespace Xceed.SSH.Core
     {
       uint length = 0;
 
-      length += (uint) SSHUInt32.Read( stream );
+      length += (uint) SSHUInt32.Read( stream, ref count );
 
       if( length > int.MaxValue )
         throw new NotSupportedException( "Reading SSHString values larger than int.MaxValue is not supported yet.");
@@ -436,7 +440,7 @@ namespace Xceed.SSH.Core
       var decoder = encoding.GetDecoder();
       var builder = new StringBuilder();
 
-      length = ( uint )SSHUInt32.Read( stream );
+      length = ( uint )SSHUInt32.Read( stream, ref count );
       count += ( int )length;
 
       int charCount;

@@ -71,10 +71,10 @@ namespace Xceed.SSH.Core
         if( length > int.MaxValue )
           throw new NotSupportedException( "Reading SSHMPInt values larger than int.MaxValue is not supported yet." );
         data = new byte[ ( long )length ];
-        int readCount = stream.Read( data, 0, data.Length );
+        int readCount = SSHByte.Read( stream, data, 0, data.Length );
         if( readCount < ( long )length )
           throw new EndOfStreamException();
-        count += ( int )length;
+        count += SSHUInt32.Size + ( int )length;
       }
     }
 
@@ -156,7 +156,7 @@ namespace Xceed.SSH.Core
 
     public SSHMPInt( byte[] value )
     {
-      m_value = null;
+      m_value = value;
     }
 
     public byte[] Value

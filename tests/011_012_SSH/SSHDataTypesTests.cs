@@ -40,5 +40,33 @@ namespace Tests.SSH
       Assert.Equal( mpint, readMPInt );
       Assert.Equal( stream.Length, stream.Position );
     }
+
+    [Fact]
+    public void StreamReadsTakeDataInPiecesIntoTheGivenOffsetAndCountTheLengthPrefix()
+    {
+      var stream = new ChunkedStream();
+      var mpint = new byte[] { 0x00, 0x80, 0x01, 0x02, 0x03 };
+      int wrote = SSHString.Write( "names", Encoding.ASCII, stream ) + SSHString.Write( mpint, stream ) + SSHMPInt.Write( mpint, stream );
+      SSHString.Write( new byte[] { 7, 8, 9 }, stream );
+      stream.Write( mpint, 0, mpint.Length );
+      stream.Position = 0;
+
+      int count = 0;
+      byte[] bytes, readMPInt;
+      Assert.Equal( "names", SSHString.Read( stream, Encoding.ASCII, ref count ) );
+      SSHString.Read( stream, out bytes, ref count );
+      SSHMPInt.Read( stream, out readMPInt, false, ref count );
+      Assert.Equal( wrote, count );
+      Assert.Equal( mpint, bytes );
+      Assert.Equal( mpint, readMPInt );
+
+      var part = new byte[] { 1, 2, 0, 0, 0 };
+      Assert.Equal( 3, SSHString.Read( stream, 16, part, 2, 3 ) );
+      Assert.Equal( new byte[] { 1, 2, 7, 8, 9 }, part );
+
+      var raw = new byte[ 5 ];
+      Assert.Equal( 5, SSHByte.Read( stream, raw, 0, 5 ) );
+      Assert.Equal( mpint, raw );
+    }
   }
 }

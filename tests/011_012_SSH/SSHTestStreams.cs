@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Xceed.SSH.Core;
+using Xceed.SSH.Protocols;
 
 namespace Tests.SSH
 {
@@ -71,5 +72,35 @@ namespace Tests.SSH
     public int InputStreamBufferSize { get { return 8192; } set { } }
     public void DoConnect() { }
     public void DoDisconnect() { ( ( PipeStream )this.InputStream ).Fail(); }
+  }
+
+  // A memory stream that gives at most three bytes a read, as a network stream may.
+  internal class ChunkedStream : MemoryStream
+  {
+    public override int Read( byte[] buffer, int offset, int count )
+    {
+      return base.Read( buffer, offset, Math.Min( count, 3 ) );
+    }
+  }
+
+  // A compression that holds what is written until Flush, then writes each byte twice.
+  internal class DoublingCompression : ISSHCompressionAlgorithm
+  {
+    public void Dispose() { }
+    public void CreateCompressionContext() { }
+    public void ReleaseCompressionContext() { }
+    public Stream GetCompressionStream( Stream innerStream ) { return new DoublingStream( innerStream ); }
+
+    private class DoublingStream : MemoryStream
+    {
+      private readonly Stream m_inner;
+      public DoublingStream( Stream inner ) { m_inner = inner; }
+
+      public override void Flush()
+      {
+        foreach( byte b in this.ToArray() ) { m_inner.WriteByte( b ); m_inner.WriteByte( b ); }
+        this.SetLength( 0 );
+      }
+    }
   }
 }
