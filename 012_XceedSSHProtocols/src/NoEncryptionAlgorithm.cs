@@ -109,12 +109,15 @@ namespace Xceed.SSH.Protocols
 
     public int TransformBlock( byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset )
     {
+      Buffer.BlockCopy( inputBuffer, inputOffset, outputBuffer, outputOffset, inputCount );
       return inputCount;
     }
 
     public byte[] TransformFinalBlock( byte[] inputBuffer, int inputOffset, int inputCount )
     {
-      return inputBuffer;
+      byte[] outputBuffer = new byte[ inputCount ];
+      Buffer.BlockCopy( inputBuffer, inputOffset, outputBuffer, 0, inputCount );
+      return outputBuffer;
     }
   }
 }

@@ -555,7 +555,7 @@ namespace Xceed.SSH.Protocols
          var symetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
          var keyLength = symetricAlgorithm.KeySize;
 
-         var ivS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, iv, keyLength );
+         var ivS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, iv, encryptionAlgorithm.IVSize );
          var keyS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, encryptionKey, keyLength );
          encryptionAlgorithm.CurrentTransform = symetricAlgorithm.CreateEncryptor( keyS2C, ivS2C );
       }
@@ -598,7 +598,7 @@ namespace Xceed.SSH.Protocols
                   {
                      SSHMPInt.Write( sharedSecret, cryptoStream );
                      cryptoStream.Write( exchangeHash, 0, exchangeHash.Length );
-                     cryptoStream.Write( K_i, 0, K_i.Length );
+                     cryptoStream.Write( targetKey, 0, offset );
                   }
 
                   key = K_i = hashAlgorithm.Hash;
@@ -929,6 +929,8 @@ namespace Xceed.SSH.Protocols
 
                var written = 0;
                packetSender.WritePacket( enumerator, compressionStream, packet, ref written );
+               compressionStream.Flush();
+               written = ( int )( memoryStream.Position - PayloadOffset );
 
                byte cipherBlockSize = ( byte )EncryptionAlgorithmClientToServerInternal.CipherBlockSize;
 

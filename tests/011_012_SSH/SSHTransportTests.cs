@@ -85,6 +85,55 @@ namespace Tests.SSH
       var expected = k1.Concat( sha1( new[] { mpintK, h, k1 } ) ).Take( 32 ).ToArray();
       Assert.Equal( expected, transport.FitKey( rsa, k, h, k1, 256 ) );
       Assert.Equal( k1.Take( 16 ).ToArray(), transport.FitKey( rsa, k, h, k1, 128 ) );
+      // 60 bytes take a third hash: K3 = HASH( K || H || K1 || K2 ).
+      var k2 = sha1( new[] { mpintK, h, k1 } );
+      Assert.Equal( k1.Concat( k2 ).Concat( sha1( new[] { mpintK, h, k1, k2 } ) ).ToArray(), transport.FitKey( rsa, k, h, k1, 480 ) );
+
+      // UseNewKeys gives aes256-cbc its 32-byte key and an IV of its 16-byte block.
+      var aes256 = transport.EncryptionAlgorithmFactory.Create( "aes256-cbc" );
+      transport.UseNewKeys( k, h, rsa, aes256, null, null, keys[ 0 ], k1, null );
+      var zero = new byte[ 16 ];
+      var aes = new RijndaelManaged { Padding = PaddingMode.None }.CreateEncryptor( expected, keys[ 0 ].Take( 16 ).ToArray() );
+      Assert.Equal( aes.TransformFinalBlock( zero, 0, 16 ), aes256.CurrentTransform.TransformFinalBlock( zero, 0, 16 ) );
+    }
+
+    [Fact]
+    public void TheNoneCipherPassesDataUnchangedThroughACryptoStream()
+    {
+      var data = Enumerable.Range( 1, 13 ).Select( i => ( byte )i ).ToArray();
+      var output = new MemoryStream();
+
+      using( var crypto = new CryptoStream( output, new NoEncryptionAlgorithm(), CryptoStreamMode.Write ) )
+        crypto.Write( data, 0, data.Length );
+
+      Assert.Equal( data, output.ToArray() );
+    }
+
+    [Fact]
+    public void ACompressedPayloadIsSentWithTheLengthOfItsCompressedForm()
+    {
+      var input = new PipeStream();
+      var banner = Encoding.ASCII.GetBytes( "SSH-2.0-Peer\r\n" );
+      input.Write( banner, 0, banner.Length );
+      var output = new MemoryStream();
+      var sender = new SSHTransportLayerProtocol();
+      var manager = Connect( sender, input, output );
+      try
+      {
+        sender.UseNewKeysClientToServer( manager.PacketIOManager, new byte[ 1 ], new byte[ 20 ], new SshRsaPublicKeyAlgorithm(),
+          new NoEncryptionAlgorithm(), new NoDataIntegrityAlgorithm(), new DoublingCompression(), new byte[ 0 ], new byte[ 0 ], new byte[ 0 ] );
+        int start = ( int )output.Length;
+        manager.PacketIOManager.SendPayload( new IgnorePayload { Data = new byte[] { 1, 2, 3 } } );
+
+        var packet = output.ToArray().Skip( start ).ToArray();
+        int packetLength = SSHUInt32.Read( packet, 0 );
+        Assert.Equal( 4 + packetLength, packet.Length );
+        Assert.Equal( new byte[] { 2, 2, 0, 0, 0, 0, 0, 0, 3, 3, 1, 1, 2, 2, 3, 3 }, packet.Skip( 5 ).Take( packetLength - 1 - packet[ 4 ] ) );
+      }
+      finally
+      {
+        Close( sender, manager );
+      }
     }
 
     [Theory]
