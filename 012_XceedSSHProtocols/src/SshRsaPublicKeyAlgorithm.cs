@@ -97,6 +97,14 @@ namespace Xceed.SSH.Protocols
       bigInteger = new BigInteger( rsaPublicKeyPayload.N );
       rsaPrivateParams.Modulus = bigInteger.getBytes( false );
 
+      // ImportParameters wants D as long as the modulus and the CRT values as long as its half, so
+      // values that lost leading zero bytes are padded back.
+      int halfLength = ( rsaPrivateParams.Modulus.Length + 1 ) / 2;
+      rsaPrivateParams.D = PadLeft( rsaPrivateParams.D, rsaPrivateParams.Modulus.Length );
+      rsaPrivateParams.DP = PadLeft( rsaPrivateParams.DP, halfLength );
+      rsaPrivateParams.DQ = PadLeft( rsaPrivateParams.DQ, halfLength );
+      rsaPrivateParams.InverseQ = PadLeft( rsaPrivateParams.InverseQ, halfLength );
+
       rsaCryptoProvider.ImportParameters( rsaPrivateParams );
 
       return rsaCryptoProvider;
@@ -139,6 +147,16 @@ namespace Xceed.SSH.Protocols
     public override string ToString()
     {
       return "ssh-rsa";
+    }
+
+    private static byte[] PadLeft( byte[] value, int length )
+    {
+      if( value.Length >= length )
+        return value;
+
+      byte[] padded = new byte[ length ];
+      Buffer.BlockCopy( value, 0, padded, length - value.Length, value.Length );
+      return padded;
     }
   }
 }
