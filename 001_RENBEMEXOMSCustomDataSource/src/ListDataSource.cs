@@ -291,7 +291,7 @@ namespace RENBEMEX.OMS.CustomDataSource
 
         private void ApplySortCore(PropertyDescriptor property, ListSortDirection direction)
         {
-            if (DataComparer.SetComparerProperty(this.ItemType, property.Name) == -1)
+            if (DataComparer.SetComparerProperty(this.ItemType, property.Name) == PropertyComparer.INVALID_PROPERTYID)
                 throw new ArgumentException("Invalid Sort property while ApplySort", "property");
 
             DataComparer.SortDirection = direction;

@@ -47,7 +47,7 @@ namespace RENBEMEX.OMS.CustomDataSource
             PropertyDescriptorCollection output;
 
             #region "Get Pd"
-            Dictionary<int, PropertyDescriptor> sortedList = new Dictionary<int, PropertyDescriptor>();
+            Dictionary<int, PropertyDescriptor> byIndex = new Dictionary<int, PropertyDescriptor>();
 
             foreach (PropertyDescriptor pd in TypeDescriptor.GetProperties(type))
             {
@@ -58,7 +58,7 @@ namespace RENBEMEX.OMS.CustomDataSource
                     {
                         try
                         {
-                            sortedList.Add(attr.Index, pd);
+                            byIndex.Add(attr.Index, pd);
                         }
                         catch (Exception ex)
                         {
@@ -69,18 +69,18 @@ namespace RENBEMEX.OMS.CustomDataSource
             }
             #endregion
 
-            var ordered = from entry in sortedList
+            var ordered = from entry in byIndex
                           orderby entry.Key ascending
                           select entry.Value;
 
 
-            var sortedList2 = new List<PropertyDescriptor>();
+            var shownList = new List<PropertyDescriptor>();
             foreach (var pd in ordered)
             {
-                sortedList2.Add(pd);
+                shownList.Add(pd);
             }
 
-            output = new PropertyDescriptorCollection(sortedList2.ToArray());
+            output = new PropertyDescriptorCollection(shownList.ToArray());
 
             return output;
         }
@@ -94,10 +94,8 @@ namespace RENBEMEX.OMS.CustomDataSource
             {
                 #region "Get Pd"
                 SortedList<int, PropertyDescriptor> sortedList = new SortedList<int, PropertyDescriptor>();
-                PropertyDescriptor pd;
-                foreach (PropertyDescriptor pd_loopVariable in TypeDescriptor.GetProperties(type))
+                foreach (PropertyDescriptor pd in TypeDescriptor.GetProperties(type))
                 {
-                    pd = pd_loopVariable;
                     if (pd.Attributes.Count > 0)
                     {
                         PropertyUsage attr = (PropertyUsage)pd.Attributes[typeof(PropertyUsage)];
@@ -116,13 +114,13 @@ namespace RENBEMEX.OMS.CustomDataSource
                 }
                 #endregion
 
-                PropertyDescriptor[] pd2 = new PropertyDescriptor[sortedList.Count];
+                PropertyDescriptor[] descriptors = new PropertyDescriptor[sortedList.Count];
                 for (int i = 0; i < sortedList.Count; i++)
                 {
-                    pd2[i] = sortedList[sortedList.Keys[i]];
+                    descriptors[i] = sortedList[sortedList.Keys[i]];
                 }
 
-                output = new PropertyDescriptorCollection(pd2);
+                output = new PropertyDescriptorCollection(descriptors);
             }
             return output;
         }
