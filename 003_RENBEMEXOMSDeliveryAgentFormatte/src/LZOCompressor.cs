@@ -11,10 +11,10 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
         /// <summary>
         /// Initializes LZO Compression
         /// </summary>
-        /// <param name="s"></param>
+        /// <param name="workBuffer"></param>
         /// <returns></returns> 
         [DllImport("lzo32.dll")]
-        public static extern Int32 InitializeLZO(out IntPtr s);
+        public static extern Int32 InitializeLZO(out IntPtr workBuffer);
 
         /// <summary>
         /// compress

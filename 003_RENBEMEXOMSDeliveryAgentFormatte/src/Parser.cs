@@ -340,7 +340,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
             memoryStream.Position = 0;
             while (memoryStream.Position < (LastWrittenIndex - _MinimumPacketSize) && breakFlag == false)
             {
-                memoryStream.Read(header, 0, 2);
+                memoryStream.Read(header, 0, _CONCATPacketHeaderSize);
                 iPacketSize = BitConverter.ToInt16(header, 0);
                 iPacketSize -= _CONCATPacketHeaderSize;
                 if (iPacketSize <= 0) //Error in first byte
@@ -448,14 +448,14 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                             iPacketSize = Methods.isLengthFixed(DcompBuffer, tempOffset);
                             if (iPacketSize < 0 || iPacketSize > (start + destLen) - (tempOffset + _MinimumPacketSize))
                             {
-                                ClientRequestParseError clientPacket = new ClientRequestParseError();
-                                clientPacket.StreamPosition = StreamPosition;
-                                clientPacket.LastWrittenIndex = LastWrittenIndex;
-                                clientPacket.PacketSize = src.Length;
-                                clientPacket.Stream = memoryStream.ToArray();
-                                clientPacket.PacketStream = src;
-                                clientPacket.Exception = new Exception(iPacketSize < 0 ? "iPacketSize is a (-)ve number" : "iPacketSize exceeds the remaining data");
-                                packetList.Add(clientPacket);
+                                ClientRequestParseError clientError = new ClientRequestParseError();
+                                clientError.StreamPosition = StreamPosition;
+                                clientError.LastWrittenIndex = LastWrittenIndex;
+                                clientError.PacketSize = src.Length;
+                                clientError.Stream = memoryStream.ToArray();
+                                clientError.PacketStream = src;
+                                clientError.Exception = new Exception(iPacketSize < 0 ? "iPacketSize is a (-)ve number" : "iPacketSize exceeds the remaining data");
+                                packetList.Add(clientError);
                                 return 0;
                             }
                             tempOffset += _MinimumPacketSize;
@@ -611,24 +611,23 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
         }
         public byte[] ToBinary()
         {
-            ClientRequestParseError _this = this;
             Int32 HeaderSize = 128;
-            Byte[] packet = new Byte[_this.Stream.Length + _this.PacketStream.Length + HeaderSize];
+            Byte[] packet = new Byte[this.Stream.Length + this.PacketStream.Length + HeaderSize];
             String _data = (packet.Length - 5).ToString("00000") + "|" + DateTime.Now.ToString("HH:mm:ss.fff") + "|"
-            + _this.IPAddress + "|" + _this.Port.ToString("00000") + "|";
+            + this.IPAddress + "|" + this.Port.ToString("00000") + "|";
             _data +=
-            _this.StreamPosition.ToString("00000") + "|" + _this.LastWrittenIndex.ToString("00000") + "|";
+            this.StreamPosition.ToString("00000") + "|" + this.LastWrittenIndex.ToString("00000") + "|";
             _data +=
-            _this.PacketSize.ToString("00000") + "|" + _this.Stream.Length.ToString("00000") + "|";
+            this.PacketSize.ToString("00000") + "|" + this.Stream.Length.ToString("00000") + "|";
             _data +=
-            _this.PacketStream.Length.ToString("00000");
+            this.PacketStream.Length.ToString("00000");
             _data = _data.PadRight(HeaderSize);
             Byte[] Header = Encoding.ASCII.GetBytes(_data);
             Buffer.BlockCopy(Header, 0, packet, 0, HeaderSize);
             int iStreamPos = HeaderSize;
-            Buffer.BlockCopy(_this.Stream, 0, packet, iStreamPos, _this.Stream.Length);
-            iStreamPos += _this.Stream.Length;
-            Buffer.BlockCopy(_this.PacketStream, 0, packet, iStreamPos, _this.PacketStream.Length);
+            Buffer.BlockCopy(this.Stream, 0, packet, iStreamPos, this.Stream.Length);
+            iStreamPos += this.Stream.Length;
+            Buffer.BlockCopy(this.PacketStream, 0, packet, iStreamPos, this.PacketStream.Length);
             return packet;
         }
     }

@@ -62,26 +62,26 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                 if (src == null || src.Length == 0 || src.Length < srcLen-srcOffset || 
                     srcLen > ptrcmpSrcFixedBufferLen || destOffset > dest.Length)
                 {
-                    IndexOutOfRangeException ex1 = new IndexOutOfRangeException("Invalid Source/Dest on compress.");
-                    ex1.Data["src"] = src;
-                    ex1.Data["srcOffset"] = srcOffset;
-                    ex1.Data["srcLen"] = srcLen;
-                    ex1.Data["dest"] = dest;
-                    ex1.Data["destOffset"] = destOffset;
+                    IndexOutOfRangeException ex = new IndexOutOfRangeException("Invalid Source/Dest on compress.");
+                    ex.Data["src"] = src;
+                    ex.Data["srcOffset"] = srcOffset;
+                    ex.Data["srcLen"] = srcLen;
+                    ex.Data["dest"] = dest;
+                    ex.Data["destOffset"] = destOffset;
 
-                    throw ex1;
+                    throw ex;
                 }
 
 
                 int ret = 0;
-                IntPtr cmpsrc = IntPtr.Zero;
+                IntPtr compressed = IntPtr.Zero;
                 bool lockTaken = false;
                 try
                 {
                     Monitor.Enter(Comp_Lock, ref lockTaken);
                     Marshal.Copy(src, srcOffset, ptrcmpSrcFixedBuffer, srcLen);
                     ret = XcCompress(handle, ptrcmpSrcFixedBuffer, srcLen,
-                        ref cmpsrc, out destLen, true);
+                        ref compressed, out destLen, true);
                 }
                 finally
                 {
@@ -94,15 +94,15 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                 }
                 if (dest.Length < destOffset + destLen)
                 {
-                    IndexOutOfRangeException ex1 = new IndexOutOfRangeException("Insufficient destination length");
-                    ex1.Data["dest"] = dest;
-                    ex1.Data["destOffset"] = destOffset;
-                    ex1.Data["destLen"] = destLen;
-                    XzFree(cmpsrc);
-                    throw ex1;
+                    IndexOutOfRangeException ex = new IndexOutOfRangeException("Insufficient destination length");
+                    ex.Data["dest"] = dest;
+                    ex.Data["destOffset"] = destOffset;
+                    ex.Data["destLen"] = destLen;
+                    XzFree(compressed);
+                    throw ex;
                 }
-                Marshal.Copy(cmpsrc, dest, destOffset, destLen);
-                XzFree(cmpsrc);
+                Marshal.Copy(compressed, dest, destOffset, destLen);
+                XzFree(compressed);
             }
             catch (Exception e)
             {
@@ -118,14 +118,14 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                 if (src == null || src.Length == 0 || src.Length < srcLen-srcOffset ||
                     srcLen > ptrDCmpSrcFixedBufferLen || destOffset > dest.Length)
                 {
-                    IndexOutOfRangeException ex1 = new IndexOutOfRangeException("Invalid Source/Dest information on compress.");
-                    ex1.Data["src"] = src;
-                    ex1.Data["srcOffset"] = srcOffset;
-                    ex1.Data["srcLen"] = srcLen;
-                    ex1.Data["dest"] = dest;
-                    ex1.Data["destOffset"] = destOffset;
+                    IndexOutOfRangeException ex = new IndexOutOfRangeException("Invalid Source/Dest information on compress.");
+                    ex.Data["src"] = src;
+                    ex.Data["srcOffset"] = srcOffset;
+                    ex.Data["srcLen"] = srcLen;
+                    ex.Data["dest"] = dest;
+                    ex.Data["destOffset"] = destOffset;
 
-                    throw ex1;
+                    throw ex;
                 }
 
 
@@ -149,12 +149,12 @@ namespace RENBEMEX.OMS.DeliveryAgent.Formatter
                 }
                 if (dest.Length < destOffset + destLen)
                 {
-                    IndexOutOfRangeException ex1 = new IndexOutOfRangeException("Insufficient destination length");
-                    ex1.Data["dest"] = dest;
-                    ex1.Data["destOffset"] = destOffset;
-                    ex1.Data["destLen"] = destLen;
+                    IndexOutOfRangeException ex = new IndexOutOfRangeException("Insufficient destination length");
+                    ex.Data["dest"] = dest;
+                    ex.Data["destOffset"] = destOffset;
+                    ex.Data["destLen"] = destLen;
                     XzFree(decmp);
-                    throw ex1;
+                    throw ex;
                 }
                 Marshal.Copy(decmp, dest, destOffset, destLen);
                 XzFree(decmp);
