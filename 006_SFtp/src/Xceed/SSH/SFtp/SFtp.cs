@@ -505,12 +505,12 @@ namespace Xceed.SSH.SFtp
 
 			SSHPacketPayload reply = this.ReceiveRequestPayload( payload.RequestID, typeof( DataResponsePayload ), typeof( StatusResponsePayload ) );
 
-			DataResponsePayload reply2 = reply as DataResponsePayload;
+			DataResponsePayload dataReply = reply as DataResponsePayload;
 
-			if( reply2 != null )
+			if( dataReply != null )
 			{
-				int readCount = reply2.Data.Length;
-				Buffer.BlockCopy( reply2.Data, 0, buffer, bufferOffset, readCount );
+				int readCount = dataReply.Data.Length;
+				Buffer.BlockCopy( dataReply.Data, 0, buffer, bufferOffset, readCount );
 				return readCount;
 			}
 			else
@@ -529,9 +529,9 @@ namespace Xceed.SSH.SFtp
 			where PayloadType : SSHPacketPayload
 		{
 			Predicate<SSHPacketPayload> payloadFilter =
-				( __payload =>
+				( received =>
 				{
-					SFtpPayload sftpPayload = __payload as SFtpPayload;
+					SFtpPayload sftpPayload = received as SFtpPayload;
 					return ( ( sftpPayload != null ) && ( sftpPayload.RequestID == requestID ) );
 				} );
 			SSHPacketPayload payload = this.PacketIOManagerInternal.ReceivePayload( payloadFilter, typeof( PayloadType ) );
@@ -542,9 +542,9 @@ namespace Xceed.SSH.SFtp
 		public SSHPacketPayload ReceiveRequestPayload( int requestID, params Type[ ] payloadTypes )
 		{
 			Predicate<SSHPacketPayload> payloadFilter =
-				( _payload =>
+				( received =>
 				{
-					SFtpPayload sftpPayload = _payload as SFtpPayload;
+					SFtpPayload sftpPayload = received as SFtpPayload;
 					return ( ( sftpPayload != null ) && ( sftpPayload.RequestID == requestID ) );
 				} );
 			SSHPacketPayload payload = this.PacketIOManagerInternal.ReceivePayload( payloadFilter, payloadTypes );
