@@ -118,9 +118,7 @@ namespace Xceed.SSH.SFtp
 
 			this.PacketIOManagerInternal.SendPayload( realPath );
 
-			SSHPacketPayload reply = this.ReceiveRequestPayload( realPath.RequestID, typeof( NameResponsePayload ), typeof( StatusResponsePayload ) );
-
-			return reply;
+			return this.ReceiveRequestPayload( realPath.RequestID, typeof( NameResponsePayload ), typeof( StatusResponsePayload ) );
 		}
 
 		public string GetRealPath( string path, SFtpConstants.RealPathControl? realPathControl, out Attrs attributes, params string[] composePath )
@@ -184,9 +182,7 @@ namespace Xceed.SSH.SFtp
 
 			if( attrsPayload != null )
 			{
-				Attrs attr = attrsPayload.Attributes;
-
-				return attr;
+				return attrsPayload.Attributes;
 			}
 			else
 			{
@@ -218,8 +214,7 @@ namespace Xceed.SSH.SFtp
 
 			if( reply.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = reply;
-				throw new SFtpStatusResponseException( status, "SFtp.SetItemAttributes( {0} ) got a status: {1}: {2}.", path, status.Code, status.Message );
+				throw new SFtpStatusResponseException( reply, "SFtp.SetItemAttributes( {0} ) got a status: {1}: {2}.", path, reply.Code, reply.Message );
 			}
 		}
 
@@ -266,8 +261,7 @@ namespace Xceed.SSH.SFtp
 
 			if( statusResponse.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = statusResponse;
-				throw new SFtpStatusResponseException( status, "SFtp.RenameItem( \"{0}\", \"{1}\" ) got a status: {2}: {3}.", oldPath, newPath, status.Code, status.Message );
+				throw new SFtpStatusResponseException( statusResponse, "SFtp.RenameItem( \"{0}\", \"{1}\" ) got a status: {2}: {3}.", oldPath, newPath, statusResponse.Code, statusResponse.Message );
 			}
 		}
 
@@ -297,8 +291,7 @@ namespace Xceed.SSH.SFtp
 
 			if( reply.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = reply;
-				throw new SFtpStatusResponseException( status, "SFtp.CreateDirectory( \"{0}\" ) got a status: {1}: {2}.", path, status.Code, status.Message );
+				throw new SFtpStatusResponseException( reply, "SFtp.CreateDirectory( \"{0}\" ) got a status: {1}: {2}.", path, reply.Code, reply.Message );
 			}
 		}
 
@@ -315,8 +308,7 @@ namespace Xceed.SSH.SFtp
 
 			if( reply.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = reply;
-				throw new SFtpStatusResponseException( status, "SFtp.RemoveFile( \"{0}\" ) got a status: {1}: {2}.", path, status.Code, status.Message );
+				throw new SFtpStatusResponseException( reply, "SFtp.RemoveFile( \"{0}\" ) got a status: {1}: {2}.", path, reply.Code, reply.Message );
 			}
 		}
 
@@ -333,8 +325,7 @@ namespace Xceed.SSH.SFtp
 
 			if( reply.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = reply;
-				throw new SFtpStatusResponseException( status, "SFtp.RemoveDirectory( \"{0}\" ) got a status: {1}: {2}.", path, status.Code, status.Message );
+				throw new SFtpStatusResponseException( reply, "SFtp.RemoveDirectory( \"{0}\" ) got a status: {1}: {2}.", path, reply.Code, reply.Message );
 			}
 		}
 
@@ -487,8 +478,7 @@ namespace Xceed.SSH.SFtp
 
 			if( reply.Code != SFtpConstants.StatusResponse.SSH_FX_OK )
 			{
-				StatusResponsePayload status = reply;
-				throw new SFtpStatusResponseException( status, "SFtp.WriteFile() got a status: {0}: {1}.", status.Code, status.Message );
+				throw new SFtpStatusResponseException( reply, "SFtp.WriteFile() got a status: {0}: {1}.", reply.Code, reply.Message );
 			}
 		}
 
@@ -534,9 +524,7 @@ namespace Xceed.SSH.SFtp
 					SFtpPayload sftpPayload = received as SFtpPayload;
 					return ( ( sftpPayload != null ) && ( sftpPayload.RequestID == requestID ) );
 				} );
-			SSHPacketPayload payload = this.PacketIOManagerInternal.ReceivePayload( payloadFilter, typeof( PayloadType ) );
-			PayloadType receivedPayload = ( PayloadType )payload;
-			return receivedPayload;
+			return ( PayloadType )this.PacketIOManagerInternal.ReceivePayload( payloadFilter, typeof( PayloadType ) );
 		}
 
 		public SSHPacketPayload ReceiveRequestPayload( int requestID, params Type[ ] payloadTypes )
@@ -547,9 +535,7 @@ namespace Xceed.SSH.SFtp
 					SFtpPayload sftpPayload = received as SFtpPayload;
 					return ( ( sftpPayload != null ) && ( sftpPayload.RequestID == requestID ) );
 				} );
-			SSHPacketPayload payload = this.PacketIOManagerInternal.ReceivePayload( payloadFilter, payloadTypes );
-
-			return payload;
+			return this.PacketIOManagerInternal.ReceivePayload( payloadFilter, payloadTypes );
 		}
 	}
 }
