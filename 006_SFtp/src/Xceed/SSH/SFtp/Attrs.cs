@@ -266,7 +266,7 @@ namespace Xceed.SSH.SFtp
 
 		private void ReadV6( Stream stream, ref int count )
 		{
-			ValidAttributeFlags flags = ( ValidAttributeFlags )( uint )SSHUInt32.Read( stream, ref count );
+			ValidAttributeFlags flags = ( ValidAttributeFlags )SSHUInt32.Read( stream, ref count );
 			bool subseconds = ( flags & ValidAttributeFlags.SSH_FILEXFER_ATTR_SUBSECOND_TIMES ) != 0;
 
 			m_validAttributeFlags = flags;
@@ -304,8 +304,8 @@ namespace Xceed.SSH.SFtp
 
 			if( ( flags & ValidAttributeFlags.SSH_FILEXFER_ATTR_FILEATTRIBUTES ) != 0 )
 			{
-				m_fileAttributes = ( FileAttributeBits )( uint )SSHUInt32.Read( stream, ref count );
-				m_validFileAttributes = ( FileAttributeBits )( uint )SSHUInt32.Read( stream, ref count );
+				m_fileAttributes = ( FileAttributeBits )SSHUInt32.Read( stream, ref count );
+				m_validFileAttributes = ( FileAttributeBits )SSHUInt32.Read( stream, ref count );
 			}
 
 			if( ( flags & ValidAttributeFlags.SSH_FILEXFER_ATTR_TEXT_HINT ) != 0 )

@@ -56,7 +56,7 @@ namespace Xceed.SSH.SFtp
 			this.Path = SSHString.Read( stream, Encoding.UTF8, ref count );
 
 			if( this.VersionInternal >= 4 )
-				this.Flags = ( SFtpConstants.ValidAttributeFlags )( uint )SSHUInt32.Read( stream, ref count );
+				this.Flags = ( SFtpConstants.ValidAttributeFlags )SSHUInt32.Read( stream, ref count );
 		}
 
 		protected override int DoWrite( System.IO.Stream stream )

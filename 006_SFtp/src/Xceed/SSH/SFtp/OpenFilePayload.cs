@@ -186,12 +186,12 @@ namespace Xceed.SSH.SFtp
 
 			if( this.VersionInternal < 4 )
 			{
-				FromOpenFileFlagsV3( ( OpenFileFlagsV3 )( uint )SSHUInt32.Read( stream, ref count ), out this.DesiredAccess, out this.Flags );
+				FromOpenFileFlagsV3( ( OpenFileFlagsV3 )SSHUInt32.Read( stream, ref count ), out this.DesiredAccess, out this.Flags );
 			}
 			else
 			{
-				this.DesiredAccess = ( AccessFlags )( uint )SSHUInt32.Read( stream, ref count );
-				this.Flags = ( OpenFileFlags )( uint )SSHUInt32.Read( stream, ref count );
+				this.DesiredAccess = ( AccessFlags )SSHUInt32.Read( stream, ref count );
+				this.Flags = ( OpenFileFlags )SSHUInt32.Read( stream, ref count );
 			}
 
 			this.Attributes = new Attrs() { Version = this.VersionInternal };

@@ -46,7 +46,7 @@ namespace Xceed.SSH.SFtp
 
 		protected override void DoRead( System.IO.Stream stream, ref int count )
 		{
-			this.Version = ( int )SSHUInt32.Read( stream, ref count );
+			this.Version = SSHUInt32.Read( stream, ref count );
 
 			this.Extensions.Clear( );
 			this.ExtensionData.Clear( );
