@@ -163,7 +163,7 @@ namespace RENBEMEX.Components.Handlers
         {
             if (info.TCPNoDelay)
             {
-                handler.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
+                handler.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, 1);
             }
             _driver = driver;
             _socket = handler;
