@@ -6,6 +6,7 @@ using System.Threading;
 using RENBEMEX.ODINLite.MobileGateway.IMQueue;
 using RENBEMEX.Components.Common;
 using RENBEMEX.Components.Drivers;
+using RENBEMEX.Components.Defines;
 using RENBEMEX.Utilities;
 using System.Text;
 
@@ -917,7 +918,7 @@ namespace RENBEMEX.Components.Handlers
                     return null;
                 }
 
-                byte[] tmpBuf = new byte[4096];
+                byte[] tmpBuf = new byte[Constants.MAX_BUFFER_SIZE];
 
                 int nTotal = 0;
                 MessageWrapper messageObj = (MessageWrapper)_outQ.Dequeue();
@@ -933,7 +934,7 @@ namespace RENBEMEX.Components.Handlers
                 nTotal = b.Length;
                 // A message of 4096 bytes or more, or the only queued one, is sent as-is without
                 // copying.
-                if (b.Length >= 4096)
+                if (b.Length >= Constants.MAX_BUFFER_SIZE)
                 {
                     return b;
                 }
@@ -962,7 +963,7 @@ namespace RENBEMEX.Components.Handlers
                             // FragmentMessage again when a later call dequeues it.
                             CheckMessage(messageObj);
                             b = FragmentMessage(messageObj.message);
-                            if (nTotal + b.Length > 4096)
+                            if (nTotal + b.Length > Constants.MAX_BUFFER_SIZE)
                             {
                                 break;
                             }
@@ -1646,7 +1647,7 @@ namespace RENBEMEX.Components.Handlers
             {
                 m_object1 = message.object1;
             }
-            if (message.notifierCode == 100)
+            if (message.notifierCode == Constants.CONST_LOGGEDIN_NOTIFIERCODE)
             {
                 m_loggedIn = true;
                 this._userId = message.userId;
