@@ -290,9 +290,9 @@ namespace RENBEMEX.Components.Handlers
                     break;
                 }
 
-                byte[] urb = new byte[receivedBytes];
-                Buffer.BlockCopy(_receivebuf, 0, urb, 0, receivedBytes);
-                this.SendForDefrag(urb);
+                byte[] receivedData = new byte[receivedBytes];
+                Buffer.BlockCopy(_receivebuf, 0, receivedData, 0, receivedBytes);
+                this.SendForDefrag(receivedData);
             }
         }
 
@@ -625,11 +625,11 @@ namespace RENBEMEX.Components.Handlers
         {
             // Reads the field rather than AsyncState. Both hold the same socket as long as _socket
             // is not replaced.
-            Socket _iAsyncState = _socket;
+            Socket socket = _socket;
             int receivedBytes = 0;
             try
             {
-                receivedBytes = _iAsyncState.EndReceive(iAsyncResult);
+                receivedBytes = socket.EndReceive(iAsyncResult);
                 // A read of zero bytes means the peer closed the connection, so it is treated as a
                 // normal disconnect.
                 if (receivedBytes <= 0)
@@ -689,24 +689,24 @@ namespace RENBEMEX.Components.Handlers
             }
             // The copy must happen before BeginReceive, which posts a read into the same
             // _receivebuf.
-            byte[] urb = new byte[receivedBytes];
-            Buffer.BlockCopy(_receivebuf, 0, urb, 0, receivedBytes);
+            byte[] receivedData = new byte[receivedBytes];
+            Buffer.BlockCopy(_receivebuf, 0, receivedData, 0, receivedBytes);
             if (_info.ToLogBytes || _info.ToLogBytesReceive)
             {
                 // LogFileType is a bit set: 2 selects a hex log and 1 a binary log. A value of 3
                 // writes both.
                 if ((_info.LogFileType & 2) == 2)
                 {
-                    LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(urb, _hashCode, FileType.HEX, _info.DriverType, "R", _info.LogFilePath));
+                    LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(receivedData, _hashCode, FileType.HEX, _info.DriverType, "R", _info.LogFilePath));
                 }
 
                 if ((_info.LogFileType & 1) == 1)
                 {
-                    LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(urb, _hashCode, FileType.Binary, _info.DriverType, "R", _info.LogFilePath));
+                    LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(receivedData, _hashCode, FileType.Binary, _info.DriverType, "R", _info.LogFilePath));
                 }
             }
 
-            SendForDefrag(urb);
+            SendForDefrag(receivedData);
             BeginReceive();
         }
 
@@ -860,8 +860,8 @@ namespace RENBEMEX.Components.Handlers
         private void BeginSend(object state)
         {
             m_isSendingBytes = true;
-            byte[] GetPackedBytes = GetMultiPackedMessage();
-            if (GetPackedBytes == null)
+            byte[] packedBytes = GetMultiPackedMessage();
+            if (packedBytes == null)
             {
                 m_isSendingBytes = false;
                 return;
@@ -872,19 +872,19 @@ namespace RENBEMEX.Components.Handlers
             }
             try
             {
-                _socket.BeginSend(GetPackedBytes, 0, GetPackedBytes.Length, 0, acbBeginSend, _socket);
+                _socket.BeginSend(packedBytes, 0, packedBytes.Length, 0, acbBeginSend, _socket);
                 // Sent bytes are logged only after BeginSend was accepted, so a send that throws
                 // is not logged.
                 if (_info.ToLogBytes || _info.ToLogBytesSend)
                 {
                     if ((_info.LogFileType & 2) == 2)
                     {
-                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(GetPackedBytes, _hashCode, FileType.HEX, _info.DriverType, "S", _info.LogFilePath));
+                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(packedBytes, _hashCode, FileType.HEX, _info.DriverType, "S", _info.LogFilePath));
                     }
 
                     if ((_info.LogFileType & 1) == 1)
                     {
-                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(GetPackedBytes, _hashCode, FileType.Binary, _info.DriverType, "S", _info.LogFilePath));
+                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(packedBytes, _hashCode, FileType.Binary, _info.DriverType, "S", _info.LogFilePath));
                     }
                 }
             }
@@ -929,22 +929,22 @@ namespace RENBEMEX.Components.Handlers
                     m_isSendingBytes = false;
                     return null;
                 }
-                byte[] b = FragmentMessage(messageObj.message);
+                byte[] framedMessage = FragmentMessage(messageObj.message);
                 msgCount--;
-                nTotal = b.Length;
+                nTotal = framedMessage.Length;
                 // A message of 4096 bytes or more, or the only queued one, is sent as-is without
                 // copying.
-                if (b.Length >= Constants.MAX_BUFFER_SIZE)
+                if (framedMessage.Length >= Constants.MAX_BUFFER_SIZE)
                 {
-                    return b;
+                    return framedMessage;
                 }
                 else if (msgCount == 0)
                 {
-                    return b;
+                    return framedMessage;
                 }
                 else
                 {
-                    Buffer.BlockCopy(b, 0, tmpBuf, 0, nTotal);
+                    Buffer.BlockCopy(framedMessage, 0, tmpBuf, 0, nTotal);
                     // Peeks first so that a message that does not fit stays queued for the next
                     // send. For example, three framed messages of 1500 bytes each: the first two
                     // are packed into 3000 bytes, and the third would make 4500, so it waits.
@@ -962,13 +962,13 @@ namespace RENBEMEX.Components.Handlers
                             // A peeked message that does not fit goes through CheckMessage and
                             // FragmentMessage again when a later call dequeues it.
                             CheckMessage(messageObj);
-                            b = FragmentMessage(messageObj.message);
-                            if (nTotal + b.Length > Constants.MAX_BUFFER_SIZE)
+                            framedMessage = FragmentMessage(messageObj.message);
+                            if (nTotal + framedMessage.Length > Constants.MAX_BUFFER_SIZE)
                             {
                                 break;
                             }
-                            Buffer.BlockCopy(b, 0, tmpBuf, nTotal, b.Length);
-                            nTotal += b.Length;
+                            Buffer.BlockCopy(framedMessage, 0, tmpBuf, nTotal, framedMessage.Length);
+                            nTotal += framedMessage.Length;
                             _outQ.Dequeue();
                             msgCount--;
                         }
@@ -1062,7 +1062,7 @@ namespace RENBEMEX.Components.Handlers
         /// </summary>
         internal void DoDefrag()
         {
-            string sOrigMsg = "";
+            string errorString = "";
             // Processes only the items present at entry. After a batch from the defragmentor
             // empties this snapshot, the count is refreshed to take in items that arrived
             // meanwhile.
@@ -1082,13 +1082,13 @@ namespace RENBEMEX.Components.Handlers
                     continue;
                 }
 
-                byte[] b = (byte[])defragQMessage;
+                byte[] receivedChunk = (byte[])defragQMessage;
                 // Without fragmentation, each received chunk becomes one message, whatever its
                 // boundaries.
                 if (!this._info.EnableFragmentation)
                 {
                     MessageWrapper message = new MessageWrapper();
-                    message.message = b;
+                    message.message = receivedChunk;
                     message.hashCode = this._hashCode;
                     message.userId = this._userId;
                     message.object1 = this.m_object1;
@@ -1104,18 +1104,18 @@ namespace RENBEMEX.Components.Handlers
                 }
                 
                 // _globalBytes carries leftover bytes across calls, so a message split over
-                // several reads is joined. sOrigMsg is declared outside the loop, so text set for
+                // several reads is joined. errorString is declared outside the loop, so text set for
                 // an earlier chunk stays in it.
                 ArrayList defragmentedMessages = null;
                 try
                 {
-                    defragmentedMessages = _defragmentor.DefragMessage(b, ref this._globalBytes, ref sOrigMsg, this._info.EnableMultiPack);
+                    defragmentedMessages = _defragmentor.DefragMessage(receivedChunk, ref this._globalBytes, ref errorString, this._info.EnableMultiPack);
                 }
                 catch (DriverException dex)
                 {
-                    dex.BytesMessage = b;
+                    dex.BytesMessage = receivedChunk;
                     dex.HashCode = this._hashCode;
-                    LogManager.Write(new LogField(dex, FileType.Application, this._hashCode, b, this._info.IPAddress + " : " + this._info.Port.ToString()));
+                    LogManager.Write(new LogField(dex, FileType.Application, this._hashCode, receivedChunk, this._info.IPAddress + " : " + this._info.Port.ToString()));
                     if (onError != null)
                     {
                         onError(new ErrorObject(dex));
@@ -1131,7 +1131,7 @@ namespace RENBEMEX.Components.Handlers
                 }
                 catch (Exception exception)
                 {
-                    LogManager.Write(new LogField(exception, FileType.Application, this._hashCode, b, this._info.IPAddress + " : " + this._info.Port.ToString()));
+                    LogManager.Write(new LogField(exception, FileType.Application, this._hashCode, receivedChunk, this._info.IPAddress + " : " + this._info.Port.ToString()));
                     if (onError != null)
                     {
                         onError(new ErrorObject(exception));
@@ -1143,15 +1143,15 @@ namespace RENBEMEX.Components.Handlers
                     }
                     continue;
                 }
-                // An empty result with text in sOrigMsg disconnects the client. An empty result
+                // An empty result with text in errorString disconnects the client. An empty result
                 // without it only writes the bytes out and continues.
                 if ((defragmentedMessages == null) || (defragmentedMessages.Count == 0))
                 {
-                    DriverMethods.WriteBytes(b, _hashCode);
-                    if (sOrigMsg.Length > 0)
+                    DriverMethods.WriteBytes(receivedChunk, _hashCode);
+                    if (errorString.Length > 0)
                     {
-                        LogManager.Write(new LogField(new Exception(sOrigMsg), FileType.Application, this._hashCode, this._info.IPAddress + " : " + this._info.Port.ToString()));
-                        if (onError != null) onError(new ErrorObject(new Exception(sOrigMsg)));
+                        LogManager.Write(new LogField(new Exception(errorString), FileType.Application, this._hashCode, this._info.IPAddress + " : " + this._info.Port.ToString()));
+                        if (onError != null) onError(new ErrorObject(new Exception(errorString)));
                         DestroySocket(this._socket, true);
                         return;
                     }
@@ -1572,8 +1572,8 @@ namespace RENBEMEX.Components.Handlers
                     {
                         return;
                     }
-                    byte[] b = this.FragmentMessage(message.message);
-                    _socket.Send(b);
+                    byte[] framedMessage = this.FragmentMessage(message.message);
+                    _socket.Send(framedMessage);
                 }
             }
             catch (Exception exception)
@@ -1595,19 +1595,19 @@ namespace RENBEMEX.Components.Handlers
                 {
                     return;
                 }
-                byte[] b = this.FragmentMessage(message.message);
-                _socket.Send(b);
+                byte[] framedMessage = this.FragmentMessage(message.message);
+                _socket.Send(framedMessage);
 
                 if (_info.ToLogBytes || _info.ToLogBytesSend)
                 {
                     if ((_info.LogFileType & 2) == 2)
                     {
-                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(b, _hashCode, FileType.HEX, _info.DriverType, "S", _info.LogFilePath));
+                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(framedMessage, _hashCode, FileType.HEX, _info.DriverType, "S", _info.LogFilePath));
                     }
 
                     if ((_info.LogFileType & 1) == 1)
                     {
-                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(b, _hashCode, FileType.Binary, _info.DriverType, "S", _info.LogFilePath));
+                        LogManager.SocDriverToLogManagerQueue.Enqueue(new LogField(framedMessage, _hashCode, FileType.Binary, _info.DriverType, "S", _info.LogFilePath));
                     }
                 }
             }
