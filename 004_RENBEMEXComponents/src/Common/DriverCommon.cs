@@ -830,7 +830,7 @@ namespace RENBEMEX.Components.Common
         /// </summary>
         public LogManager(ConnectionInfo cInfo)
         {
-            String m_error_file = System.DateTime.Now.ToString("ddMMMyyyy") + "-DriverErrors.log";
+            String errorFileName = System.DateTime.Now.ToString("ddMMMyyyy") + "-DriverErrors.log";
             string filePath = "";
             string textFilePath = "";
             string binaryFilePath = "";
@@ -839,18 +839,18 @@ namespace RENBEMEX.Components.Common
             if (cInfo.LogFilePath.Length == 0)
             {
                 DirectoryInfo LogDir = Directory.CreateDirectory("DriverLogs");
-                filePath = LogDir.FullName + "\\" + m_error_file;
+                filePath = LogDir.FullName + "\\" + errorFileName;
             }
             else
             {
                 if (!Directory.Exists(cInfo.LogFilePath))
                 {
                     DirectoryInfo LogDir = Directory.CreateDirectory(cInfo.LogFilePath);
-                    filePath = LogDir.FullName + "\\" + m_error_file;
+                    filePath = LogDir.FullName + "\\" + errorFileName;
                 }
                 else
                 {
-                    filePath = cInfo.LogFilePath + "\\" + m_error_file;
+                    filePath = cInfo.LogFilePath + "\\" + errorFileName;
                 }
             }
             DriverMethods.SWErrors = new StreamWriter(new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
