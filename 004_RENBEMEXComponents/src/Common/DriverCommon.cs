@@ -834,8 +834,8 @@ namespace RENBEMEX.Components.Common
             string filePath = "";
             string textFilePath = "";
             string binaryFilePath = "";
-            string DriverlogTextfilename = "BYTESBinary_" + DateTime.Now.ToString("yyyyMMMddHHmmss") + ".bin";
-            string DriverlogBinaryfilename = "BYTES_" + DateTime.Now.ToString("yyyyMMMddHHmmss") + ".Log";
+            string DriverlogBinaryfilename = "BYTESBinary_" + DateTime.Now.ToString("yyyyMMMddHHmmss") + ".bin";
+            string DriverlogTextfilename = "BYTES_" + DateTime.Now.ToString("yyyyMMMddHHmmss") + ".Log";
             if (cInfo.LogFilePath.Length == 0)
             {
                 DirectoryInfo LogDir = Directory.CreateDirectory("DriverLogs");
@@ -859,21 +859,21 @@ namespace RENBEMEX.Components.Common
                 if(!Directory.Exists(cInfo.LogFilePath))
                 {
                     DirectoryInfo DLogDir = Directory.CreateDirectory(cInfo.LogFilePath);
-                    textFilePath = DLogDir.FullName + "\\" + DriverlogBinaryfilename;
-                    binaryFilePath = DLogDir.FullName + "\\" + DriverlogTextfilename;
+                    textFilePath = DLogDir.FullName + "\\" + DriverlogTextfilename;
+                    binaryFilePath = DLogDir.FullName + "\\" + DriverlogBinaryfilename;
                 }
                 else
                 {
-                    textFilePath = cInfo.LogFilePath + "\\" + DriverlogBinaryfilename;
-                    binaryFilePath = cInfo.LogFilePath + "\\" + DriverlogTextfilename;
+                    textFilePath = cInfo.LogFilePath + "\\" + DriverlogTextfilename;
+                    binaryFilePath = cInfo.LogFilePath + "\\" + DriverlogBinaryfilename;
                 }
                 DriverMethods.tw = new StreamWriter(new FileStream(textFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
                 DriverMethods.fBinaryBytesStream = new FileStream(binaryFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             }
             else
             {
-                DriverMethods.tw = new StreamWriter(new FileStream(DriverlogBinaryfilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
-                DriverMethods.fBinaryBytesStream = new FileStream(DriverlogTextfilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                DriverMethods.tw = new StreamWriter(new FileStream(DriverlogTextfilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
+                DriverMethods.fBinaryBytesStream = new FileStream(DriverlogBinaryfilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             }
             SocDriverToLogManagerQueue = FTIMQueue.CreateQueue("SocDriverToLogManagerQueue", true);
             SocDriverToLogManagerQueue.enqueueEvent += new EnqueueEvent(OnSocDriverToLogManagerQueueEnqueue);
