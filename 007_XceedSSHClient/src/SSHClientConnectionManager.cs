@@ -25,8 +25,8 @@ namespace Xceed.SSH.Client
     void ISSHKeyExchangeProvider.KeyExchange(
       SSHPacketPayload serverKeyExchangeInitialization)
     {
+      byte[] sharedSecret;
       byte[] exchangeHash;
-      byte[] sessionIdentifier;
       ISSHKeyExchangeAlgorithm keyExchangeAlgorithm;
       ISSHPublicKeyAlgorithm publicKeyAlgorithm;
       ISSHEncryptionAlgorithm encryptionClientToServerAlgorithm;
@@ -58,8 +58,8 @@ namespace Xceed.SSH.Client
         {
           transportLayerProtocol.KeyExchange(
             keyExchangeInitializationPayload,
+            out sharedSecret,
             out exchangeHash,
-            out sessionIdentifier,
             out keyExchangeAlgorithm,
             out publicKeyAlgorithm,
             out encryptionClientToServerAlgorithm,
@@ -91,40 +91,40 @@ namespace Xceed.SSH.Client
           //we are the first exchange
           if( this.SessionIdentifier == null )
           {
-            this.SessionIdentifier = sessionIdentifier;
+            this.SessionIdentifier = exchangeHash;
           }
-          byte[] Identifier = this.SessionIdentifier;
+          byte[] sessionIdentifier = this.SessionIdentifier;
 
           //set the generated keys in the created security transporter/algorithms
-          byte[] InitialClientIV;
-          byte[] InitialServerIV;
-          byte[] EncryptionKeyClient;
-          byte[] EncryptionKeyServer;
-          byte[] IntegrityKeyClient;
-          byte[] IntegrityKeyServer;
+          byte[] initialIVClientToServer;
+          byte[] initialIVServerToClient;
+          byte[] encryptionKeyClientToServer;
+          byte[] encryptionKeyServerToClient;
+          byte[] integrityKeyClientToServer;
+          byte[] integrityKeyServerToClient;
 
-          transportLayerProtocol.DeriveKeys( exchangeHash, sessionIdentifier, Identifier,
-                                             publicKeyAlgorithm, out InitialClientIV, out InitialServerIV,
-                                             out EncryptionKeyClient, out EncryptionKeyServer, out IntegrityKeyClient,
-                                             out IntegrityKeyServer );
+          transportLayerProtocol.DeriveKeys( sharedSecret, exchangeHash, sessionIdentifier,
+                                             publicKeyAlgorithm, out initialIVClientToServer, out initialIVServerToClient,
+                                             out encryptionKeyClientToServer, out encryptionKeyServerToClient, out integrityKeyClientToServer,
+                                             out integrityKeyServerToClient );
 
           transportLayerProtocol.UseNewKeysClientToServer(
             this.PacketIOManagerInternal,
+            sharedSecret,
             exchangeHash,
-            sessionIdentifier,
             publicKeyAlgorithm,
             encryptionClientToServerAlgorithm,
             dataIntegrityClientToServerAlgorithm,
             compressionClientToServerAlgorithm,
-            InitialClientIV,
-            EncryptionKeyClient,
-            IntegrityKeyClient );
+            initialIVClientToServer,
+            encryptionKeyClientToServer,
+            integrityKeyClientToServer );
           transportLayerProtocol.NewEncryptionAlgorithmServerToClient = encryptionServerToClientAlgorithm;
           transportLayerProtocol.NewDataIntegrityAlgorithmServerToClient = dataIntegrityServerToClientAlgorithm;
           transportLayerProtocol.NewCompressionAlgorithmServerToClient = compressionServerToClientAlgorithm;
-          transportLayerProtocol.NewEncryptionIVServerToClient = InitialServerIV;
-          transportLayerProtocol.NewEncryptionKeyServerToClient = EncryptionKeyServer;
-          transportLayerProtocol.NewIntegrityKeyServerToClient = IntegrityKeyServer;
+          transportLayerProtocol.NewEncryptionIVServerToClient = initialIVServerToClient;
+          transportLayerProtocol.NewEncryptionKeyServerToClient = encryptionKeyServerToClient;
+          transportLayerProtocol.NewIntegrityKeyServerToClient = integrityKeyServerToClient;
         }
       }
       catch( SSHKeyExchangeException )
