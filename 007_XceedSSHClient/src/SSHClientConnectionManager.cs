@@ -347,10 +347,10 @@ namespace Xceed.SSH.Client
         SSHAuthenticationProtocol authenticationLayer
           = protocolManager.LayerProtocol<SSHAuthenticationProtocol>( transportLayer, true );
 
-        SSHAuthenticationProtocol.KeyBoardInteractiveAuthenticationHandler pkaLocalHandler = null;
+        SSHAuthenticationProtocol.KeyBoardInteractiveAuthenticationHandler keyboardInteractiveHandler = null;
         if( keyBoardInteractiveAuthenticationHandler != null )
         {
-          pkaLocalHandler = ( _userName, requestPayload, responsePayload ) =>
+          keyboardInteractiveHandler = ( _userName, requestPayload, responsePayload ) =>
           {
             int numPrompts = requestPayload.NumPrompts;
             var clientRequest = new KeyboardInteractiveRequest[ numPrompts ];
@@ -381,7 +381,7 @@ namespace Xceed.SSH.Client
           serviceName,
           userName,
           ( System.Collections.Generic.IList<string> )null,
-          pkaLocalHandler );
+          keyboardInteractiveHandler );
 
         result = true;
       }
