@@ -448,16 +448,16 @@ namespace Xceed.SSH.Client
       var e = ( DisconnectedEventArgs )state;
 
       var remote = e.RemoteDisconnection;
-      var DisconnectReason = (int)e.DisconnectReason;
-      var Description = e.Description;
-      var LanguageTag = e.LanguageTag;
+      var reasonCode = (int)e.DisconnectReason;
+      var description = e.Description;
+      var languageTag = e.LanguageTag;
 
-      this.Disconnect( remote, DisconnectReason, Description, LanguageTag );
+      this.Disconnect( remote, reasonCode, description, languageTag );
 
       var handler = this.Disconnected;
       if( handler != null )
       {
-        handler( remote, DisconnectReason, Description, LanguageTag );
+        handler( remote, reasonCode, description, languageTag );
       }
     }
 
