@@ -302,7 +302,7 @@ namespace Xceed.SSH.Client
 				if( m_name.Length == 0 )
 					return null;
 
-				return new SFtpFolder( m_session, m_parentFolder ) as AbstractFolder;
+				return new SFtpFolder( m_session, m_parentFolder );
 			}
 		}
 
@@ -313,7 +313,7 @@ namespace Xceed.SSH.Client
 				if( m_name.Length == 0 )
 					return this;
         
-				return new SFtpFolder( m_session, @"\" ) as AbstractFolder;
+				return new SFtpFolder( m_session, @"\" );
 			}
 		}
 

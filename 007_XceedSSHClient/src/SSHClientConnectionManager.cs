@@ -160,10 +160,10 @@ namespace Xceed.SSH.Client
 
       // initialize layer protocols, link them
       SSHTransportLayerProtocol transportLayerProtocol
-        = ( SSHTransportLayerProtocol )protocolManager.LayerProtocol<SSHTransportLayerProtocol>( null, false );
+        = protocolManager.LayerProtocol<SSHTransportLayerProtocol>( null, false );
 
       SSHAuthenticationProtocol authenticationProtocol
-        = ( SSHAuthenticationProtocol )protocolManager.LayerProtocol<SSHAuthenticationProtocol>( transportLayerProtocol, false );
+        = protocolManager.LayerProtocol<SSHAuthenticationProtocol>( transportLayerProtocol, false );
 
       protocolManager.LayerProtocol<SSHConnectionProtocol>( authenticationProtocol, false );
 
