@@ -37,20 +37,20 @@ namespace Xceed.SSH.Client
       SFtpClient sftp = session.SFtpClient;
 
       //Get the realpath for the file.
-      Attrs rm_info;
-      m_fullName = sftp.GetRealPath( fullName, out rm_info );
+      Attrs realPathInfo;
+      m_fullName = sftp.GetRealPath( fullName, out realPathInfo );
 
-      if( rm_info.Type != SFtpConstants.ItemType.SSH_FILEXFER_TYPE_REGULAR
-        && rm_info.Type != SFtpConstants.ItemType.SSH_FILEXFER_TYPE_UNKNOWN )
+      if( realPathInfo.Type != SFtpConstants.ItemType.SSH_FILEXFER_TYPE_REGULAR
+        && realPathInfo.Type != SFtpConstants.ItemType.SSH_FILEXFER_TYPE_UNKNOWN )
       {
         string message =
           String.Format( @"SFtpFile: Can't represent '{0}' as a file because it already exists as a '{1}'.",
-          fullName, rm_info.Type );
+          fullName, realPathInfo.Type );
 
         throw new FileSystemException( message );
       }
 
-      rm_info.Type = SFtpConstants.ItemType.SSH_FILEXFER_TYPE_REGULAR;
+      realPathInfo.Type = SFtpConstants.ItemType.SSH_FILEXFER_TYPE_REGULAR;
 
       m_name = Path.GetFileNameSimple( m_fullName );
 
@@ -64,7 +64,7 @@ namespace Xceed.SSH.Client
 
       m_fullName = "\\" + m_fullName.TrimStart( '\\' ).TrimEnd( '\\' );
 
-      DoRefresh( rm_info );
+      DoRefresh( realPathInfo );
     }
 
     internal SFtpFile( SFtpSession session, string parentFolder, string name, Attrs info )
