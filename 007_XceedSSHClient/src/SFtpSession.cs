@@ -389,7 +389,7 @@ namespace Xceed.SSH.Client
 
       //hostname
       fullName.Append( sshClient.HostName );
-      if( sshClient.Port != 22 )
+      if( sshClient.Port != SSHConstants.SSH_PORT )
       {
         fullName.Append( ":" );
         fullName.Append( sshClient.Port.ToString() );

@@ -197,7 +197,7 @@ namespace Xceed.SSH.Client
           .GetProtocol<SSHAuthenticationProtocol>( true, true );
 
         // request a service
-        transportLayer.RequestService( "ssh-userauth" );
+        transportLayer.RequestService( SSHConstants.UserAuthenticationServiceName );
 
         result = true;
       }
