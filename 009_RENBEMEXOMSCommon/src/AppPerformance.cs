@@ -397,17 +397,17 @@ namespace RENBEMEX.OMS.Common
             PerformanceCounterCategory category = new PerformanceCounterCategory(Category);
             InstanceDataCollectionCollection categoryData = category.ReadCategory();
 
-            InstanceDataCollection[] collxn1 = new InstanceDataCollection[categoryData.Values.Count];
-            categoryData.Values.CopyTo(collxn1, 0);
+            InstanceDataCollection[] counterDataList = new InstanceDataCollection[categoryData.Values.Count];
+            categoryData.Values.CopyTo(counterDataList, 0);
 
-            for (int i = 0; i < collxn1.Length; i++)
+            for (int i = 0; i < counterDataList.Length; i++)
             {
-                InstanceData[] collxn2 = new InstanceData[collxn1[i].Values.Count];
-                collxn1[i].Values.CopyTo(collxn2, 0);
+                InstanceData[] instanceDataList = new InstanceData[counterDataList[i].Values.Count];
+                counterDataList[i].Values.CopyTo(instanceDataList, 0);
 
-                for (int j = 0; j < collxn2.Length; j++)
+                for (int j = 0; j < instanceDataList.Length; j++)
                 {
-                    counters += collxn1[i].CounterName + "_" + collxn2[j].InstanceName + "=" + collxn2[j].RawValue.ToString() + "|";
+                    counters += counterDataList[i].CounterName + "_" + instanceDataList[j].InstanceName + "=" + instanceDataList[j].RawValue.ToString() + "|";
                 }
             }
             return counters;
