@@ -158,7 +158,7 @@ namespace RENBEMEX.OMS.Common
         {
             get
             {
-                return m_CategoryType; ;
+                return m_CategoryType;
             }
         }
 
