@@ -34,13 +34,13 @@ namespace RENBEMEX.OMS.Common
         {
             try
             {
-                string[] x = s.Split(m_RowDelim);
-                foreach (string y in x)
+                string[] rows = s.Split(m_RowDelim);
+                foreach (string row in rows)
                 {
-                    if (y.Trim().ToString().Length == 0)
+                    if (row.Trim().Length == 0)
                         continue;
-                    string[] z = y.Split(m_FieldDelim);
-                    this[z[0]] = z[1];
+                    string[] fields = row.Split(m_FieldDelim);
+                    this[fields[0]] = fields[1];
                 }
             }
             catch (Exception)
@@ -52,10 +52,10 @@ namespace RENBEMEX.OMS.Common
         {
             try
             {
-                foreach (string y in s)
+                foreach (string row in s)
                 {
-                    string[] z = y.Split(m_FieldDelim);
-                    this[z[0]] = z[1];
+                    string[] fields = row.Split(m_FieldDelim);
+                    this[fields[0]] = fields[1];
                 }
             }
             catch (Exception)
