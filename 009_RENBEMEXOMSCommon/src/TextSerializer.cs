@@ -31,8 +31,8 @@ namespace RENBEMEX.OMS.Common
 					continue;
 				}
 				
-				string[] arrayVal = line.Split(seperator.ToCharArray());
-				Object objType = Activator.CreateInstance(type);
+				string[] columnValues = line.Split(seperator.ToCharArray());
+				Object item = Activator.CreateInstance(type);
 
 				foreach(PropertyInfo propInfo in props)
 				{
@@ -42,23 +42,23 @@ namespace RENBEMEX.OMS.Common
 						{
 							ColumnUsageAttribute attribute = objAttribute as ColumnUsageAttribute;
 							int colIndex = attribute.ColumnIndex;
-							if(attribute.OptionalProperty != null && arrayVal[colIndex].Trim() == string.Empty)
+							if(attribute.OptionalProperty != null && columnValues[colIndex].Trim() == string.Empty)
 							{
 								break;
 							}
-							object objProp= propInfo.PropertyType == typeof(string) ? arrayVal[colIndex] : propInfo.PropertyType.GetMethod("Parse", new Type[]{typeof(string)}).
-											 Invoke(objType, new Object[]{arrayVal[colIndex]});
+							object propValue= propInfo.PropertyType == typeof(string) ? columnValues[colIndex] : propInfo.PropertyType.GetMethod("Parse", new Type[]{typeof(string)}).
+											 Invoke(item, new Object[]{columnValues[colIndex]});
 							
 							if(!propInfo.CanWrite)
 							{
 								break;
 							}
-							propInfo.SetValue(objType, objProp, null);
+							propInfo.SetValue(item, propValue, null);
 							break;
 						}
 					}
 				}
-				list.Add(objType);
+				list.Add(item);
 			}
 			return list;
 		}
