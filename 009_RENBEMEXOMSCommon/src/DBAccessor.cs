@@ -297,17 +297,17 @@ namespace RENBEMEX.OMS.Common
         /// </summary>
         public bool Update(DataSet myDataSet, string TableName)
         {
-            SqlDataAdapter m_DataAdapter = new SqlDataAdapter();
+            SqlDataAdapter dataAdapter = new SqlDataAdapter();
             String sQuery = "select * from " + TableName;
             SqlCommand commandObject = new SqlCommand(sQuery, ConnectionObject);
-            m_DataAdapter.SelectCommand = commandObject;
+            dataAdapter.SelectCommand = commandObject;
 
-            SqlCommandBuilder m_CommandBuilder = new SqlCommandBuilder(m_DataAdapter);
+            SqlCommandBuilder commandBuilder = new SqlCommandBuilder(dataAdapter);
 
             try
             {
 				using(Lck.Lock())
-					m_DataAdapter.Update(myDataSet, myDataSet.Tables.Contains(TableName) ? TableName : SqlDataAdapter.DefaultSourceTableName);
+					dataAdapter.Update(myDataSet, myDataSet.Tables.Contains(TableName) ? TableName : SqlDataAdapter.DefaultSourceTableName);
             }
             catch (Exception e)
             {
