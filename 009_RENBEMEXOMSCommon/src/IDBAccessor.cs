@@ -10,7 +10,7 @@ namespace RENBEMEX.OMS.Common
 	{
 		string GetLastError{get;}
 		bool EstablishConnection(string ConnectionString);
-		bool EstablishConnection(string servername, string database, string userId, string passwordr);
+		bool EstablishConnection(string servername, string database, string userId, string password);
 		void CloseConnection();
 
 		void ExecuteProcedure(SqlCommand commandObject);
