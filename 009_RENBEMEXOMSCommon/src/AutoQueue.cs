@@ -84,18 +84,18 @@ namespace RENBEMEX.OMS.Common
             SetNormalThreadID();
             try
             {
-                int i = 0;
+                int pending = 0;
                 while (true)
                 {
                     // Takes the count once under the lock and handles exactly that many items.
                     // Items added meanwhile are handled on the next pass.
                     using (Lck.Lock())
-                        i = m_InQueue.Count;
+                        pending = m_InQueue.Count;
 
-                    if (i == 0)
+                    if (pending == 0)
                         m_QueueEmpty.WaitOne();
 
-                    for (int j = 0; j < i; j++)
+                    for (int i = 0; i < pending; i++)
                     {
                         object o;
                         using (Lck.Lock())
