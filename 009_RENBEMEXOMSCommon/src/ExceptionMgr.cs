@@ -112,10 +112,10 @@ namespace RENBEMEX.OMS.Common
             Notifier.Notify("Stack Trace : " + error.StackTrace);
             raiseDelegate(error);
             frmDumpError errdlg = new frmDumpError();
-            var dalogmsg = "Error: " + errormessage + System.Environment.NewLine + "Stack Trace: " + error.StackTrace;
+            var dialogText = "Error: " + errormessage + System.Environment.NewLine + "Stack Trace: " + error.StackTrace;
             if (error.InnerException != null)
-                dalogmsg = dalogmsg + System.Environment.NewLine + error.InnerException;
-            errdlg.SetErrorstring(dalogmsg);
+                dialogText = dialogText + System.Environment.NewLine + error.InnerException;
+            errdlg.SetErrorstring(dialogText);
             if (errdlg.ShowDialog() == DialogResult.OK)
             {
                 ThreadPool.QueueUserWorkItem(WriteDumpThreadProc);
