@@ -519,9 +519,9 @@ namespace RENBEMEX.OMS.Common
 			}
 			else if(info is FieldInfo)
 			{
-				FieldInfo pinfo = (FieldInfo)info;
-				bool bArray = pinfo.FieldType.IsArray;
-				bool bIEnum = pinfo.FieldType.GetInterface("IEnumerable",false)!=null;
+				FieldInfo finfo = (FieldInfo)info;
+				bool bArray = finfo.FieldType.IsArray;
+				bool bIEnum = finfo.FieldType.GetInterface("IEnumerable",false)!=null;
 				return bArray || bIEnum;
 			}
 			return false;
@@ -821,13 +821,13 @@ namespace RENBEMEX.OMS.Common
         /// <param name="searchstring">The searchstring.</param>
         private void FindNodeFull(string searchstring)
 		{
-			string[] sa= searchstring.Split(Convert.ToChar("\\"));
+			string[] segments= searchstring.Split(Convert.ToChar("\\"));
 			
 			TreeNode currnode = this.treeView1.Nodes[0];
 			// Segments that match no child are skipped and the walk continues from the last match.
 			// A FullPath string begins with the root's own text, which is not a child of the root,
 			// so that first segment is passed over this way.
-			foreach(string s in sa)
+			foreach(string s in segments)
 			{
 				TreeNode node = this.FindNode(s,currnode);
 				if(node != null)
