@@ -852,9 +852,6 @@ namespace RENBEMEX.OMS.Common
 			if (searchstring.Length == 0)
 				return;
 
-            // for multiple items separated by "\"
-			string[] sa= searchstring.Split(Convert.ToChar("\\"));
-
 			if (checkBoxFullPath.Checked == true)
 			{
 				// Full path mode ignores the current selection and walks from the root.
