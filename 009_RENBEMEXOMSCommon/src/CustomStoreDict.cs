@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Specialized;
+using System.Threading;
 
 namespace RENBEMEX.OMS.Common
 {
@@ -58,7 +59,7 @@ namespace RENBEMEX.OMS.Common
 			{
 				if (key != null)
 				{
-					rwlStore.AcquireReaderLock(-1);
+					rwlStore.AcquireReaderLock(Timeout.Infinite);
 					try
 					{
 						return m_StoreItemList[key];
@@ -72,7 +73,7 @@ namespace RENBEMEX.OMS.Common
 			}
 			set
 			{
-				rwlStore.AcquireWriterLock(-1);
+				rwlStore.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					m_StoreItemList[key] = value;
@@ -130,7 +131,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual object Get(object key)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList[key];
@@ -143,7 +144,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual void Add(object key, object storeItem)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Add(key, storeItem);
@@ -156,7 +157,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual object[] GetItemList()
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			object[] itemList;
 			try
 			{
@@ -172,7 +173,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual int Count()
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Count;
@@ -185,7 +186,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual bool Contains(object key)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Contains(key);
@@ -198,7 +199,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual void Remove(object key)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Remove(key);
@@ -211,7 +212,7 @@ namespace RENBEMEX.OMS.Common
 
 		public void Clear()
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Clear();
@@ -402,7 +403,7 @@ namespace RENBEMEX.OMS.Common
 			{
 				if (key != null)
 				{
-					rwlStore.AcquireReaderLock(-1);
+					rwlStore.AcquireReaderLock(Timeout.Infinite);
 					try
 					{
 						return m_StoreItemList[key];
@@ -416,7 +417,7 @@ namespace RENBEMEX.OMS.Common
 			}
 			set
 			{
-				rwlStore.AcquireWriterLock(-1);
+				rwlStore.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					m_StoreItemList[key] = value;
@@ -475,7 +476,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual object Get(object key)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList[key];
@@ -488,7 +489,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual void Add(object key, object storeItem)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Add(key, storeItem);
@@ -501,7 +502,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual object[] GetItemList()
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			object[] itemList;
 			try
 			{
@@ -522,7 +523,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual int Count()
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Count;
@@ -535,7 +536,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual bool Contains(object key)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Contains(key);
@@ -548,7 +549,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual void Remove(object key)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Remove(key);
@@ -561,7 +562,7 @@ namespace RENBEMEX.OMS.Common
 
 		public void Clear()
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Clear();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Threading;
 
 
 namespace RENBEMEX.OMS.Common
@@ -45,7 +46,7 @@ namespace RENBEMEX.OMS.Common
 			{
 				if ( key != null )
 				{
-					rwlStore.AcquireReaderLock( -1 );
+					rwlStore.AcquireReaderLock( Timeout.Infinite );
 					try
 					{
 						return m_StoreItemList[ key ];
@@ -60,7 +61,7 @@ namespace RENBEMEX.OMS.Common
 			}
 			set
 			{
-				rwlStore.AcquireWriterLock( -1 );
+				rwlStore.AcquireWriterLock( Timeout.Infinite );
 				try
 				{
 					m_StoreItemList[ key ] = value;
@@ -112,7 +113,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual object Get( object key )
 		{
-			rwlStore.AcquireReaderLock( -1 );
+			rwlStore.AcquireReaderLock( Timeout.Infinite );
 			try
 			{
 				return m_StoreItemList[ key ];
@@ -125,7 +126,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual void Add( object key, object storeItem )
 		{
-			rwlStore.AcquireWriterLock( -1 );
+			rwlStore.AcquireWriterLock( Timeout.Infinite );
 			try
 			{
 				m_StoreItemList.Add( key, storeItem );
@@ -139,7 +140,7 @@ namespace RENBEMEX.OMS.Common
 		public virtual object[] GetItemList( )
 		{
 			object[] arr = null;
-			rwlStore.AcquireReaderLock( -1 );
+			rwlStore.AcquireReaderLock( Timeout.Infinite );
 
 			try
 			{
@@ -155,7 +156,7 @@ namespace RENBEMEX.OMS.Common
 
 		public virtual int Count( )
 		{
-			rwlStore.AcquireReaderLock( -1 );
+			rwlStore.AcquireReaderLock( Timeout.Infinite );
 
 			try
 			{
@@ -169,7 +170,7 @@ namespace RENBEMEX.OMS.Common
 
 		public bool Contains( object key )
 		{
-			rwlStore.AcquireReaderLock( -1 );
+			rwlStore.AcquireReaderLock( Timeout.Infinite );
 			try
 			{
 				return m_StoreItemList.Contains( key );
@@ -182,7 +183,7 @@ namespace RENBEMEX.OMS.Common
 
 		public void Remove( object key )
 		{
-			rwlStore.AcquireWriterLock( -1 );
+			rwlStore.AcquireWriterLock( Timeout.Infinite );
 
 			try
 			{
@@ -196,7 +197,7 @@ namespace RENBEMEX.OMS.Common
 
 		public void Clear( )
 		{
-			rwlStore.AcquireWriterLock( -1 );
+			rwlStore.AcquireWriterLock( Timeout.Infinite );
 			try
 			{
 				m_StoreItemList.Clear( );

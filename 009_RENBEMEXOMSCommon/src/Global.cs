@@ -65,8 +65,7 @@ namespace RENBEMEX.OMS.Common
 
         public void AcquireReaderLock()
         {
-            // A timeout of -1 waits forever.
-            rwl.AcquireReaderLock(-1);
+            rwl.AcquireReaderLock(Timeout.Infinite);
         }
 
         public void AcquireReaderLock(
@@ -88,7 +87,7 @@ namespace RENBEMEX.OMS.Common
 
         public void AcquireWriterLock()
         {
-            rwl.AcquireWriterLock(-1);
+            rwl.AcquireWriterLock(Timeout.Infinite);
         }
 
         public void AcquireWriterLock(TimeSpan timeout)

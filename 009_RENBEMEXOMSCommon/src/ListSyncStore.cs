@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading;
 namespace RENBEMEX.OMS.Common
 {
 	/// <summary>
@@ -110,7 +111,7 @@ namespace RENBEMEX.OMS.Common
 			{
 				if(index >=0 && index < Count())
 				{
-					rwlStore.AcquireReaderLock(-1);
+					rwlStore.AcquireReaderLock(Timeout.Infinite);
 					try
 					{
 						return m_StoreItemList[index];
@@ -127,7 +128,7 @@ namespace RENBEMEX.OMS.Common
 			}
 			set
 			{
-				rwlStore.AcquireWriterLock(-1);
+				rwlStore.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					m_StoreItemList[index] = value;
@@ -146,7 +147,7 @@ namespace RENBEMEX.OMS.Common
 		/// </summary>
 		public virtual object Get(int pos)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList[pos];
@@ -165,7 +166,7 @@ namespace RENBEMEX.OMS.Common
 		public virtual int Add(object storeItem)
 		{
 			int retVal = 0;
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				retVal =  m_StoreItemList.Add(storeItem); 
@@ -196,7 +197,7 @@ namespace RENBEMEX.OMS.Common
 			int pos = 0, alternatePos;
 			int retVal = 0;
 			
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 			if(m_StoreItemList.Count == 0)
@@ -249,7 +250,7 @@ namespace RENBEMEX.OMS.Common
 		public virtual object[] GetItemList()
 		{
 			object[] myArray;
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				myArray = (object[])Array.CreateInstance(StoreType, m_StoreItemList.Count);
@@ -271,7 +272,7 @@ namespace RENBEMEX.OMS.Common
 		{
 			object[] myArray;
 			int length = 0;
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{   
 				length = m_StoreItemList.Count - startPosition;
@@ -298,7 +299,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Total number of items.</returns>
 		public virtual int Count()
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Count;
@@ -316,7 +317,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>True if already exists else False.</returns>
 		public virtual bool Contains(object storeItem)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.Contains(storeItem);
@@ -334,7 +335,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item just removed.</returns>
 		public virtual int Remove(object storeItem)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				int foundIndex = IndexOf(storeItem);
@@ -358,7 +359,7 @@ namespace RENBEMEX.OMS.Common
 		/// </summary>
 		public void Clear()
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Clear();
@@ -375,7 +376,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="list">IStoreList whose items are to be copied.</param>
 		public void CopyFrom(IStoreList list)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.AddRange(list.GetItemList());
@@ -394,7 +395,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="startPosition">Index from which items of list to be copied.</param>
 		public void CopyFrom(IStoreList list, int startPosition)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.AddRange(list.GetItemList(startPosition));
@@ -411,7 +412,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="array">Array to which items of list is to be copied.</param>
 		public void CopyTo(Array array)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.CopyTo(array);
@@ -430,7 +431,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="index">Starting index of the Array.</param>
 		public void CopyTo(Array array, int index)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.CopyTo(array, index);
@@ -451,7 +452,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="count">Number of items from the List to be copied.</param>
 		public void CopyTo(int index, Array array, int arrayIndex, int count)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.CopyTo(index, array, arrayIndex, count);
@@ -469,7 +470,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item in the list.</returns>
 		public int BinarySearch(object value)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.BinarySearch(value);
@@ -487,7 +488,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item in the list.</returns>
 		public int BinarySearch(object value, IComparer comparer)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.BinarySearch(value, comparer);
@@ -507,7 +508,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item in the list.</returns>
 		public int BinarySearch(int index, int count, object value, IComparer comparer)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.BinarySearch(index, count, value, comparer);
@@ -541,7 +542,7 @@ namespace RENBEMEX.OMS.Common
 			
 			int cnt = startPos;
 			
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			
 			try
 			{
@@ -572,7 +573,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="comparer">An IComparer object for doing sorting.</param>
 		public void Sort(IComparer comparer)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				StoreItemList.Sort(comparer);
@@ -590,7 +591,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item.</returns>
 		public int IndexOf(object value)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.IndexOf(value);
@@ -608,7 +609,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item.</returns>
 		public int IndexOf(object value, int startIndex)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.IndexOf(value, startIndex);
@@ -628,7 +629,7 @@ namespace RENBEMEX.OMS.Common
 		/// <returns>Index of the item.</returns>
 		public int IndexOf(object value, int startIndex, int count)
 		{
-			rwlStore.AcquireReaderLock(-1);
+			rwlStore.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				return m_StoreItemList.IndexOf(value, startIndex, count);
@@ -646,7 +647,7 @@ namespace RENBEMEX.OMS.Common
 		/// <param name="value">Value item to same at the index.</param>
 		public void Insert(int index, object value)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.Insert(index, value);
@@ -662,7 +663,7 @@ namespace RENBEMEX.OMS.Common
 		/// </summary>
 		public void RemoveAt(int index)
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.RemoveAt(index);
@@ -678,7 +679,7 @@ namespace RENBEMEX.OMS.Common
 		/// </summary>
 		public void TrimToSize()
 		{
-			rwlStore.AcquireWriterLock(-1);
+			rwlStore.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				m_StoreItemList.TrimToSize();
