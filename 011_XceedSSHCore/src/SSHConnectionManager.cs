@@ -75,11 +75,11 @@ namespace Xceed.SSH.Core
     public const string ZLibCompression = "zlib";
     public static readonly string[] DefaultCompressionMethodsClientToServer = new string[]
     {
-      "none"
+      NoCompression
     };
     public static readonly string[] DefaultCompressionMethodsServerToClient = new string[]
     {
-      "none"
+      NoCompression
     };
   }
 }
@@ -94,11 +94,11 @@ namespace Xceed.SSH.Core
     public const string NoDataIntegrity = "none";
     public static readonly string[] DefaultDataIntegrityMethodsClientToServer = new string[]
     {
-      "hmac-sha1"
+      HmacSHA1DataIntegrity
     };
     public static readonly string[] DefaultDataIntegrityMethodsServerToClient = new string[]
     {
-      "hmac-sha1"
+      HmacSHA1DataIntegrity
     };
   }
 }
@@ -112,15 +112,15 @@ namespace Xceed.SSH.Core
     public const string NoEncryption = "none";
     public static readonly string[] DefaultEncryptionMethodsClientToServer = new string[]
     {
-      "aes128-cbc",
-      "aes256-cbc",
-      "3des-cbc"
+      AES128CbcEncryption,
+      AES256CbcEncryption,
+      TripleDesCbcEncryption
     };
     public static readonly string[] DefaultEncryptionMethodsServerToClient = new string[]
     {
-      "aes128-cbc",
-      "aes256-cbc",
-      "3des-cbc"
+      AES128CbcEncryption,
+      AES256CbcEncryption,
+      TripleDesCbcEncryption
     };
   }
 }
@@ -131,7 +131,7 @@ namespace Xceed.SSH.Core
     protected const string DefaultMessageFormat = "Invalid character. The character '{0}' cannot be used in the string \"{1}\".";
     private char m_invalidChar;
     private string m_hostString;
-    public InvalidCharacterException(char invalidChar, string hostString) : base("Invalid character. The character '{0}' cannot be used in the string \"{1}\".", new object[]
+    public InvalidCharacterException(char invalidChar, string hostString) : base(DefaultMessageFormat, new object[]
     {
       invalidChar,
       hostString
@@ -139,7 +139,7 @@ namespace Xceed.SSH.Core
     {
       this.Initialize(invalidChar, hostString);
     }
-    public InvalidCharacterException(string message, char invalidChar, string hostString) : base(message + " Invalid character. The character '{0}' cannot be used in the string \"{1}\".", new object[]
+    public InvalidCharacterException(string message, char invalidChar, string hostString) : base(message + " " + DefaultMessageFormat, new object[]
     {
       invalidChar,
       hostString
@@ -176,7 +176,7 @@ namespace Xceed.SSH.Core
     protected const string DefaultMessageFormat = "Invalid length. The length should have a maximum value of {0}, but the actual value is {1}.";
     private uint m_maximumExpectedSize;
     private uint m_actualSize;
-    public InvalidLengthException(int maximumExpectedSize, int actualSize) : base("Invalid length. The length should have a maximum value of {0}, but the actual value is {1}.", new object[]
+    public InvalidLengthException(int maximumExpectedSize, int actualSize) : base(DefaultMessageFormat, new object[]
     {
       (uint)maximumExpectedSize,
       (uint)actualSize
@@ -184,7 +184,7 @@ namespace Xceed.SSH.Core
     {
       this.Initialize(maximumExpectedSize, actualSize);
     }
-    public InvalidLengthException(string message, int maximumExpectedSize, int actualSize) : base(message + " Invalid length. The length should have a maximum value of {0}, but the actual value is {1}.", new object[]
+    public InvalidLengthException(string message, int maximumExpectedSize, int actualSize) : base(message + " " + DefaultMessageFormat, new object[]
     {
       (uint)maximumExpectedSize,
       (uint)actualSize
@@ -221,7 +221,7 @@ namespace Xceed.SSH.Core
     protected const string DefaultMessageFormat = "Invalid packet ID. An attempt to process the ID '{0}' when ID '{1}' was expected.";
     private byte m_actualPacketID;
     private byte m_expectedPacketID;
-    public InvalidPacketIDException(byte actualPacketID, byte expectedPacketID) : base("Invalid packet ID. An attempt to process the ID '{0}' when ID '{1}' was expected.", new object[]
+    public InvalidPacketIDException(byte actualPacketID, byte expectedPacketID) : base(DefaultMessageFormat, new object[]
     {
       actualPacketID,
       expectedPacketID
@@ -229,7 +229,7 @@ namespace Xceed.SSH.Core
     {
       this.Initialize(actualPacketID, expectedPacketID);
     }
-    public InvalidPacketIDException(string message, byte actualPacketID, byte expectedPacketID) : base(message + " Invalid packet ID. An attempt to process the ID '{0}' when ID '{1}' was expected.", new object[]
+    public InvalidPacketIDException(string message, byte actualPacketID, byte expectedPacketID) : base(message + " " + DefaultMessageFormat, new object[]
     {
       actualPacketID,
       expectedPacketID
@@ -266,14 +266,14 @@ namespace Xceed.SSH.Core
     public const string DefaultMessage = "The algorithm factory '{0}' could not create an object for '{1}'";
     protected Type AlgorithmFactoryInternal;
     protected string AlgorithmNameInternal;
-    public SSHAlgorithmFactoryException(Type factory, string algorithmName) : this(factory, algorithmName, null, "The algorithm factory '{0}' could not create an object for '{1}'", new object[]
+    public SSHAlgorithmFactoryException(Type factory, string algorithmName) : this(factory, algorithmName, null, DefaultMessage, new object[]
     {
       factory,
       algorithmName
     })
     {
     }
-    public SSHAlgorithmFactoryException(Type factory, string algorithmName, Exception innerException) : this(factory, algorithmName, innerException, "The algorithm factory '{0}' could not create an object for '{1}'", new object[]
+    public SSHAlgorithmFactoryException(Type factory, string algorithmName, Exception innerException) : this(factory, algorithmName, innerException, DefaultMessage, new object[]
     {
       factory,
       algorithmName
@@ -374,8 +374,8 @@ namespace Xceed.SSH.Core
     public const string DiffieHellmanGroup14SHA1 = "diffie-hellman-group14-sha1";
     public static readonly string[] DefaultKeyExchangeMethods = new string[]
     {
-      "diffie-hellman-group14-sha1",
-      "diffie-hellman-group1-sha1"
+      DiffieHellmanGroup14SHA1,
+      DiffieHellmanGroup1SHA1
     };
   }
 }
@@ -387,8 +387,8 @@ namespace Xceed.SSH.Core
     public const string SshRsaPublicKeyAlgorithm = "ssh-rsa";
     public static readonly string[] DefaultPublicKeyAlgorithms = new string[]
     {
-      "ssh-rsa",
-      "ssh-dss"
+      SshRsaPublicKeyAlgorithm,
+      SshDssPublicKeyAlgorithm
     };
   }
 }
@@ -399,7 +399,7 @@ namespace Xceed.SSH.Core
   {
     public const string DefaultMessage = "{0} has timed out after {1}ms waiting for {2}";
     protected int TimeoutInternal;
-    public SSHTimeoutException(int timeout, string topic, string waitTarget) : base("{0} has timed out after {1}ms waiting for {2}", new object[]
+    public SSHTimeoutException(int timeout, string topic, string waitTarget) : base(DefaultMessage, new object[]
     {
       topic,
       timeout,
@@ -408,7 +408,7 @@ namespace Xceed.SSH.Core
     {
       this.Initialize(timeout);
     }
-    public SSHTimeoutException(int timeout, string topic, string waitTarget, Exception innerException) : base(innerException, "{0} has timed out after {1}ms waiting for {2}", new object[]
+    public SSHTimeoutException(int timeout, string topic, string waitTarget, Exception innerException) : base(innerException, DefaultMessage, new object[]
     {
       topic,
       timeout,
@@ -465,14 +465,14 @@ namespace Xceed.SSH.Core
   {
     protected const string DefaultMessageFormat = "Unknown packet ID. An attempt to process the ID '{0}' was made.";
     private byte m_actualPacketID;
-    public UnknownPacketIDException(byte actualPacketID) : base("Unknown packet ID. An attempt to process the ID '{0}' was made.", new object[]
+    public UnknownPacketIDException(byte actualPacketID) : base(DefaultMessageFormat, new object[]
     {
       actualPacketID
     })
     {
       this.Initialize(actualPacketID);
     }
-    public UnknownPacketIDException(string message, byte actualPacketID) : base(message + " Unknown packet ID. An attempt to process the ID '{0}' was made.", new object[]
+    public UnknownPacketIDException(string message, byte actualPacketID) : base(message + " " + DefaultMessageFormat, new object[]
     {
       actualPacketID
     })
@@ -566,7 +566,7 @@ namespace Xceed.SSH.Core
       this.ProtocolManagerInternal = new SSHProtocolManager(protocolProvider);
       this.PacketIOManagerInternal = new SSHPacketIOManager();
       this.TraceWriterInternal = new DefaultSSHTraceWriter(null);
-      this.ReceivePayloadTimeoutInternal = 30000;
+      this.ReceivePayloadTimeoutInternal = DefaultReceivePayloadTimeout;
       this.KeyExchangeAlgorithmListInternal = new SSHAlgorithmList(SSHKeyExchangeMethods.DefaultKeyExchangeMethods);
       this.PublicKeyAlgorithmListInternal = new SSHAlgorithmList(SSHPublicKeyMethods.DefaultPublicKeyAlgorithms);
       this.EncryptionAlgorithmListClientToServerInternal = new SSHAlgorithmList(SSHEncryptionMethods.DefaultEncryptionMethodsClientToServer);
