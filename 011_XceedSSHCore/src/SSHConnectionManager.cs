@@ -152,7 +152,6 @@ namespace Xceed.SSH.Core
       this.m_invalidChar = invalidChar;
       this.m_hostString = hostString;
     }
-    //Public Section
     public char InvalidChar
     {
       get
@@ -197,7 +196,6 @@ namespace Xceed.SSH.Core
       this.m_maximumExpectedSize = (uint)maximumExpectedSize;
       this.m_actualSize = (uint)actualSize;
     }
-    //Public Section
     public int MaximumExpectedSize
     {
       get
@@ -242,7 +240,6 @@ namespace Xceed.SSH.Core
       this.m_actualPacketID = actualPacketID;
       this.m_expectedPacketID = expectedPacketID;
     }
-    //Public Section
     public byte ActualPacketID
     {
       get
@@ -483,7 +480,6 @@ namespace Xceed.SSH.Core
     {
       this.m_actualPacketID = actualPacketID;
     }
-    //Public Section
     public byte ActualPacketID
     {
       get
@@ -553,7 +549,6 @@ namespace Xceed.SSH.Core
     protected SSHAlgorithmList CompressionAlgorithmListServerToClientInternal;
     protected SSHAlgorithmList LanguagesListClientToServerInternal;
     protected SSHAlgorithmList LanguagesListServerToClientInternal;
-    //Constructor
     public SSHConnectionManager(ISSHIOProvider ioProvider, ISSHProtocolProvider protocolProvider, ISSHUtilityManager utilityManager)
     {
       this.m_lock = new object();
@@ -587,7 +582,6 @@ namespace Xceed.SSH.Core
       }
     }
 
-    //Public Section
     public SSHConnectionManager.States State
     {
       get
