@@ -853,7 +853,6 @@ namespace Xceed.SSH.Core
     }
     public bool CanDisconnect()
     {
-      bool result;
       lock (this.m_lock)
       {
         switch (this.StateInternal)
@@ -863,17 +862,14 @@ namespace Xceed.SSH.Core
           case SSHConnectionManager.States.KeyExchanging:
           case SSHConnectionManager.States.Authenticating:
           case SSHConnectionManager.States.Connected:
-            result = true;
-            return result;
+            return true;
         }
-        result = false;
+        return false;
       }
-      return result;
     }
     public bool OnDisconnecting()
     {
-      bool flag = this.CanDisconnect();
-      return this.OnDisconnecting(flag);
+      return this.OnDisconnecting(this.CanDisconnect());
     }
     protected bool OnDisconnecting(bool canDisconnect)
     {
@@ -924,12 +920,7 @@ namespace Xceed.SSH.Core
       }
       if (this.StateInternal != SSHConnectionManager.States.Connected)
       {
-        string message = "The SSH connection needs to be in a 'connected' state in order to authenticate. It is currently in the {0} state";
-        object[] args = new object[]
-        {
-          this.StateInternal
-        };
-        throw new System.InvalidOperationException(string.Format(message, args));
+        throw new System.InvalidOperationException(string.Format("The SSH connection needs to be in a 'connected' state in order to authenticate. It is currently in the {0} state", this.StateInternal));
       }
       this.StateInternal = SSHConnectionManager.States.Authenticating;
     }
