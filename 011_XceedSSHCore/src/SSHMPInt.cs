@@ -7,7 +7,7 @@ namespace Xceed.SSH.Core
   {
     public static int GetSize( byte[] data )
     {
-      uint size = 4;
+      uint size = SSHUInt32.SizeU;
 
       if( data != null )
         size += ( uint )data.Length;
@@ -29,21 +29,21 @@ namespace Xceed.SSH.Core
 
     public static int Read( byte[] buffer, int offset, out byte[] data )
     {
-      int length;
-      int totalSize = SSHString.Read( buffer, offset, out length );
-      if( ( totalSize < 0 ) || ( length < 0 ) || ( length > buffer.Length ) || ( totalSize > buffer.Length - length ) )
+      int dataOffset;
+      int length = SSHString.Read( buffer, offset, out dataOffset );
+      if( ( length < 0 ) || ( dataOffset < 0 ) || ( dataOffset > buffer.Length ) || ( length > buffer.Length - dataOffset ) )
         throw new EndOfStreamException();
-      data = new byte[ totalSize ];
-      System.Buffer.BlockCopy( buffer, length, data, 0, totalSize );
+      data = new byte[ length ];
+      System.Buffer.BlockCopy( buffer, dataOffset, data, 0, length );
 
-      return ( totalSize );
+      return ( length );
     }
     
     public static int Read( System.IO.Stream stream )
     {
-      int totalSize = SSHString.Read( stream );
+      int length = SSHString.Read( stream );
 
-      return ( totalSize );
+      return ( length );
     }
 
     public static int Read( System.IO.Stream stream, int maxLength, byte[] data, int dataOffset, int dataLength, bool littleEndian )
@@ -70,9 +70,9 @@ namespace Xceed.SSH.Core
         uint length = ( uint )SSHString.Read( stream );
         if( length > int.MaxValue )
           throw new NotSupportedException( "Reading SSHMPInt values larger than int.MaxValue is not supported yet." );
-        data = new byte[ ( long )length ];
+        data = new byte[ length ];
         int readCount = SSHByte.Read( stream, data, 0, data.Length );
-        if( readCount < ( long )length )
+        if( readCount < length )
           throw new EndOfStreamException();
         count += SSHUInt32.Size + ( int )length;
       }
