@@ -82,7 +82,7 @@ namespace Xceed.SSH.Core
     {
       buffer[ bufferOffset ] = value;
 
-      return 1;
+      return SSHByte.Size;
     }
 
     public static int Write( byte[] data, byte[] buffer, int bufferOffset )
@@ -168,7 +168,7 @@ namespace Xceed.SSH.Core
 
     public static int GetSize( IEnumerable<string> names, Encoding encoding )
     {
-      uint result = 4;
+      uint result = SSHUInt32.SizeU;
 
       uint namesCount = 0;
       foreach( string name in names )
@@ -293,7 +293,7 @@ namespace Xceed.SSH.Core
 
     public static int GetSize( string data, Encoding encoding )
     {
-      uint result = 4;
+      uint result = SSHUInt32.SizeU;
 
       if( data != null )
         result += (uint) encoding.GetByteCount( data );
@@ -311,7 +311,7 @@ namespace Xceed.SSH.Core
 
     public static int GetSize( byte[] data, int count )
     {
-      uint result = 4;
+      uint result = SSHUInt32.SizeU;
 
       if( data != null )
         result += (uint) count;
@@ -324,7 +324,7 @@ namespace Xceed.SSH.Core
     {
       int result = SSHUInt32.Read( buffer, offset );
 
-      dataOffset = offset + 4;
+      dataOffset = offset + SSHUInt32.Size;
 
       return result;
     }
@@ -784,8 +784,7 @@ namespace Xceed.SSH.Core
 
       result |= (uint)value;
 
-      return unchecked( ( int
-        )result );
+      return unchecked( ( int )result );
     }
 
     public static int Read( Stream stream, ref int count )
@@ -793,7 +792,7 @@ namespace Xceed.SSH.Core
       int result = SSHUInt32.Read( stream );
       count += SSHUInt32.Size;
 
-      return unchecked( ( int )result );
+      return result;
     }
 
     public static int Write( int value, byte[] buffer, int offset )

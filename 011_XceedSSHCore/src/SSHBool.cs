@@ -37,7 +37,7 @@ namespace Xceed.SSH.Core
     {
       bool value = SSHBool.Read(stream);
 
-      count += 1;
+      count += SSHBool.Size;
 
       return value;
     }
@@ -50,7 +50,7 @@ namespace Xceed.SSH.Core
 
       SSHByte.Write(convertedValue, buffer, bufferOffset);
 
-      return 1;
+      return SSHBool.Size;
     }
 
     public static int Write(bool value,
@@ -60,7 +60,7 @@ namespace Xceed.SSH.Core
 
       SSHByte.Write(convertedValue, stream);
 
-      return 1;
+      return SSHBool.Size;
     }
 
     #endregion Static Read/Write Methods

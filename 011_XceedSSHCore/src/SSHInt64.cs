@@ -119,7 +119,7 @@ namespace Xceed.SSH.Core
       buffer[ offset++ ] = toWrite;
       toWrite = ( byte )( value & 0xff );
       buffer[ offset ] = toWrite;
-      return ( SSHInt64.Size );
+      return ( SSHUInt64.Size );
     }
 
     internal static int Write( ulong value, System.IO.Stream stream )
@@ -141,7 +141,7 @@ namespace Xceed.SSH.Core
       stream.WriteByte( toWrite );
       toWrite = ( byte )( value & 0xff );
       stream.WriteByte( toWrite );
-      return ( SSHInt64.Size );
+      return ( SSHUInt64.Size );
     }
 
     public void Increment()

@@ -21,7 +21,7 @@ namespace Xceed.SSH.Core
     public override int GetCurrentSize()
     {
       // Account for the ID byte.
-      uint result = 1;
+      uint result = SSHByte.SizeU;
       result += (uint) this.DoGetCurrentSize();
 
       return ( int ) result;

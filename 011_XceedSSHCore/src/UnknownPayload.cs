@@ -20,7 +20,7 @@ namespace Xceed.SSH.Core
 
     public override byte ID
     {
-      get { return 0; }
+      get { return PacketID; }
     }
 
     public byte ActualID
