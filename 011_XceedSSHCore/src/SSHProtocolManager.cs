@@ -93,7 +93,7 @@ namespace Xceed.SSH.Core
     public T GetProtocol<T>(bool throwException,
                             bool connect) where T : ISSHProtocol
     {
-      T protocol = default(T); ;
+      T protocol = default(T);
 
       lock (m_lock)
       {
