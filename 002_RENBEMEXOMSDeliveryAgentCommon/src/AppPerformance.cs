@@ -318,9 +318,9 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
         {
             string stats = "";
             PerformanceCounterCategory category = new PerformanceCounterCategory(Category);
-            InstanceDataCollectionCollection category0 = category.ReadCategory();
-            InstanceDataCollection[] col = new InstanceDataCollection[category0.Values.Count];
-            category0.Values.CopyTo(col, 0);
+            InstanceDataCollectionCollection categoryData = category.ReadCategory();
+            InstanceDataCollection[] col = new InstanceDataCollection[categoryData.Values.Count];
+            categoryData.Values.CopyTo(col, 0);
             for (int k = 0; k < col.Length; k++)
             {
                 InstanceData[] colData = new InstanceData[col[k].Values.Count];

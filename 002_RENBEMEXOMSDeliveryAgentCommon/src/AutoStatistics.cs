@@ -13,7 +13,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
         private String Name;
         private int Interval;
-        private System.Threading.Timer t;
+        private System.Threading.Timer timer;
         public Int64 Value;
         private Boolean ClearOnInterval;
         /// <summary>
@@ -22,8 +22,8 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
         /// </summary>
         private Boolean m_Enabled = false;
         private CustomLock Lck = new CustomLock();
-        private AppPerformance AutoQueuePerformance = null;
-        private IAppPerformanceCounter countAppPerformanceCounter = null;
+        private AppPerformance AutoStatisticsPerformance = null;
+        private IAppPerformanceCounter valueAppPerformanceCounter = null;
         public AutoStatistics(String name, int interval, Boolean clearonInterval)
         {
             Name = name;
@@ -34,7 +34,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
             // Due time 0 clears the value right away, then every Interval milliseconds. An
             // Interval of 0 clears it only once. A negative Interval other than -1 throws.
-            if (clearonInterval) t = new System.Threading.Timer(new TimerCallback(OnInterval), null, 0, Interval);
+            if (clearonInterval) timer = new System.Threading.Timer(new TimerCallback(OnInterval), null, 0, Interval);
         }
         public void SetValue(Int64 value)
         {
@@ -73,11 +73,11 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
             // Every AutoStatistics shares the "AutoStatistics" category and its "Value" counter,
             // using its own Name as the instance. Each one adds another entry to the technical
             // list.
-            AutoQueuePerformance = new AppPerformance("AutoStatistics", new string[] { "Value" });
+            AutoStatisticsPerformance = new AppPerformance("AutoStatistics", new string[] { "Value" });
             // This write is skipped while AppPerformance.Enabled is false.
             // GetAppPerformanceCounter below still opens the counter and zeroes it.
-            AutoQueuePerformance.Update("Value", Name, 0);
-            countAppPerformanceCounter = AutoQueuePerformance.GetAppPerformanceCounter("Value", Name);
+            AutoStatisticsPerformance.Update("Value", Name, 0);
+            valueAppPerformanceCounter = AutoStatisticsPerformance.GetAppPerformanceCounter("Value", Name);
         }
 
         private void UpdateCount()
@@ -85,11 +85,11 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
             // Counter errors are swallowed, so SetValue never fails because of them.
             try
             {
-                if (this.Enabled && countAppPerformanceCounter != null)
+                if (this.Enabled && valueAppPerformanceCounter != null)
                 {
                     using (Lck.Lock())
                     {
-                        countAppPerformanceCounter.DataValue = Interlocked.Read(ref Value);
+                        valueAppPerformanceCounter.DataValue = Interlocked.Read(ref Value);
                     }
                 }
 

@@ -121,7 +121,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		/// Its signature matches UnhandledExceptionEventHandler, so it can be attached to
 		/// AppDomain.UnhandledException.
 		/// </summary>
-		public static void UnHandledExceptionHandler(object obj,UnhandledExceptionEventArgs error)
+		public static void UnHandledExceptionHandler(object sender,UnhandledExceptionEventArgs error)
 		{
 			Notifier.NotifyError(((Exception)error.ExceptionObject).Message);
 			Notifier.NotifyError(((Exception)error.ExceptionObject).StackTrace);
@@ -614,7 +614,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		{
 		}
 
-		object obj=new object();
+		object writeLock=new object();
 		public Logger(string fileName)
 		{
 
@@ -630,7 +630,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		{
 			if(logfile!=null)
 			{
-				lock(obj)
+				lock(writeLock)
 				{
 					string _info=DateTime.Now.ToString(Methods.DateFormat);
 					logfile.WriteLine(_info + "|" + s);

@@ -564,13 +564,13 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 			XmlReaderSettings settings = new XmlReaderSettings();
 			settings.DtdProcessing = DtdProcessing.Prohibit;
 			settings.XmlResolver = null;
-			ArrayList xsampleload;
+			ArrayList list;
 			using (StreamReader reader = new StreamReader(filepath, Encoding.ASCII))
 			using (XmlReader xmlReader = XmlReader.Create(reader, settings))
 			{
-				xsampleload =(ArrayList) s.Deserialize(xmlReader);
+				list =(ArrayList) s.Deserialize(xmlReader);
 			}
-			return xsampleload;
+			return list;
 		}
 
 		public static string GetUniqueID()
@@ -582,15 +582,15 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void PadLeft(int dataLen, byte[] buffer, int offset)
 		{
-			int nrem = 0;
-			int n2 = offset + 5;
+			int digit = 0;
+			int position = offset + 5;
 			while (dataLen != 0)
 			{
-				dataLen = Math.DivRem(dataLen, 10, out nrem);
-				buffer[--n2] = (byte)(nrem + 48);
+				dataLen = Math.DivRem(dataLen, 10, out digit);
+				buffer[--position] = (byte)(digit + 48);
 			}
-			while (n2 != offset)
-				buffer[--n2] = 48;
+			while (position != offset)
+				buffer[--position] = 48;
 		}
 
 		public static void PadlMemoryStream(int value, MemoryStream stream)
@@ -740,14 +740,14 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		// This method checks for a previous instance
 		// of the application started from the same directory.
-		static Mutex process;
+		static Mutex instanceMutex;
 		public static bool AppPrevInstanceExists()
 		{
-			bool newnessOfMutex;
-			string processGUID = Environment.CurrentDirectory.Replace("\\"," ");
-			processGUID = processGUID.Replace(":"," ");
-			process = new Mutex(true, processGUID, out newnessOfMutex);
-			return (!newnessOfMutex);
+			bool createdNew;
+			string mutexName = Environment.CurrentDirectory.Replace("\\"," ");
+			mutexName = mutexName.Replace(":"," ");
+			instanceMutex = new Mutex(true, mutexName, out createdNew);
+			return (!createdNew);
 		}
 
 		public static unsafe void SetBytes(byte[] bytes, int offset, long value)

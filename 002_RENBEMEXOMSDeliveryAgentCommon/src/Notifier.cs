@@ -31,7 +31,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		#region Member Fields
 		private static Logger Logger;
 		private static Logger ErrorLogger;
-		private static object obj = new object();
+		private static object logLock = new object();
 		private static Dictionary<OMSElementID, NotifierContainer> m_ElementList = new Dictionary<OMSElementID, NotifierContainer>();
 		#endregion
 
@@ -50,7 +50,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		#region Methods
 		public static void Notify( string _message ) 
 		{
-			lock(obj)
+			lock(logLock)
 			{
 				Logger.WriteLine(_message);
 			}
@@ -72,7 +72,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void NotifyLogOnly( string _message ) 
 		{
-			lock(obj)
+			lock(logLock)
 			{
 				Logger.WriteLine(_message);
 			}
@@ -80,7 +80,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void Notify( string _message, OMSElementID id ) 
 		{
-			lock(obj)
+			lock(logLock)
 			{
 				m_ElementList[id].Logger.WriteLine(_message);
 			}
@@ -93,7 +93,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void NotifyError( string _message )
 		{
-			lock(obj)
+			lock(logLock)
 			{
 				Logger.WriteLine(_message);
 				ErrorLogger.WriteLine(_message);
@@ -112,7 +112,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
 		public static void NotifyExclusiveError( string _message )
 		{
-			lock(obj)
+			lock(logLock)
 			{
 				ErrorLogger.WriteLine(_message);
 			}

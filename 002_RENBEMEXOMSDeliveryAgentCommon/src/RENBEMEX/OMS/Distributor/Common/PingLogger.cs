@@ -73,7 +73,7 @@ namespace RENBEMEX.OMS.Distributor.Common
 		private void StartPing()
 		{
 			Ping ping = new Ping();
-			PingReply replayData = null;
+			PingReply replyData = null;
 			byte[] data;
 			string writeData;
 			try
@@ -99,8 +99,8 @@ namespace RENBEMEX.OMS.Distributor.Common
 						// A host whose ping fails is reported and the other hosts are still pinged.
 						try
 						{
-							replayData = ping.Send(hostInfo.IPAddress, this.TimeOut , data);
-							writeLog(hostInfo, writeData, replayData);
+							replyData = ping.Send(hostInfo.IPAddress, this.TimeOut , data);
+							writeLog(hostInfo, writeData, replyData);
 						}
 						catch(PingException exp)
 						{
