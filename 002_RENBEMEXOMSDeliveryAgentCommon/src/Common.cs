@@ -505,7 +505,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
             int eachArraySize = MINIMUM_OBJECTSIZE_LOH;
             if (remainder != 0)
                 eachArraySize = MINIMUM_OBJECTSIZE_LOH + (ItemSize - remainder);
-            // At least one array per call; PoolSize stays 0 in the shown code, so the product
+            // At least one array per call; PoolSize is never set above 0, so the product
             // never exceeds eachArraySize and a call adds one array.
             int eachPoolInBytes = Math.Max(PoolSize * ItemSize, eachArraySize);
 
