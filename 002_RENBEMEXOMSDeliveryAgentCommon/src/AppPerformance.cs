@@ -66,7 +66,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 
                     // Creating a category needs administrative rights. Without them the exception
                     // below is hit.
-                    PerformanceCounterCategory createdCategory = PerformanceCounterCategory.Create(Category,
+                    PerformanceCounterCategory.Create(Category,
                                     Category, counterCollection);
                 }
 
@@ -123,7 +123,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
                             new CounterCreationDataCollection(ccds);
 
 
-                    PerformanceCounterCategory createdCategory = PerformanceCounterCategory.Create(Category,
+                    PerformanceCounterCategory.Create(Category,
                                     Category, counterCollection);
                 }
 

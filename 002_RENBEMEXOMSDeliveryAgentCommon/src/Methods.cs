@@ -138,14 +138,12 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		/// <returns></returns>
 		public static string GetFormattedStringForLogging(string message)
 		{
-			message = GetFormattedStringForLogging(message, DateTime.Now);
-			return message;
+			return GetFormattedStringForLogging(message, DateTime.Now);
 		}
 
 		public static string GetFormattedStringForLogging(string message, DateTime dt)
 		{
-			message = dt.ToString(DateFormat) + "|" + message + Environment.NewLine;
-			return message;
+			return dt.ToString(DateFormat) + "|" + message + Environment.NewLine;
 		}
 
 		#endregion
@@ -498,8 +496,7 @@ namespace RENBEMEX.OMS.DeliveryAgent.Common
 		public static string GetDigitsAfterDecimalFormatString(int places)
 		{
 			string _s = new string('0', places);
-			string _Temp = "0." + _s;
-			return _Temp;
+			return "0." + _s;
 		}
 
 		#endregion
