@@ -467,38 +467,38 @@ namespace RENBEMEX.Utilities
                     bContinue = false;
                     break;
                 }
-                byte[] siByte = new byte[siBytes.Length];
-                System.Buffer.BlockCopy(siBytes, 0, siByte, 0, siBytes.Length);
+                byte[] remainingSiBytes = new byte[siBytes.Length];
+                System.Buffer.BlockCopy(siBytes, 0, remainingSiBytes, 0, siBytes.Length);
                 while (true)
                 {
                     int Length = 0;
-                    if (siByte.Length >= 5)
-                        Length = GetMessageLength(siByte);
-                    if (Length <= 0 || Length > siByte.Length - 5)
+                    if (remainingSiBytes.Length >= 5)
+                        Length = GetMessageLength(remainingSiBytes);
+                    if (Length <= 0 || Length > remainingSiBytes.Length - 5)
                     {
                         siBytes = null;
-                        siByte = null;
+                        remainingSiBytes = null;
                         break;
                     }
                     byte[] TempData = new byte[Length];
-                    System.Buffer.BlockCopy(siByte, 5, TempData, 0, Length);
+                    System.Buffer.BlockCopy(remainingSiBytes, 5, TempData, 0, Length);
                     al.Add(TempData);
 
-                    byte[] tempBytes1 = new byte[siByte.Length - Length - 5];
-                    if (tempBytes1.Length == 0)
+                    byte[] restBytes = new byte[remainingSiBytes.Length - Length - 5];
+                    if (restBytes.Length == 0)
                     {
                         siBytes = null;
-                        siByte = null;
+                        remainingSiBytes = null;
                         break;
                     }
-                    System.Buffer.BlockCopy(siByte, Length + 5, tempBytes1, 0, siByte.Length - (Length + 5));
-                    siByte = tempBytes1;
+                    System.Buffer.BlockCopy(remainingSiBytes, Length + 5, restBytes, 0, remainingSiBytes.Length - (Length + 5));
+                    remainingSiBytes = restBytes;
                 }
                 if (bytData.Length == (siLength + 5))
                 {
                     bContinue = false;
                     siBytes = null;
-                    siByte = null;
+                    remainingSiBytes = null;
                     break;
                 }
 
@@ -612,10 +612,10 @@ namespace RENBEMEX.Utilities
                     bContinue = false;
                     break;
                 }
-                byte[] siByte = new byte[siBytes.Length];
-                System.Buffer.BlockCopy(siBytes, 0, siByte, 0, siBytes.Length);
+                byte[] remainingSiBytes = new byte[siBytes.Length];
+                System.Buffer.BlockCopy(siBytes, 0, remainingSiBytes, 0, siBytes.Length);
 
-                if (siByte.Length > 0 && siByte[0] != '0')
+                if (remainingSiBytes.Length > 0 && remainingSiBytes[0] != '0')
                 {
                     al = DefragMessageOld(bytData, ref GlobalPendingBytes, ref errorString);
                     break;
@@ -625,33 +625,33 @@ namespace RENBEMEX.Utilities
                     while (true)
                     {
                         int Length = 0;
-                        if (siByte.Length >= 5)
-                            Length = GetMessageLength(siByte);
-                        if (Length <= 0 || Length > siByte.Length - 5)
+                        if (remainingSiBytes.Length >= 5)
+                            Length = GetMessageLength(remainingSiBytes);
+                        if (Length <= 0 || Length > remainingSiBytes.Length - 5)
                         {
                             siBytes = null;
-                            siByte = null;
+                            remainingSiBytes = null;
                             break;
                         }
                         byte[] TempData = new byte[Length];
-                        System.Buffer.BlockCopy(siByte, 5, TempData, 0, Length);
+                        System.Buffer.BlockCopy(remainingSiBytes, 5, TempData, 0, Length);
                         al.Add(TempData);
 
-                        byte[] tempBytes1 = new byte[siByte.Length - Length - 5];
-                        if (tempBytes1.Length == 0)
+                        byte[] restBytes = new byte[remainingSiBytes.Length - Length - 5];
+                        if (restBytes.Length == 0)
                         {
                             siBytes = null;
-                            siByte = null;
+                            remainingSiBytes = null;
                             break;
                         }
-                        System.Buffer.BlockCopy(siByte, Length + 5, tempBytes1, 0, siByte.Length - (Length + 5));
-                        siByte = tempBytes1;
+                        System.Buffer.BlockCopy(remainingSiBytes, Length + 5, restBytes, 0, remainingSiBytes.Length - (Length + 5));
+                        remainingSiBytes = restBytes;
                     }
                     if (bytData.Length == (siLength + 5))
                     {
                         bContinue = false;
                         siBytes = null;
-                        siByte = null;
+                        remainingSiBytes = null;
                         break;
                     }
 
