@@ -241,8 +241,8 @@ namespace RENBEMEX.Utilities
             do
             {
                 short length = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(messageBytes, index));
-                byte[] messages = new byte[(int)length];
-                System.Buffer.BlockCopy(messageBytes, index - lengthOffset, messages, 0, (int)length);
+                byte[] messages = new byte[length];
+                System.Buffer.BlockCopy(messageBytes, index - lengthOffset, messages, 0, length);
                 al.Add(messages);
                 index += length;
             } while (index < messageBytes.Length);
