@@ -8,7 +8,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class DiffieHellmanKeyExchangeInitializationPayload : SSHPacketPayload
   {
-    public const byte PacketID = ( byte )SSHPacketPayloadID.KeyExchange_30;
+    public const byte PacketID = ( byte )SSHPacketPayloadID.DiffieHellmanKeyExchangeInit;
 
     public byte[] E;
 

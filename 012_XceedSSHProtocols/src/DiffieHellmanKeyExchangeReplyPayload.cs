@@ -9,7 +9,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class DiffieHellmanKeyExchangeReplyPayload : SSHPacketPayload
   {
-    public const byte PacketID = ( byte )SSHPacketPayloadID.KeyExchange_31;
+    public const byte PacketID = ( byte )SSHPacketPayloadID.DiffieHellmanKeyExchangeReply;
 
     public byte[] HostKey;
     public byte[] F;

@@ -15,7 +15,7 @@ namespace Xceed.SSH.Protocols
     ServiceAccept = ( byte )SSHConstants.PacketID.SSH_MSG_SERVICE_ACCEPT,
     KeyExchangeInit = ( byte )SSHConstants.PacketID.SSH_MSG_KEXINIT,
     NewKeys = ( byte )SSHConstants.PacketID.SSH_MSG_NEWKEYS,
-    KeyExchange_30 = ( byte )SSHConstants.PacketID.SSH_MSG_KEXDH_INIT,
-    KeyExchange_31 = ( byte )SSHConstants.PacketID.SSH_MSG_KEXDH_REPLY
+    DiffieHellmanKeyExchangeInit = ( byte )SSHConstants.PacketID.SSH_MSG_KEXDH_INIT,
+    DiffieHellmanKeyExchangeReply = ( byte )SSHConstants.PacketID.SSH_MSG_KEXDH_REPLY
   }
 }

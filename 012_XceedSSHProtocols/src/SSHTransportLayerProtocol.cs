@@ -295,8 +295,8 @@ namespace Xceed.SSH.Protocols
 
          PacketIOManagerInternal.AddPacketPayloadType<NewKeysPayload>( ( byte )SSHPacketPayloadID.NewKeys, this.OnNewKeysPacketReceived, 5 );
 
-         PacketIOManagerInternal.AddPacketPayloadType<DiffieHellmanKeyExchangeInitializationPayload>( ( byte )SSHPacketPayloadID.KeyExchange_30 );
-         PacketIOManagerInternal.AddPacketPayloadType<DiffieHellmanKeyExchangeReplyPayload>( ( byte )SSHPacketPayloadID.KeyExchange_31 );
+         PacketIOManagerInternal.AddPacketPayloadType<DiffieHellmanKeyExchangeInitializationPayload>( ( byte )SSHPacketPayloadID.DiffieHellmanKeyExchangeInit );
+         PacketIOManagerInternal.AddPacketPayloadType<DiffieHellmanKeyExchangeReplyPayload>( ( byte )SSHPacketPayloadID.DiffieHellmanKeyExchangeReply );
 
          PacketIOManagerInternal.AddPacketPayloadType<ServiceRequestPayload>( ( byte )SSHPacketPayloadID.ServiceRequest );
          PacketIOManagerInternal.AddPacketPayloadType<ServiceAcceptPayload>( ( byte )SSHPacketPayloadID.ServiceAccept );
@@ -333,7 +333,7 @@ namespace Xceed.SSH.Protocols
 
          PacketIOManagerInternal.RemovePacketHandlers( this.OnUnknownPacketReceived, this.OnIgnorePacketReceived, this.OnDisconnectPacketReceived );
          PacketIOManagerInternal.RemovePacketPayloadTypes( ( byte )SSHPacketPayloadID.Disconnect, ( byte )SSHPacketPayloadID.Ignore, ( byte )SSHPacketPayloadID.Unimplemented,
-            (byte)SSHPacketPayloadID.Debug, (byte)SSHPacketPayloadID.KeyExchangeInit, (byte)SSHPacketPayloadID.KeyExchange_30, (byte)SSHPacketPayloadID.KeyExchange_31 );
+            (byte)SSHPacketPayloadID.Debug, (byte)SSHPacketPayloadID.KeyExchangeInit, (byte)SSHPacketPayloadID.DiffieHellmanKeyExchangeInit, (byte)SSHPacketPayloadID.DiffieHellmanKeyExchangeReply );
 
          this.ConnectionManagerInternal.SendSequenceNumberGenerator = null;
          this.ConnectionManagerInternal.DisconnectPacketIOManager();
