@@ -13,7 +13,7 @@ namespace Xceed.SSH.Protocols
     /// <summary>
     /// Fixed SSH message number for channel data; peers expect exactly 94.
     /// </summary>
-    public const byte PacketID = (byte)94;
+    public const byte PacketID = ( byte )SSHPacketIdentifiers.ChannelData;
 
     public override byte ID
     {

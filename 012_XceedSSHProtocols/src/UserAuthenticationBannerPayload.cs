@@ -10,7 +10,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationBannerPayload : SSHPacketPayload
   {
-    public const byte PacketID = 53;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_BANNER;
 
     public override byte ID
     {

@@ -11,7 +11,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationFailurePayload : SSHPacketPayload
   {
-    public const byte PacketID = 51;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_FAILURE;
 
     public UserAuthenticationFailurePayload()
     {

@@ -11,7 +11,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationInfoRequestPayload : SSHPacketPayload
   {
-    public const byte PacketID = 60;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_INFO_REQUEST;
 
     public UserAuthenticationInfoRequestPayload()
     {

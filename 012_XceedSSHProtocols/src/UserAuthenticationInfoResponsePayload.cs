@@ -10,7 +10,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationInfoResponsePayload : SSHPacketPayload
   {
-    public const byte PacketID = 61;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_INFO_RESPONSE;
 
     public UserAuthenticationInfoResponsePayload()
       : this( 0 )

@@ -10,7 +10,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationPublicKeyOkPayload : SSHPacketPayload
   {
-    public const byte PacketID = 60;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_PK_OK;
 
     public override byte ID
     {

@@ -11,7 +11,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationRequestPayload : SSHPacketPayload
   {
-    public const byte PacketID = 50;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_REQUEST;
 
     public const string NoneMethodName = "none";
 

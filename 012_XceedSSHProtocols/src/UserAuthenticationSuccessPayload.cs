@@ -9,7 +9,7 @@ namespace Xceed.SSH.Protocols
   /// </summary>
   public class UserAuthenticationSuccessPayload : SSHPacketPayload
   {
-    public const byte PacketID = 52;
+    public const byte PacketID = ( byte )SSHConstants.PacketID.SSH_MSG_USERAUTH_SUCCESS;
 
     public override byte ID
     {
