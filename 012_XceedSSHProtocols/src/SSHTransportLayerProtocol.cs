@@ -422,14 +422,14 @@ namespace Xceed.SSH.Protocols
          // does not conflict with the OnKeyReExchangeReceived() handler
          packetIOManager.RemovePacketHandlers( this.OnKeyReExchangeReceived );
 
-         KeyExchangeInitializationPayload client = serverKeyExchangeInitialization;
-         KeyExchangeInitializationPayload server = this.FillKeyExchangeInitializationPayload();
-         byte [] Qc, Qs, Cookie;
+         KeyExchangeInitializationPayload serverInitialization = serverKeyExchangeInitialization;
+         KeyExchangeInitializationPayload clientInitialization = this.FillKeyExchangeInitializationPayload();
+         byte [] keyExchangeSecret, keyExchangeHash, hostKey;
          bool lockTaken = false;
          try
          {
             System.Threading.Monitor.Enter( StateLockInternal, ref lockTaken );
-            packetIOManager.SendPayload( server );
+            packetIOManager.SendPayload( clientInitialization );
             PerformingKeyExchangeInternal = true;
          }
          finally
@@ -439,23 +439,23 @@ namespace Xceed.SSH.Protocols
                System.Threading.Monitor.Exit( StateLockInternal );
             }
          }
-         if( client == null )
+         if( serverInitialization == null )
          {
-            client = packetIOManager.ReceivePayload<KeyExchangeInitializationPayload>();
+            serverInitialization = packetIOManager.ReceivePayload<KeyExchangeInitializationPayload>();
          }
 
-         keyExchangeAlgorithm = this.ChooseKeyExchangeAlgorithm( server, client );
-         publicKeyAlgorithm = this.ChoosePublicKeyAlgorithm( server, client );
-         encryptionAlgorithmClientToServer = this.ChooseEncryptionAlgorithmClientToServer( server, client );
-         encryptionAlgorithmServerToClient = this.ChooseEncryptionAlgorithmServerToClient( server, client );
-         dataIntegrityAlgorithmClientToServer = this.ChooseDataIntegrityAlgorithmClientToServer( server, client );
-         dataIntegrityAlgorithmServerToClient = this.ChooseDataIntegrityAlgorithmServerToClient( server, client );
-         compressionAlgorithmClientToServer = this.ChooseCompressionAlgorithmClientToServer( server, client );
-         compressionAlgorithmServerToClient = this.ChooseCompressionAlgorithmServerToClient( server, client );
+         keyExchangeAlgorithm = this.ChooseKeyExchangeAlgorithm( clientInitialization, serverInitialization );
+         publicKeyAlgorithm = this.ChoosePublicKeyAlgorithm( clientInitialization, serverInitialization );
+         encryptionAlgorithmClientToServer = this.ChooseEncryptionAlgorithmClientToServer( clientInitialization, serverInitialization );
+         encryptionAlgorithmServerToClient = this.ChooseEncryptionAlgorithmServerToClient( clientInitialization, serverInitialization );
+         dataIntegrityAlgorithmClientToServer = this.ChooseDataIntegrityAlgorithmClientToServer( clientInitialization, serverInitialization );
+         dataIntegrityAlgorithmServerToClient = this.ChooseDataIntegrityAlgorithmServerToClient( clientInitialization, serverInitialization );
+         compressionAlgorithmClientToServer = this.ChooseCompressionAlgorithmClientToServer( clientInitialization, serverInitialization );
+         compressionAlgorithmServerToClient = this.ChooseCompressionAlgorithmServerToClient( clientInitialization, serverInitialization );
 
-         keyExchangeAlgorithm.PerformKeyExchange( this, packetIOManager, server, client, publicKeyAlgorithm, out Qc, out Qs, out Cookie );
-         sharedSecret = Qc;
-         exchangeHash = Qs;
+         keyExchangeAlgorithm.PerformKeyExchange( this, packetIOManager, clientInitialization, serverInitialization, publicKeyAlgorithm, out keyExchangeSecret, out keyExchangeHash, out hostKey );
+         sharedSecret = keyExchangeSecret;
+         exchangeHash = keyExchangeHash;
       }
 
       public void UseNewKeysClientToServer( SSHPacketIOManager packetIOManager, 
