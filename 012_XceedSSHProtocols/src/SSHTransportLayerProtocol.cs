@@ -43,13 +43,13 @@ namespace Xceed.SSH.Protocols
       public delegate void HostKeyReceivedEventHandler( ISSHPublicKeyAlgorithm publicKeyAlgorithm, byte[] hostKey, ref bool? accept );
       public event HostKeyReceivedEventHandler HostKeyReceived
       {
-         add { var p = m_onHostKeyReceived; var py = p; do { py = p; p = System.Threading.Interlocked.CompareExchange( ref m_onHostKeyReceived, py + value, py ); } while( ( object )p != ( object )py ); }
-         remove { var p = m_onHostKeyReceived; var py = p; do { py = p; p = System.Threading.Interlocked.CompareExchange( ref m_onHostKeyReceived, py - value, py ); } while( ( object )p != ( object )py ); }
+         add { var current = m_onHostKeyReceived; var expected = current; do { expected = current; current = System.Threading.Interlocked.CompareExchange( ref m_onHostKeyReceived, expected + value, expected ); } while( ( object )current != ( object )expected ); }
+         remove { var current = m_onHostKeyReceived; var expected = current; do { expected = current; current = System.Threading.Interlocked.CompareExchange( ref m_onHostKeyReceived, expected - value, expected ); } while( ( object )current != ( object )expected ); }
       }
       public event DisconnectedEventHandler Disconnected
       {
-         add { var p = m_onDisconnected; var py = p; do { py = p; p = System.Threading.Interlocked.CompareExchange( ref m_onDisconnected, py + value, py ); } while( ( object )p != ( object )py ); }
-         remove { var p = m_onDisconnected; var py = p; do { py = p; p = System.Threading.Interlocked.CompareExchange( ref m_onDisconnected, py - value, py ); } while( ( object )p != ( object )py ); }
+         add { var current = m_onDisconnected; var expected = current; do { expected = current; current = System.Threading.Interlocked.CompareExchange( ref m_onDisconnected, expected + value, expected ); } while( ( object )current != ( object )expected ); }
+         remove { var current = m_onDisconnected; var expected = current; do { expected = current; current = System.Threading.Interlocked.CompareExchange( ref m_onDisconnected, expected - value, expected ); } while( ( object )current != ( object )expected ); }
       }
 
       public ISSHKeyExchangeAlgorithmFactory KeyExchangeAlgorithmFactory
@@ -473,13 +473,13 @@ namespace Xceed.SSH.Protocols
          ExchangeHashInternal = exchangeHash;
          SharedSecretInternal = sharedSecret;
 
-         var symetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
-         var keyLength = symetricAlgorithm.KeySize;
+         var symmetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
+         var keyLength = symmetricAlgorithm.KeySize;
          int ivLength = encryptionAlgorithm.IVSize;
 
          var iv = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, ivClientToServer, ivLength );
          var key = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, encryptionKeyClientToServer, keyLength );
-         encryptionAlgorithm.CurrentTransform = symetricAlgorithm.CreateEncryptor( key, iv );
+         encryptionAlgorithm.CurrentTransform = symmetricAlgorithm.CreateEncryptor( key, iv );
 
          var macAlgorithm = dataIntegrityAlgorithm.DataIntegrityAlgorithm;
          keyLength = dataIntegrityAlgorithm.KeyLength << 3; // bytes to bits
@@ -521,13 +521,13 @@ namespace Xceed.SSH.Protocols
       {
          this.ConnectionManagerInternal.TraceWriter.WriteLine( "SSHTransportLayerProtocol.UseNewKeysServerToClient()" );
       
-         var symetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
-         var keyLength = symetricAlgorithm.KeySize;
+         var symmetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
+         var keyLength = symmetricAlgorithm.KeySize;
          int ivLength = encryptionAlgorithm.IVSize;
 
          var ivS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, iv, ivLength );
          var keyS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, encryptionKey, keyLength );
-         encryptionAlgorithm.CurrentTransform = symetricAlgorithm.CreateDecryptor( keyS2C, ivS2C );
+         encryptionAlgorithm.CurrentTransform = symmetricAlgorithm.CreateDecryptor( keyS2C, ivS2C );
 
          var macAlgorithm = dataIntegrityAlgorithm.DataIntegrityAlgorithm;
          keyLength = dataIntegrityAlgorithm.KeyLength << 3; // bytes to bits
@@ -552,12 +552,12 @@ namespace Xceed.SSH.Protocols
                               ISSHEncryptionAlgorithm encryptionAlgorithm, ISSHDataIntegrityAlgorithm dataIntegrityAlgorithm, ISSHCompressionAlgorithm compressionAlgorithm,
                               byte[] iv, byte[] encryptionKey, byte[] integrityKey )
       {
-         var symetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
-         var keyLength = symetricAlgorithm.KeySize;
+         var symmetricAlgorithm = encryptionAlgorithm.EncryptionAlgorithm;
+         var keyLength = symmetricAlgorithm.KeySize;
 
-         var ivS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, iv, encryptionAlgorithm.IVSize );
-         var keyS2C = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, encryptionKey, keyLength );
-         encryptionAlgorithm.CurrentTransform = symetricAlgorithm.CreateEncryptor( keyS2C, ivS2C );
+         var fittedIV = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, iv, encryptionAlgorithm.IVSize );
+         var fittedKey = FitKey( publicKeyAlgorithm, sharedSecret, exchangeHash, encryptionKey, keyLength );
+         encryptionAlgorithm.CurrentTransform = symmetricAlgorithm.CreateEncryptor( fittedKey, fittedIV );
       }
 
       public byte[] FitKey( ISSHPublicKeyAlgorithm publicKeyAlgorithm, byte[] sharedSecret, byte[] exchangeHash, byte[] key, int targetSize )
@@ -1146,10 +1146,10 @@ namespace Xceed.SSH.Protocols
          var decompressionStream = CompressionAlgorithmServerToClientInternal.GetCompressionStream( memoryStream );
          var packetReceiver = SSHPacketIOManager.GetNextPacketReceiver( enumerator );
 
-         var retPacketSequenceNumber = 0;
+         var payloadReadCount = 0;
          var availablePayloadLength = payloadLength;
 
-         packetReceiver.ReadPacket( enumerator, decompressionStream, ref availablePayloadLength, ref packet, ref retPacketSequenceNumber );
+         packetReceiver.ReadPacket( enumerator, decompressionStream, ref availablePayloadLength, ref packet, ref payloadReadCount );
 
          if( packet != null )
          {
