@@ -275,12 +275,12 @@ namespace Xceed.SSH.Protocols
          IOManagerInternal = ioManager;
          PacketIOManagerInternal = connectionManager.PacketIOManager;
 
-         EncryptionAlgorithmClientToServerInternal = EncryptionAlgorithmFactoryInternal.Create( "none" );
-         EncryptionAlgorithmServerToClientInternal = EncryptionAlgorithmFactoryInternal.Create( "none" );
-         CompressionAlgorithmClientToServerInternal = CompressionAlgorithmFactoryInternal.Create( "none" );
-         CompressionAlgorithmServerToClientInternal = CompressionAlgorithmFactoryInternal.Create( "none" );
-         DataIntegrityAlgorithmClientToServerInternal = DataIntegrityAlgorithmFactoryInternal.Create( "none" );
-         DataIntegrityAlgorithmServerToClientInternal = DataIntegrityAlgorithmFactoryInternal.Create( "none" );
+         EncryptionAlgorithmClientToServerInternal = EncryptionAlgorithmFactoryInternal.Create( SSHEncryptionMethods.NoEncryption );
+         EncryptionAlgorithmServerToClientInternal = EncryptionAlgorithmFactoryInternal.Create( SSHEncryptionMethods.NoEncryption );
+         CompressionAlgorithmClientToServerInternal = CompressionAlgorithmFactoryInternal.Create( SSHCompressionMethods.NoCompression );
+         CompressionAlgorithmServerToClientInternal = CompressionAlgorithmFactoryInternal.Create( SSHCompressionMethods.NoCompression );
+         DataIntegrityAlgorithmClientToServerInternal = DataIntegrityAlgorithmFactoryInternal.Create( SSHDataIntegrityMethods.NoDataIntegrity );
+         DataIntegrityAlgorithmServerToClientInternal = DataIntegrityAlgorithmFactoryInternal.Create( SSHDataIntegrityMethods.NoDataIntegrity );
 
          this.ProtocolVersionExchange( ioManager );
 
@@ -386,9 +386,9 @@ namespace Xceed.SSH.Protocols
 
          var protocolVersion = serverIDString.ProtocolVersion;
 
-         if( !protocolVersion.Equals( "2.0" ) && !protocolVersion.Equals( "1.99" ) )
+         if( !protocolVersion.Equals( SSHIdentificationString.DefaultProtocolVersionString ) && !protocolVersion.Equals( "1.99" ) )
          {
-            throw new UnsupportedSSHProtocolException( protocolVersion, "2.0" );
+            throw new UnsupportedSSHProtocolException( protocolVersion, SSHIdentificationString.DefaultProtocolVersionString );
          }
 
          ClientIDStringInternal = clientIDString;
@@ -934,7 +934,7 @@ namespace Xceed.SSH.Protocols
 
                byte cipherBlockSize = ( byte )EncryptionAlgorithmClientToServerInternal.CipherBlockSize;
 
-               byte paddingLength = 4;
+               byte paddingLength = MinimumPaddingLength;
                uint packetLength = 0;
 
                #region calculate the padding length
@@ -992,14 +992,14 @@ namespace Xceed.SSH.Protocols
                var buffer = new byte[blockSize * MinimumPacketSize];
 
                byte[] mac = null;
-               var sequenceNumberBuffer = new byte[4];
+               var sequenceNumberBuffer = new byte[SSHUInt32.Size];
 
                var integrityAlgorithm = DataIntegrityAlgorithmClientToServerInternal.DataIntegrityAlgorithm;
 
                integrityAlgorithm.Initialize();
 
                SSHUInt32.Write( SendPacketSequenceNumberInternal.Value, sequenceNumberBuffer, 0 );
-               integrityAlgorithm.TransformBlock( sequenceNumberBuffer, 0, 4, sequenceNumberBuffer, 0 );
+               integrityAlgorithm.TransformBlock( sequenceNumberBuffer, 0, SSHUInt32.Size, sequenceNumberBuffer, 0 );
 
                var encryptionAlgorithm = EncryptionAlgorithmClientToServerInternal.CurrentTransform;
 
@@ -1052,7 +1052,7 @@ namespace Xceed.SSH.Protocols
           * We are not required to pass it to the remote end - adjust for SSH packet seq# offset 
           * adjust incoming packet sequence counter
           */
-         var sequenceNumberBuffer = new byte[4];
+         var sequenceNumberBuffer = new byte[SSHUInt32.Size];
          int packetSequenceNumber = ReceivePacketSequenceNumberInternal.Value;
          SSHUInt32.Write( packetSequenceNumber, sequenceNumberBuffer, 0 );
          integrityAlgorithm.TransformBlock( sequenceNumberBuffer, 0, sequenceNumberBuffer.Length, sequenceNumberBuffer, 0 );
@@ -1133,14 +1133,14 @@ namespace Xceed.SSH.Protocols
          }
          #endregion calculate MAC and then read it
 
-         byte paddingLength = SSHByte.Read( plainText, 4 ); // over-length, without padding length, without MAC length
+         byte paddingLength = SSHByte.Read( plainText, PaddingLengthOffset ); // over-length, without padding length, without MAC length
 
          if( paddingLength > packetLength - PaddingLengthSize )
          {
             throw new SSHException( "Invalid padding length on packet #{0}", ( uint )packetSequenceNumber );
          }
 
-         var payloadLength = packetLength - paddingLength - 1; // leaving only payloadLength
+         var payloadLength = packetLength - paddingLength - PaddingLengthSize; // leaving only payloadLength
 
          var memoryStream = new MemoryStream( plainText, PacketLengthSize + PaddingLengthSize, payloadLength, false );
          var decompressionStream = CompressionAlgorithmServerToClientInternal.GetCompressionStream( memoryStream );
