@@ -67,27 +67,27 @@ namespace Xceed.SSH.Protocols
         protected bool OnChannelWindowAdjustReceived( SSHPacket _packet )
         {
             // Channel Window Adjust
-            SSHPacket<ChannelWindowAdjustPayload> wapac = (SSHPacket<ChannelWindowAdjustPayload>)_packet;
-            ChannelWindowAdjustPayload wap = wapac.Payload;
+            SSHPacket<ChannelWindowAdjustPayload> packet = (SSHPacket<ChannelWindowAdjustPayload>)_packet;
+            ChannelWindowAdjustPayload payload = packet.Payload;
             SSHConnectionProtocolChannel channel;
             lock( m_channelLock )
             {
                 channel = ChannelListInternal.Find( delegate( SSHConnectionProtocolChannel _channel )
                 {
-                    return _channel.SenderChannel == wap.RecipientChannel;
+                    return _channel.SenderChannel == payload.RecipientChannel;
                 } );
             }
-            uint receivedexBytesToAdd = (uint)wap.BytesToAdd;
+            uint bytesToAdd = (uint)payload.BytesToAdd;
             if( channel != null )
             {
                 ulong newWindowSize = (ulong)channel.WindowSize;
-                newWindowSize += receivedexBytesToAdd;
-                TraceWriterInternal.WriteLine( "ChannelWindowAdjust on {0} received: {1} bytes added. Window now {2} bytes", wap.RecipientChannel, receivedexBytesToAdd, newWindowSize );
+                newWindowSize += bytesToAdd;
+                TraceWriterInternal.WriteLine( "ChannelWindowAdjust on {0} received: {1} bytes added. Window now {2} bytes", payload.RecipientChannel, bytesToAdd, newWindowSize );
                 channel.WindowSize = (long)newWindowSize;
             }
             else
             {
-                TraceWriterInternal.WriteLine( "ATTENTION: ChannelWindowAdjust for {0} received but channel cannot be found. {1} bytes should have been added.", wap.RecipientChannel, receivedexBytesToAdd );
+                TraceWriterInternal.WriteLine( "ATTENTION: ChannelWindowAdjust for {0} received but channel cannot be found. {1} bytes should have been added.", payload.RecipientChannel, bytesToAdd );
             }
 
             return true;
@@ -96,12 +96,12 @@ namespace Xceed.SSH.Protocols
         protected bool OnChannelRequestReceived( SSHPacket _packet )
         {
             // Channel Request
-            SSHPacket<ChannelRequestPayload> rqpac = (SSHPacket<ChannelRequestPayload>)_packet;
-            ChannelRequestPayload rqp = rqpac.Payload;
-            if( StringComparer.Ordinal.Compare( rqp.RequestType, "exit-status" ) == 0 )
+            SSHPacket<ChannelRequestPayload> packet = (SSHPacket<ChannelRequestPayload>)_packet;
+            ChannelRequestPayload payload = packet.Payload;
+            if( StringComparer.Ordinal.Compare( payload.RequestType, "exit-status" ) == 0 )
             {
-                int status = SSHUInt32.Read( rqp.Data );
-                TraceWriterInternal.WriteLine( "ChannelRequest on {0} received: '{1}': {2}", rqp.RecipientChannel, rqp.RequestType, status );
+                int status = SSHUInt32.Read( payload.Data );
+                TraceWriterInternal.WriteLine( "ChannelRequest on {0} received: '{1}': {2}", payload.RecipientChannel, payload.RequestType, status );
             }
 
             return true;
@@ -109,24 +109,24 @@ namespace Xceed.SSH.Protocols
 
         protected bool OnChannelEofReceived( SSHPacket _packet )
         {
-            SSHPacket<ChannelEofPayload> eopac = (SSHPacket<ChannelEofPayload>)_packet;
-            ChannelEofPayload eop = eopac.Payload;
+            SSHPacket<ChannelEofPayload> packet = (SSHPacket<ChannelEofPayload>)_packet;
+            ChannelEofPayload payload = packet.Payload;
             SSHConnectionProtocolChannel channel;
             lock( m_channelLock )
             {
                 channel = ChannelListInternal.Find( delegate( SSHConnectionProtocolChannel _channel )
                 {
-                    return _channel.SenderChannel == eop.RecipientChannel;
+                    return _channel.SenderChannel == payload.RecipientChannel;
                 } );
             }
             if( channel != null )
             {
-                TraceWriterInternal.WriteLine( "ChannelEOF on {0}/{1} received", eop.RecipientChannel, channel.RecipientChannel );
+                TraceWriterInternal.WriteLine( "ChannelEOF on {0}/{1} received", payload.RecipientChannel, channel.RecipientChannel );
                 channel.State = SSHConnectionProtocolChannelState.Eof;
             }
             else
             {
-                TraceWriterInternal.WriteLine( "ChannelEOF for {0} received but channel cannot be found. The channel might be closing", eop.RecipientChannel );
+                TraceWriterInternal.WriteLine( "ChannelEOF for {0} received but channel cannot be found. The channel might be closing", payload.RecipientChannel );
             }
 
             return true;
@@ -135,14 +135,14 @@ namespace Xceed.SSH.Protocols
         protected bool OnChannelCloseReceived( SSHPacket _packet )
         {
             // Channel Close
-            SSHPacket<ChannelClosePayload> copac = (SSHPacket<ChannelClosePayload>)_packet;
-            ChannelClosePayload cop = copac.Payload;
+            SSHPacket<ChannelClosePayload> packet = (SSHPacket<ChannelClosePayload>)_packet;
+            ChannelClosePayload payload = packet.Payload;
             SSHConnectionProtocolChannel channel;
             lock( m_channelLock )
             {
                 channel = ChannelListInternal.Find( delegate( SSHConnectionProtocolChannel _channel )
                 {
-                    return _channel.SenderChannel == cop.RecipientChannel;
+                    return _channel.SenderChannel == payload.RecipientChannel;
                 } );
             }
             if( channel != null )
@@ -150,7 +150,7 @@ namespace Xceed.SSH.Protocols
                 SSHConnectionProtocolChannelState state = channel.State;
                 if( state != SSHConnectionProtocolChannelState.Invalid )
                 {
-                    TraceWriterInternal.WriteLine( "ChannelClose on {0}/{1} received. State is '{2}'. Closing channel...", cop.RecipientChannel, channel.RecipientChannel, state );
+                    TraceWriterInternal.WriteLine( "ChannelClose on {0}/{1} received. State is '{2}'. Closing channel...", payload.RecipientChannel, channel.RecipientChannel, state );
                     CloseChannel( channel, true );
                 }
 
@@ -158,7 +158,7 @@ namespace Xceed.SSH.Protocols
             }
             else
             {
-                TraceWriterInternal.WriteLine( "ChannelClose for {0} received but channel is not in the list. Handing the packet over to recipient list...", cop.RecipientChannel );
+                TraceWriterInternal.WriteLine( "ChannelClose for {0} received but channel is not in the list. Handing the packet over to recipient list...", payload.RecipientChannel );
                 return false;
             }
         }
@@ -169,19 +169,19 @@ namespace Xceed.SSH.Protocols
             SSHConnectionManager manager = ConnectionManager;
             SSHPacketIOManager piom = manager.PacketIOManager;
             SSHProtocolManager pm = manager.ProtocolManager; // Just a peek
-            ChannelOpenInteractiveSessionPayload copp = new ChannelOpenInteractiveSessionPayload();
+            ChannelOpenInteractiveSessionPayload openPayload = new ChannelOpenInteractiveSessionPayload();
             {
-                copp.SenderChannel = GetNewChannelNumber();
-                copp.InitialWindowSize = initialWindowSize;
-                copp.MaximumPacketSize = maximumPacketSize;
+                openPayload.SenderChannel = GetNewChannelNumber();
+                openPayload.InitialWindowSize = initialWindowSize;
+                openPayload.MaximumPacketSize = maximumPacketSize;
             }
-            piom.SendPayload( copp );
-            SSHPacketPayload rcp = ReceiveChannelPayload( piom, copp.SenderChannel, typeof( ChannelOpenConfirmationPayload ), typeof( ChannelOpenFailurePayload ) );
-            ChannelOpenConfirmationPayload c;
-            if( ( c = rcp as ChannelOpenConfirmationPayload ) != null )
+            piom.SendPayload( openPayload );
+            SSHPacketPayload reply = ReceiveChannelPayload( piom, openPayload.SenderChannel, typeof( ChannelOpenConfirmationPayload ), typeof( ChannelOpenFailurePayload ) );
+            ChannelOpenConfirmationPayload confirmation;
+            if( ( confirmation = reply as ChannelOpenConfirmationPayload ) != null )
             {
-                TraceWriterInternal.WriteLine( "New channel opened. Type: '{2}'. Local #{0}. Remote #{1}", c.RecipientChannel, c.SenderChannel, "session" );
-                channel = new SSHConnectionProtocolChannel( this, c.RecipientChannel, c.SenderChannel, c.InitialWindowSize, c.MaximumPacketSize );
+                TraceWriterInternal.WriteLine( "New channel opened. Type: '{2}'. Local #{0}. Remote #{1}", confirmation.RecipientChannel, confirmation.SenderChannel, "session" );
+                channel = new SSHConnectionProtocolChannel( this, confirmation.RecipientChannel, confirmation.SenderChannel, confirmation.InitialWindowSize, confirmation.MaximumPacketSize );
                 channel.State = SSHConnectionProtocolChannelState.Opened;
                 lock( m_channelLock )
                 {
@@ -190,9 +190,9 @@ namespace Xceed.SSH.Protocols
             }
             else
             {
-                ChannelOpenFailurePayload f = (ChannelOpenFailurePayload)rcp;
-                TraceWriterInternal.WriteLine( "New channel open type '{0}' failed. Local #{1}. Reason {2}: {3}", "session", f.RecipientChannel, f.ReasonCode, f.Description );
-                throw new SSHOpenChannelFailedException( "session", f );
+                ChannelOpenFailurePayload failure = (ChannelOpenFailurePayload)reply;
+                TraceWriterInternal.WriteLine( "New channel open type '{0}' failed. Local #{1}. Reason {2}: {3}", "session", failure.RecipientChannel, failure.ReasonCode, failure.Description );
+                throw new SSHOpenChannelFailedException( "session", failure );
             }
 
             return channel;
@@ -205,37 +205,35 @@ namespace Xceed.SSH.Protocols
             SSHProtocolManager pm = manager.ProtocolManager;
             // Just peek first protocol and make sure we are authenticated
             pm.GetProtocol<SSHTransportLayerProtocol>( true );
-            ChannelRequestSubsystemPayload srp = new ChannelRequestSubsystemPayload()
+            ChannelRequestSubsystemPayload subsystemRequest = new ChannelRequestSubsystemPayload()
             {
                 RecipientChannel = channel.RecipientChannel,
                 SubsystemName = subsystemName,
                 WantReply = true,
             };
-            piom.SendPayload( srp );
-            SSHPacketPayload rp = ReceiveChannelPayload( piom, channel.SenderChannel, typeof( ChannelSuccessPayload ), typeof( ChannelFailurePayload ) );
-            ChannelSuccessPayload sp;
-            if( ( sp = rp as ChannelSuccessPayload ) != null )
+            piom.SendPayload( subsystemRequest );
+            SSHPacketPayload reply = ReceiveChannelPayload( piom, channel.SenderChannel, typeof( ChannelSuccessPayload ), typeof( ChannelFailurePayload ) );
+            ChannelSuccessPayload success;
+            if( ( success = reply as ChannelSuccessPayload ) != null )
             {
-                TraceWriterInternal.WriteLine( "Channel {0} started subsystem '{1}'", sp.RecipientChannel, subsystemName );
+                TraceWriterInternal.WriteLine( "Channel {0} started subsystem '{1}'", success.RecipientChannel, subsystemName );
             }
             else
             {
-                ChannelFailurePayload fp = (ChannelFailurePayload)rp;
-                string errorString = string.Format( "Channel {0} start subsystem '{1}' failed", fp.RecipientChannel, subsystemName );
+                ChannelFailurePayload failure = (ChannelFailurePayload)reply;
+                string errorString = string.Format( "Channel {0} start subsystem '{1}' failed", failure.RecipientChannel, subsystemName );
                 TraceWriterInternal.WriteLine( errorString );
-                throw new SSHChannelRequestFailedException( fp, errorString );
+                throw new SSHChannelRequestFailedException( failure, errorString );
             }
         }
 
         public static SSHPacketPayload ReceiveChannelPayload( SSHPacketIOManager packetIOManager, int channelNumber, params Type[] payloadTypes )
         {
-            SSHPacketPayload p = packetIOManager.ReceivePayload( delegate( SSHPacketPayload _payload )
+            return packetIOManager.ReceivePayload( delegate( SSHPacketPayload _payload )
             {
                 ChannelPayload channelPayload = _payload as ChannelPayload;
                 return( channelPayload != null ) && ( channelPayload.RecipientChannel == channelNumber );
             }, payloadTypes );
-
-            return p;
         }
 
         public void SignalChannelEof( SSHConnectionProtocolChannel channel )
@@ -245,12 +243,12 @@ namespace Xceed.SSH.Protocols
             SSHProtocolManager pm = manager.ProtocolManager;
             // Just peek first protocol and make sure we are authenticated
             pm.GetProtocol<SSHTransportLayerProtocol>( true );
-            ChannelEofPayload eop = new ChannelEofPayload()
+            ChannelEofPayload eofPayload = new ChannelEofPayload()
             {
                 RecipientChannel = channel.RecipientChannel,
             };
 
-            piom.SendPayload( eop );
+            piom.SendPayload( eofPayload );
         }
 
         public void CloseChannel( SSHConnectionProtocolChannel channel )
@@ -269,11 +267,11 @@ namespace Xceed.SSH.Protocols
             SSHConnectionManager manager = ConnectionManager;
             SSHPacketIOManager piom = manager.PacketIOManager;
 
-            ChannelClosePayload cop = new ChannelClosePayload()
+            ChannelClosePayload closePayload = new ChannelClosePayload()
             {
                 RecipientChannel = channel.RecipientChannel,
             };
-            piom.SendPayload( cop );
+            piom.SendPayload( closePayload );
 
             lock( m_channelLock )
             {
@@ -283,7 +281,7 @@ namespace Xceed.SSH.Protocols
             if( !closedRemotely )
             {
                 // Receive the close response;
-                cop = (ChannelClosePayload)ReceiveChannelPayload( piom, channel.SenderChannel, typeof( ChannelClosePayload ) );
+                closePayload = (ChannelClosePayload)ReceiveChannelPayload( piom, channel.SenderChannel, typeof( ChannelClosePayload ) );
             }
             channel.OnChannelClosed();
         }
