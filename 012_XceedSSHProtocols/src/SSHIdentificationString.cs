@@ -25,7 +25,7 @@ namespace Xceed.SSH.Protocols
         public const char SeparatorChar = '-';
         public const char CommentPrefixChar = ' ';
         public const byte SeparatorByte = (byte)SeparatorChar;
-        public const byte CommentPrefixByte = (byte)' ';
+        public const byte CommentPrefixByte = (byte)CommentPrefixChar;
         public const char ShortEOL = '\x0A';
         public const int MaxIDStringLength = 255;
 
@@ -139,13 +139,12 @@ namespace Xceed.SSH.Protocols
         {
             get
             {
-                string val = Encoding.ASCII.GetString( m_protocolIDRaw, 0, m_protocolIDRawLength - 1 );
-                return val;
+                return Encoding.ASCII.GetString( m_protocolIDRaw, 0, m_protocolIDRawLength - 1 );
             }
             set
             {
                 string defaultProtocolID = DefaultProtocolIDStringFull.Substring( 0, DefaultProtocolIDStringFull.Length - 1 );
-                m_protocolIDRawLength = SetASCIIRawData( value, defaultProtocolID, m_protocolIDRaw, 0, (int)SSHIdentificationString.SeparatorByte );
+                m_protocolIDRawLength = SetASCIIRawData( value, defaultProtocolID, m_protocolIDRaw, 0, SSHIdentificationString.SeparatorByte );
             }
         }
 
@@ -167,13 +166,12 @@ namespace Xceed.SSH.Protocols
         {
             get
             {
-                string val = Encoding.ASCII.GetString( m_protocolVersionRaw, 0, m_protocolVersionRawLength - 1 );
-                return val;
+                return Encoding.ASCII.GetString( m_protocolVersionRaw, 0, m_protocolVersionRawLength - 1 );
             }
             set
             {
                 string defaultProtocolVersion = DefaultProtocolVersionStringFull.Substring( 0, DefaultProtocolVersionStringFull.Length - 1 );
-                m_protocolVersionRawLength = SetASCIIRawData( value, defaultProtocolVersion, m_protocolVersionRaw, 0, (int)SSHIdentificationString.SeparatorByte );
+                m_protocolVersionRawLength = SetASCIIRawData( value, defaultProtocolVersion, m_protocolVersionRaw, 0, SSHIdentificationString.SeparatorByte );
             }
         }
 
@@ -195,8 +193,7 @@ namespace Xceed.SSH.Protocols
         {
             get
             {
-                string val = Encoding.ASCII.GetString( m_softwareVersionRaw, 0, m_softwareVersionRawLength );
-                return val;
+                return Encoding.ASCII.GetString( m_softwareVersionRaw, 0, m_softwareVersionRawLength );
             }
             set
             {
@@ -407,9 +404,9 @@ namespace Xceed.SSH.Protocols
 
         public override string ToString()
         {
-            byte[] eolRaw = GetRawIDString( false );
-            string eolString = Encoding.UTF8.GetString( eolRaw );
-            return eolString;
+            byte[] rawIDString = GetRawIDString( false );
+            string idString = Encoding.UTF8.GetString( rawIDString );
+            return idString;
         }
 
         #endregion
