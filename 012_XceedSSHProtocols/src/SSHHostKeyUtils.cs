@@ -55,11 +55,8 @@ namespace Xceed.SSH.Protocols
 
         public static string GetHostKeyMD5FingerprintString( byte[] hostKey )
         {
-            string str;
             byte[] hash = GetHostKeyMD5Fingerprint( hostKey );
-            str = BitConverter.ToString( hash );
-
-            return str;
+            return BitConverter.ToString( hash );
         }
     }
 }
