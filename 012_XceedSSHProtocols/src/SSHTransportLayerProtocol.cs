@@ -1065,17 +1065,17 @@ namespace Xceed.SSH.Protocols
 
          // packet_length : uint32
          // read the full packet length ( calculated in the ISSHPacketIOManager )
-         var fPacketLength = ( uint )SSHUInt32.Read( inputBlockBuffer, 0 );
+         var unsignedPacketLength = ( uint )SSHUInt32.Read( inputBlockBuffer, 0 );
 
          traceWriter.WriteLine( "SSHTransportLayerProtocol.ReadPacket() starting new packet. {0} bytes (0x{2:X2}{3:X2}{4:X2}{5:X2}). Seq#{1}",
-            fPacketLength, ( uint )packetSequenceNumber, inputBlockBuffer[ 0 ], inputBlockBuffer[ 1 ], inputBlockBuffer[ 2 ], inputBlockBuffer[ 3 ] );
+            unsignedPacketLength, ( uint )packetSequenceNumber, inputBlockBuffer[ 0 ], inputBlockBuffer[ 1 ], inputBlockBuffer[ 2 ], inputBlockBuffer[ 3 ] );
 
-         if( fPacketLength > ( uint )( int.MaxValue - PacketLengthSize - digestLength ) )
+         if( unsignedPacketLength > ( uint )( int.MaxValue - PacketLengthSize - digestLength ) )
          {
             throw new SSHException( "Invalid packet length on packet #{0}", ( uint )packetSequenceNumber );
          }
 
-         packetLength = ( int )fPacketLength;
+         packetLength = ( int )unsignedPacketLength;
 
          var remaining = PacketLengthSize + packetLength;
          var totalSize = remaining + digestLength;
